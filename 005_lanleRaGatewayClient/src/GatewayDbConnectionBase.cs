@@ -404,7 +404,7 @@ public abstract class GatewayDbConnectionBase : DbConnection
             try
             {
                 var reqBytes = MsgPack.SerializeBeginTxRequest(isolationLevel, _database);
-                var resp = await Client.PostAndReadAsync("/api/db-begin-tx", reqBytes, ct: ct)
+                var resp = await Client.PostAndReadAsync("/api/db-begin-tx", reqBytes, null, ct)
                                        .ConfigureAwait(false);
                 var rd = new System.Buffers.ReadOnlySequence<byte>(resp);
                 var txId = MsgPack.DeserializeBeginTxResponse(rd);

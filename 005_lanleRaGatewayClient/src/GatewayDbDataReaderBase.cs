@@ -170,7 +170,7 @@ public abstract class GatewayDbDataReaderBase : DbDataReader, IDbColumnSchemaGen
                         if (_singleRow) _singleRowConsumed = true;
                         return true;
 
-                    case FrameType.GatewayInfo:
+                    case FrameType.Info:
                         // Normally dispatched while reading; handle defensively.
                         var ir = new MessagePackReader(msg);
                         if (MsgPack.TryReadInfoFrame(ref ir, out int rv, out byte rnum, out byte rstate, out int rproc, out string? rserver, out string? rmsg, out string? rjson))
@@ -319,7 +319,7 @@ public abstract class GatewayDbDataReaderBase : DbDataReader, IDbColumnSchemaGen
                         // caller never reached.
                         ReadResultSetTail(ref dr);
                         continue;
-                    case FrameType.Output:
+                    case FrameType.OutputParams:
                         if (_outputParams != null) MsgPack.PopulateOutputParams(msg, _outputParams);
                         _allDone = true;
                         return captured;

@@ -64,7 +64,7 @@ public sealed class GatewayDbException : DbException
     /// </summary>
     internal static GatewayDbException FromHttpStatus(HttpStatusCode statusCode, string message, Exception? innerException = null)
         => new GatewayDbException(GatewayErrorInfo.Create(
-            GatewayErrorKind.Transport,
+            GatewayErrorKind.Http,
             string.IsNullOrWhiteSpace(message)
                 ? $"Gateway HTTP request failed with status {(int)statusCode} ({statusCode})."
                 : message,
@@ -82,7 +82,7 @@ public sealed class GatewayDbException : DbException
         }
 
         return new GatewayDbException(GatewayErrorInfo.Create(
-            GatewayErrorKind.Transport,
+            GatewayErrorKind.Http,
             ex.Message,
             isTransient: true,
             hResult: ex.HResult), ex);
@@ -100,20 +100,20 @@ public sealed class GatewayDbException : DbException
 
     internal static GatewayDbException FromHttpClientTimeout(Exception innerException)
         => new GatewayDbException(GatewayErrorInfo.Create(
-            GatewayErrorKind.Transport,
+            GatewayErrorKind.Http,
             "Gateway HTTP request timed out (HttpClient.Timeout elapsed).",
             isTransient: true,
             hResult: innerException.HResult), innerException);
 
     internal static GatewayDbException FromReadTimeout(TimeSpan idle)
         => new GatewayDbException(GatewayErrorInfo.Create(
-            GatewayErrorKind.Transport,
+            GatewayErrorKind.Http,
             $"Gateway stopped responding mid-result-set (no data for {idle.TotalSeconds:0.#}s).",
             isTransient: true));
 
     internal static GatewayDbException FromTransport(string operation, Exception innerException)
         => new GatewayDbException(GatewayErrorInfo.Create(
-            GatewayErrorKind.Transport,
+            GatewayErrorKind.Http,
             "Gateway connection failed " + operation + ": " + innerException.Message,
             isTransient: true,
             hResult: innerException.HResult), innerException);

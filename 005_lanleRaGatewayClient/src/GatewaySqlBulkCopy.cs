@@ -6,7 +6,6 @@ using System.Linq;
 using lanleRa.Gateway.Shared;
 using lanleRa.Gateway.Shared.Models;
 using MessagePack;
-using MsgPack = lanleRa.Gateway.Shared.MessagePack;
 using Microsoft.Data.SqlClient;
 using SqlBulkCopyColumnMapping = Microsoft.Data.SqlClient.SqlBulkCopyColumnMapping;
 using SqlBulkCopyColumnMappingCollection = Microsoft.Data.SqlClient.SqlBulkCopyColumnMappingCollection;

@@ -39,7 +39,7 @@ internal static class MsgPack
         return (FrameType)r.ReadInt32();
     }
 
-    internal static void WriteTypeCode(ref MessagePackWriter w, int code, TypeNamespace ns = TypeNamespace.SqlNative)
+    internal static void WriteTypeCode(ref MessagePackWriter w, int code, TypeNamespace ns = TypeNamespace.SqlServer)
         => WireFormat.WriteTypeCode(ref w, code, ns);
 
     internal static (TypeNamespace Namespace, int Code) ReadTypeCode(ref MessagePackReader r)
@@ -105,14 +105,14 @@ internal static class MsgPack
 
             // TVP rejection: `SqlDbType.Structured` (TypeCode 30). Catches
             // the failure mode before it round-trips through the agent.
-            if (p.Namespace == TypeNamespace.SqlNative && p.TypeCode == (int)System.Data.SqlDbType.Structured)
+            if (p.Namespace == TypeNamespace.SqlServer && p.TypeCode == (int)System.Data.SqlDbType.Structured)
                 throw new NotSupportedException(
                     $"Parameter '{p.Name}': Table-Valued Parameters (SqlDbType.Structured) are not supported by the gateway. See CLAUDE.md for the list of intentionally-unsupported features.");
 
             // UDT rejection: SqlDbType.Udt (TypeCode 29) parameters are
             // rejected client-side to match the TVP shape and give a
             // friendlier message.
-            if (p.Namespace == TypeNamespace.SqlNative && p.TypeCode == (int)System.Data.SqlDbType.Udt)
+            if (p.Namespace == TypeNamespace.SqlServer && p.TypeCode == (int)System.Data.SqlDbType.Udt)
                 throw new NotSupportedException(
                     $"Parameter '{p.Name}': CLR User-Defined Types (SqlDbType.Udt) are not supported by the gateway.");
 
@@ -130,7 +130,7 @@ internal static class MsgPack
             // value as [int32 inner_sql_db_type_code, <inner value>] so the
             // agent can dispatch directly without probing. A NULL Variant is
             // written as a plain nil.
-            if (p.Namespace == TypeNamespace.SqlNative
+            if (p.Namespace == TypeNamespace.SqlServer
                 && p.TypeCode == (int)System.Data.SqlDbType.Variant
                 && unwrappedValue is not null and not DBNull)
             {
@@ -632,7 +632,7 @@ internal static class MsgPack
         var (ns, code) = ReadTypeCode(ref r);
         // TypeCode -1 in the unspecified namespace marks "no result": return
         // C# null without invoking the value decoder.
-        if (ns == TypeNamespace.None && code == -1)
+        if (ns == TypeNamespace.Generic && code == -1)
         {
             // The "no result" marker still has a value slot on the wire. Skip it so the reader
             // sits on the output-parameter array; without this the placeholder would be parsed as
@@ -695,7 +695,7 @@ internal static class MsgPack
     /// default <see cref="ValueDecoder"/> the scalar-result reader falls back to.
     /// </summary>
     internal static object? ReadValueForNamespace(ref MessagePackReader r, TypeNamespace ns, int code)
-        => ns == TypeNamespace.SqliteNative
+        => ns == TypeNamespace.Sqlite
             ? ReadSqliteValue(ref r, code)
             : ReadValue(ref r, code);
 
@@ -809,7 +809,7 @@ internal static class MsgPack
     /// and the agent use the same bit layout.
     /// </summary>
     private static void WriteDecimal(ref MessagePackWriter w, decimal value)
-        => WireFormat.WriteDecimal(ref w, value);
+        => WireFormat.WriteDecimalString(ref w, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
     private static void WriteGuid(ref MessagePackWriter w, Guid value)
         => WireFormat.WriteGuid(ref w, value);

@@ -596,7 +596,7 @@ internal sealed class RelayHttpClient : IDisposable
         GatewayDbException ex;
         // A JSON envelope whose Kind is None is treated as untyped. It falls through to the
         // status-code path and uses the legacy text instead.
-        if (TryReadGatewayError(body, out var error) && error!.Kind != GatewayErrorKind.None)
+        if (TryReadGatewayError(body, out var error) && error!.Kind != GatewayErrorKind.Unknown)
             ex = GatewayDbException.FromGatewayError(error, innerException: null);
         else
             ex = GatewayDbException.FromHttpStatus(response.StatusCode, ReadLegacyError(body), innerException: null);

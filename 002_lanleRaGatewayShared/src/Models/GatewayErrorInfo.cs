@@ -15,6 +15,8 @@ public enum GatewayErrorKind
     Http = 3,
     /// <summary>Protocol-level error.</summary>
     Protocol = 4,
+    /// <summary>The caller cancelled the operation.</summary>
+    User = 5,
 }
 
 /// <summary>
