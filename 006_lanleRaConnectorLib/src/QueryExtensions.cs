@@ -1,4 +1,3 @@
-using lanleRa.Microservice.Shared.DatabaseValueEncoding;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Query;
 

@@ -1,3 +1,4 @@
+using lanleRa.ConnectorLib.ActionSerializer;
 using lanleRa.ConnectorLib.Deserialize.JsonTyper.Converters;
 using lanleRa.Microservice.Shared.Enums;
 

@@ -47,6 +47,12 @@ namespace lanleRa.ConnectorLib.Rest
 
     private sealed class TokenConverter<T> : System.Text.Json.Serialization.JsonConverter<T> where T : JToken
     {
+      public override T? Read(ref System.Text.Json.Utf8JsonReader reader, Type typeToConvert, System.Text.Json.JsonSerializerOptions options)
+      {
+        using var document = System.Text.Json.JsonDocument.ParseValue(ref reader);
+        return (T)JToken.Parse(document.RootElement.GetRawText());
+      }
+
       public override void Write(System.Text.Json.Utf8JsonWriter writer, T value, System.Text.Json.JsonSerializerOptions options) => writer.WriteRawValue(value.ToString(Formatting.None));
     }
   }

@@ -18,6 +18,15 @@ namespace lanleRa.ConnectorLib.Rest
     private readonly ResponseHandlerOptions _responseHandlerOptions;
     private readonly IAuthenticationHandler? _authHandler;
 
+    public SellarioRestClient(SellarioRestClientOptions options)
+      : base(ConfigureOptions(options), configureSerialization: ConfigureSerialization)
+    {
+      _retryOptions = options.RetryOptions;
+      _errorHandlingOptions = options.ErrorHandlingOptions;
+      _responseHandlerOptions = options.ResponseHandlerOptions;
+      _authHandler = options.AuthenticationHandler;
+    }
+
     /// <summary>
     /// Mutates the passed options: the auth interceptor is appended, so reusing one options object
     /// for several clients adds it again.

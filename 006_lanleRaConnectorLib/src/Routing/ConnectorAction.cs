@@ -21,8 +21,15 @@ public abstract class ConnectorAction
         return Task.FromResult(new List<ActionMetadata>());
     }
 
+    public virtual Task<List<FieldMetadata>> GetFields(MetadataRequest request)
+    {
+        return Task.FromResult(new List<FieldMetadata>());
+    }
+
     public virtual Task<List<FieldMetadata>> GetReturnFields(MetadataRequest request)
     {
         return Task.FromResult(new List<FieldMetadata>());
     }
+
+    public abstract Task<ActionResponse> Run(ActionRequest request);
 }

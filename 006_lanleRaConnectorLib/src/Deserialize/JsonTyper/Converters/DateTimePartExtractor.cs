@@ -1,3 +1,4 @@
+using lanleRa.ConnectorLib.ActionSerializer;
 using System.Text.Json;
 
 using lanleRa.Microservice.Shared.Enums;

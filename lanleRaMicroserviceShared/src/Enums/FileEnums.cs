@@ -1,0 +1,10 @@
+namespace lanleRa.Microservice.Shared.Enums;
+
+public enum DirectoryEntryType
+{
+    FOLDER,
+}
+
+public enum FileNameConflictResolutionBehavior
+{
+}

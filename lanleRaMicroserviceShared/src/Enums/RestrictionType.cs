@@ -1,0 +1,58 @@
+namespace lanleRa.Microservice.Shared.Enums;
+
+/// <summary>
+/// How a restriction compares a field with its values. Each meaning has one member; the other
+/// spellings the connectors use are aliases with the same value.
+/// </summary>
+public enum RestrictionType
+{
+    Equals,
+    NotEquals,
+    GreaterThan,
+    GreaterThanOrEqual,
+    LessThan,
+    LessThanOrEqual,
+    Contains,
+    DoesNotContain,
+    StartsWith,
+    DoesNotStartWith,
+    EndsWith,
+    DoesNotEndWith,
+    OneOf,
+    NotOneOf,
+    ContainsOneOf,
+    DoesNotContainOneOf,
+    StartsWithOneOf,
+    DoesNotStartWithOneOf,
+    EndsWithOneOf,
+    DoesNotEndWithOneOf,
+    Between,
+    NotBetween,
+    IsNull,
+    IsNotNull,
+    EmptyOrNull,
+    CaseInsensitive,
+    CaseInsensitiveStartsWith,
+    CaseInsensitiveContains,
+    CaseInsensitiveEndsWith,
+
+    Equal = Equals, EqualsTo = Equals, IsEqual = Equals,
+    NotEqual = NotEquals, NotEqualTo = NotEquals, DoesNotEqual = NotEquals,
+    IsGreaterThan = GreaterThan,
+    GreaterThanOrEqualTo = GreaterThanOrEqual, GreaterThanEquals = GreaterThanOrEqual, IsGreaterThanOrEqual = GreaterThanOrEqual,
+    IsGreaterThanOrEqualTo = GreaterThanOrEqual, Since = GreaterThanOrEqual, Min = GreaterThanOrEqual,
+    IsLessThan = LessThan,
+    LessThanOrEqualTo = LessThanOrEqual, LessThanEquals = LessThanOrEqual, IsLessThanOrEqual = LessThanOrEqual,
+    IsLessThanOrEqualTo = LessThanOrEqual, Until = LessThanOrEqual, Max = LessThanOrEqual,
+    NotContains = DoesNotContain,
+    BeginsWith = StartsWith,
+    NotStartsWith = DoesNotStartWith, DoesNotBeginWith = DoesNotStartWith,
+    NotEndsWith = DoesNotEndWith,
+    In = OneOf, InList = OneOf,
+    NotIn = NotOneOf, NotInList = NotOneOf,
+    NotContainsOneOf = DoesNotContainOneOf,
+    NotStartsWithOneOf = DoesNotStartWithOneOf,
+    NotEndsWithOneOf = DoesNotEndWithOneOf,
+    IsBetween = Between,
+    HasNull = IsNull,
+}

@@ -1,0 +1,11 @@
+using lanleRa.Microservice.Shared.Enums;
+
+namespace lanleRa.Microservice.Shared.Request;
+
+public class MetadataRequest : BaseRequest
+{
+    public MetadataType Type { get; set; }
+    public string? Entity { get; set; }
+    public string? Action { get; set; }
+    public string? Script { get; set; }
+}
