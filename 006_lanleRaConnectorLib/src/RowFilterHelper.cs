@@ -23,10 +23,10 @@ namespace lanleRa.ConnectorLib
             {
                 return true;
             }
-            // A null or None conjunctive counts as And, so restrictions without a conjunctive must
-            // all hold.
+            // A null, None or First conjunctive counts as And, so restrictions without a conjunctive
+            // must all hold.
             var filters = restrictions
-                .Where(r => r.Conjunctive is null or RestrictionConjunctive.None or RestrictionConjunctive.And)
+                .Where(r => r.Conjunctive is null or RestrictionConjunctive.None or RestrictionConjunctive.And or RestrictionConjunctive.First)
                 .ToList();
 
             var predicateValues = restrictions

@@ -72,7 +72,9 @@ public abstract class JsonRpcClient<TSession> : SellarioRestClient where TSessio
 
         var result = await Query(outbound.ToRestRequest(), cancellationToken: ct);
 
-        return result.Content ?? throw new ConnectorException(ConnectorName, $"Empty response for method '{request.Method}'.");
+        var content = result.Content ?? throw new ConnectorException(ConnectorName, $"Empty response for method '{request.Method}'.");
+        // An error envelope in a 200 reply is raised, so Invoke can see an expired session.
+        return JsonNode.Parse(content) is JsonObject root && root["error"] is JsonObject ? throw BuildError(root) : content;
     }
 
     private async Task<TSession> EnsureAuthenticated(GenericJsonRpcRequest request, CancellationToken ct)
