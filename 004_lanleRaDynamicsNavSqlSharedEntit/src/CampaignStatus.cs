@@ -8,7 +8,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities;
 /// <summary>
 /// Single-table entity that lists every campaign status with no joins.
 /// </summary>
-[Entity("campaign-status", hasCompanies: false)]
+[Entity("campaign-status")]
 public class CampaignStatus : BaseEntity
 {
 	public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
@@ -36,8 +36,8 @@ public class CampaignStatus : BaseEntity
 	{
 		var fields = new List<FieldMetadata>()
 		{
-			new(table: "CampaignStatus", name: "Code", title: "Code", FieldType.String, searchable: true),
-			new(table: "CampaignStatus", name: "Description", title: "Description", FieldType.String, searchable: true),
+			new(alias: "CampaignStatus", field: "Code", caption: "Code", FieldType.String, visible: true),
+			new(alias: "CampaignStatus", field: "Description", caption: "Description", FieldType.String, visible: true),
 		};
 
 		return Task.FromResult(fields);

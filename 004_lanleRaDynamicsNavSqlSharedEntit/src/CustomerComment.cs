@@ -28,7 +28,7 @@ public class CustomerComment : BaseEntity
  // even when no customer row matches.
  var tables = new List<TableMetadata>
  {
- new TableMetadata(GetCommentLineScript(company), "CommentLine"),
+ new TableMetadata(null) { Script = GetCommentLineScript(company), Alias = "CommentLine" },
  new TableMetadata("{Company}$Customer", "CommentLine", JoinMethod.Left, "No_", "No_")
  {
  Alias = "Customer"

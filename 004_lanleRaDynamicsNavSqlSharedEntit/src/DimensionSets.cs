@@ -91,7 +91,7 @@ public class DimensionSets : BaseEntity
 
         // Here the table is a SQL script aliased "DimensionSets", so the field definitions below
         // must use that alias and the column names produced by the script.
-        return [new TableMetadata(GetDimensionSetsScript(company), "DimensionSets")];
+        return [new TableMetadata(null) { Script = GetDimensionSetsScript(company), Alias = "DimensionSets" }];
     }
 
     /// <inheritdoc />

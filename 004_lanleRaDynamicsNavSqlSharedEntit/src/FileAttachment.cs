@@ -6,10 +6,9 @@ using lanleRa.Microservice.Shared.Response;
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {
     /// <summary>
-    /// Excluded from the report builder; GetEntityMetadata also hides the entity entirely when no
-    /// attachment table exists.
+    /// GetEntityMetadata hides the entity entirely when no attachment table exists.
     /// </summary>
-    [EntityAttribute("file-attachment", isReportBuilder: false)]
+    [EntityAttribute("file-attachment")]
     public class FileAttachment : BaseEntity
     {
         /// <summary>
@@ -65,7 +64,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Table ID",
                     caption: "Table ID",
                     fieldType: FieldType.Number,
-                    isKeyField: true)
+                    visible: true)
                 {
                     // Table ID is numeric, but summing or averaging identifiers would be
                     // meaningless, so summarising is switched off; the enum name is stored as
@@ -78,7 +77,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Primary Key Value 1",
                     caption: "Primary key value 1",
                     fieldType: FieldType.Text,
-                    isKeyField: true
+                    visible: true
                     ),
 
                 new FieldMetadata(
@@ -100,7 +99,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "No_",
                     caption: "Number",
                     fieldType: FieldType.Text,
-                    isKeyField: true
+                    visible: true
                     ),
 
                 new FieldMetadata(
@@ -108,7 +107,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Description",
                     caption: "Description",
                     fieldType: FieldType.Text,
-                    isKeyField: true
+                    visible: true
                     ),
 
                 new FieldMetadata(
@@ -116,7 +115,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "FileName",
                     caption: "File name",
                     fieldType: FieldType.Text,
-                    isKeyField: true
+                    visible: true
                     ),
 
                 new FieldMetadata(

@@ -57,7 +57,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         {
             return new List<TableMetadata>
             {
-                new TableMetadata(GetGeneralJournalScript(company), "GeneralJournal")
+                new TableMetadata(null) { Script = GetGeneralJournalScript(company), Alias = "GeneralJournal" }
             };
         }
 

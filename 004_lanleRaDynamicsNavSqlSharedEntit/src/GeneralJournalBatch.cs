@@ -51,7 +51,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         {
             return new List<TableMetadata>
             {
-                new TableMetadata(GetGeneralJournalBatchScript(company), "GenJournalBatch")
+                new TableMetadata(null) { Script = GetGeneralJournalBatchScript(company), Alias = "GenJournalBatch" }
             };
         }
 

@@ -22,8 +22,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
         {
             return Task.FromResult(new EntityMetadata(
-                    name: "issued-finance-charge",
-                    displayName: "Issued finance charges"));
+                    id: "issued-finance-charge",
+                    label: "Issued finance charges"));
         }
 
         /// <summary>

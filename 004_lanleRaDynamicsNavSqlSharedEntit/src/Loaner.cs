@@ -3,7 +3,7 @@ using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static lanleRa.Microservice.Shared.Enums;
+using lanleRa.Microservice.Shared.Enums;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {

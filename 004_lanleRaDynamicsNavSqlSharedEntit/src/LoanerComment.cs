@@ -4,7 +4,7 @@ using lanleRa.Microservice.Shared.Response;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static lanleRa.Microservice.Shared.Enums;
+using lanleRa.Microservice.Shared.Enums;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {
@@ -52,7 +52,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             var result = new List<TableMetadata>();
             // The base entry is a raw SELECT rather than a table name, aliased "Comment", so only
             // loaner comment lines reach the joins and fields below.
-            result.Add(new TableMetadata(GetCommentLineScript(company), "Comment"));
+            result.Add(new TableMetadata(null) { Script = GetCommentLineScript(company), Alias = "Comment" });
             // Left join on Loaner."No_" = Comment."No_", so a comment whose loaner number has no
             // matching loaner row is kept, with empty loaner fields.
             result.Add(new TableMetadata($"{{Company}}$Loaner", "Comment", JoinMethod.Left, new string[] { "No_", "No_" }) { Alias = "Loaner" });

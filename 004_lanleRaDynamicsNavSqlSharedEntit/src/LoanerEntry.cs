@@ -4,7 +4,7 @@ using lanleRa.Microservice.Shared.Response;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static lanleRa.Microservice.Shared.Enums;
+using lanleRa.Microservice.Shared.Enums;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {

@@ -1,5 +1,4 @@
 using lanleRa.ConnectorLib.Routing;
-using lanleRa.DynamicsNavSql.Shared.Request;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 

@@ -1,5 +1,3 @@
-using lanleRa.DynamicsNavSql.Shared.Helpers;
-using lanleRa.ConnectorLib.Entities;
 using lanleRa.ConnectorLib.Routing;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;

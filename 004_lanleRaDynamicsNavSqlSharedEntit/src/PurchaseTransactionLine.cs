@@ -11,20 +11,16 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities;
 /// fixed asset, resource, vendor, currency, purchaser, location, job and
 /// dimension tables.
 /// </summary>
-[Entity("purchase-transaction-line", writable: false)]
+[Entity("purchase-transaction-line")]
 public class PurchaseTransactionLine : BaseEntity
 {
-    /// <summary>
-    /// Both the metadata and the Entity attribute mark this entity as read-only; they should agree
-    /// if either changes.
-    /// </summary>
     public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
     {
         return Task.FromResult(new EntityMetadata(
             "purchase-transaction-line",
             "Purchase transaction lines",
-            visible: true,
-            writable: false));
+            startable: true,
+            defaultEntity: false));
     }
 
     /// <summary>

@@ -93,9 +93,9 @@ public class SalesCreditMemoLine : BaseEntity
             });
         }
 
-        // Dimension tables join to "Lines"; tableName names the line table itself, so it must
+        // Dimension tables join to "Lines"; mainTableSuffix names the line table itself, so it must
         // match the table used in the main entry and in the GetColumnSet call in GetFields.
-        BaseEntity.AddDimensionTables(tables, "Lines", company, service, credentials, tableName: "Sales Cr_Memo Line");
+        BaseEntity.AddDimensionTables(tables, "Lines", company, service, credentials, mainTableSuffix: "Sales Cr_Memo Line");
 
         return tables;
     }

@@ -1,9 +1,6 @@
 using System.Threading.Tasks;
 using lanleRa.ConnectorLib;
 using lanleRa.ConnectorLib.Routing;
-using lanleRa.DynamicsNavSql.Shared.Helpers;
-using lanleRa.DynamicsNavSql.Shared.Responses;
-using lanleRa.DynamicsNavSql.Shared.Services;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;

@@ -1,4 +1,3 @@
-using lanleRa.ConnectorLib.Connectors.DynamicsNav;
 using lanleRa.ConnectorLib.Routing;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;

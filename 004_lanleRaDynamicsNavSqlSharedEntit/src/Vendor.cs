@@ -5,11 +5,11 @@ using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 using FieldMetadata = lanleRa.Microservice.Shared.Response.FieldMetadata;
-using static lanleRa.Microservice.Shared.Enums.FieldType;
 using FieldListItemMetadata = lanleRa.Microservice.Shared.Response.FieldListItemMetadata;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {
+    using static lanleRa.Microservice.Shared.Enums.FieldType;
     /// <summary>
     /// Registers this class under the "vendor" entity id. The id in GetEntityMetadata must match
     /// it.
@@ -108,7 +108,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                         new FieldMetadata("Vendors", "Territory Code", "Territory code", String, false),
                         new FieldMetadata("Vendors", "Global Dimension 1 Code", "Global dimension code 1", String, false),
                         new FieldMetadata("Vendors", "Global Dimension 2 Code", "Global dimension code 2", String, false),
-                        new FieldMetadata("Vendors", "Budgeted Amount", "Budgeted amount", Currencty, false),
+                        new FieldMetadata("Vendors", "Budgeted Amount", "Budgeted amount", FieldType.Currency, false),
                         new FieldMetadata("Vendors", "Vendor Posting Group", "Vendor posting group", String, false),
                         new FieldMetadata("Vendors", "Currency Code", "Currency code", String, false),
                         new FieldMetadata("Vendors", "Language Code", "Language code", String, false),

@@ -5,10 +5,10 @@ using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 using FieldMetadata = lanleRa.Microservice.Shared.Response.FieldMetadata;
-using static lanleRa.Microservice.Shared.Enums.FieldType;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {
+    using static lanleRa.Microservice.Shared.Enums.FieldType;
     /// <summary>
     /// Registers this class under the "vendor-comment" entity id, which matches the id in
     /// GetEntityMetadata.
@@ -42,7 +42,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             List<TableMetadata> result = new List<TableMetadata>();
             // The base table is this script, aliased "CommentLine", rather than a plain table
             // name. The [Table Name] filter is therefore applied before any join.
-            TableMetadata commentLine = new TableMetadata(GetCommentLineScript(company), "CommentLine");
+            TableMetadata commentLine = new TableMetadata(null) { Script = GetCommentLineScript(company), Alias = "CommentLine" };
             result.Add(commentLine);
             // Left join on Vendor.No_ = CommentLine.No_. A comment whose number matches no vendor
             // is still returned, with empty Vendor fields.

@@ -5,10 +5,10 @@ using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 using FieldMetadata = lanleRa.Microservice.Shared.Response.FieldMetadata;
-using static lanleRa.Microservice.Shared.Enums.FieldType;
 
 namespace lanleRa.DynamicsNavSql.Shared.Entities
 {
+    using static lanleRa.Microservice.Shared.Enums.FieldType;
     /// <summary>
     /// Registers this class under the "vendor-item" entity id, which matches the id in
     /// GetEntityMetadata.

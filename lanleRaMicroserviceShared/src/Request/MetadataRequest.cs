@@ -8,4 +8,7 @@ public class MetadataRequest : BaseRequest
     public string? Entity { get; set; }
     public string? Action { get; set; }
     public string? Script { get; set; }
+    public string? Company { get; set; }
+    public bool RemoveEmpty { get; set; }
+    public bool? IncludeViews { get; set; }
 }

@@ -15,6 +15,8 @@ public class RestActionRequest : BaseRequest
 
 public class DownloadFileRequest : BaseRequest
 {
+    public string File { get; set; }
+    public string? Company { get; set; }
 }
 
 public class QueryBuilderRequest : BaseRequest

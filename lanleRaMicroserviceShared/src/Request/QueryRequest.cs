@@ -5,6 +5,8 @@ namespace lanleRa.Microservice.Shared.Request;
 public class QueryRequest : BaseRequest
 {
     public string Entity { get; set; }
+    public string? Company { get; set; }
+    public string? CompanyName { get; set; }
     public QueryModel Query { get; set; } = new();
 }
 

@@ -10,9 +10,12 @@ public class BaseResponse
 
 public class ValidateResponse : BaseResponse
 {
+    /// <summary>
+    /// A valid connection reads "valid", which is what the program's connectors test for.
+    /// </summary>
     public ValidateResponse(bool valid, string? message)
     {
-        Status = valid ? "ok" : "error";
+        Status = valid ? "valid" : "error";
         Message = message;
     }
 

@@ -1,7 +1,10 @@
+using lanleRa.Microservice.Shared.Enums;
+
 namespace lanleRa.Microservice.Shared.Response;
 
 /// <summary>
-/// An entity a connector serves: Entity is its id in requests, Name its display name.
+/// An entity a connector serves: Entity is its id in requests (also its Endpoint), Name its display
+/// name.
 /// </summary>
 public class EntityMetadata
 {
@@ -9,12 +12,22 @@ public class EntityMetadata
     {
     }
 
-    public EntityMetadata(string entity, string name)
+    public EntityMetadata(string id, string label, bool startable = true, bool defaultEntity = false)
     {
-        Entity = entity;
-        Name = name;
+        Entity = id;
+        Endpoint = id;
+        Name = label;
+        Startable = startable;
+        DefaultEntity = defaultEntity;
     }
 
     public string Entity { get; set; }
+    public string? Endpoint { get; set; }
     public string Name { get; set; }
+    public string? Company { get; set; }
+    public string? ItemName { get; set; }
+    public string? ItemSingular { get; set; }
+    public FileFormat? FileFormat { get; set; }
+    public bool Startable { get; set; }
+    public bool DefaultEntity { get; set; }
 }

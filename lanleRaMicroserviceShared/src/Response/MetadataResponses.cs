@@ -50,6 +50,8 @@ public class MessagingTemplateFieldMetadataResponse : BaseResponse
 public class ConnectorMetadataResponse : BaseResponse
 {
     public string Name { get; set; }
+    public bool HasCompanies { get; set; }
+    public bool HasDefaultEntities { get; set; }
 }
 
 public class AiModelMetadata
@@ -65,10 +67,12 @@ public class AiModelMetadataResponse : BaseResponse
 
 public class CompanyMetadataResponse : BaseResponse
 {
+    public List<CompanyMetadata> Companies { get; set; } = [];
 }
 
 public class TableMetadataResponse : BaseResponse
 {
+    public List<TableMetadata> Tables { get; set; } = [];
 }
 
 public class ViewMetadataResponse : BaseResponse

@@ -4,8 +4,20 @@ public class ActionResponse : BaseResponse
 {
 }
 
+/// <summary>
+/// A downloaded file, or the Error that stopped it (Status "error").
+/// </summary>
 public class FileContentResponse : BaseResponse
 {
+    public byte[]? Data { get; set; }
+    public string? MimeType { get; set; }
+    public string? FileName { get; set; }
+    public string? Error { get; set; }
+
+    public static FileContentResponse FromBytes(byte[] data, string mimeType, string fileName) =>
+        new() { Status = "ok", Data = data, MimeType = mimeType, FileName = fileName };
+
+    public static FileContentResponse Failed(string error) => new() { Status = "error", Error = error };
 }
 
 public class QueryBuilderResponse : BaseResponse
@@ -14,6 +26,7 @@ public class QueryBuilderResponse : BaseResponse
 
 public class ErrorResponse : BaseResponse
 {
+    public string? ErrorDescription { get; set; }
 }
 
 public class CountResponse : BaseResponse

@@ -36,7 +36,7 @@ public class AiConnectorTests
 
         var refused = await connector.Validate(new ValidateRequest { Credentials = new() { ["ApiKey"] = "bad" } });
         Assert.Equal(("error", "Incorrect API key"), (refused.Status, refused.Message));
-        Assert.Equal("ok", (await connector.Validate(new ValidateRequest { Credentials = new() { ["ApiKey"] = "good" } })).Status);
+        Assert.Equal("valid", (await connector.Validate(new ValidateRequest { Credentials = new() { ["ApiKey"] = "good" } })).Status);
 
         var reply = await connector.RunChatCompletion(new ChatCompletionRequest
         {

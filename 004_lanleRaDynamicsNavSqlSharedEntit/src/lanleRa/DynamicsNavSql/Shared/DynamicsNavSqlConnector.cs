@@ -9,7 +9,6 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using lanleRa.Shared.Common;
 using System.IO.Compression;
 using lanleRa.ConnectorLib;
 using lanleRa.ConnectorLib.Routing;
@@ -49,6 +48,7 @@ namespace lanleRa.DynamicsNavSql.Shared
                         return Task.FromResult(this.GetTables(request) as object);
                     }
                 case MetadataType.Views:
+                case MetadataType.Queries:
                     {
                         return Task.FromResult(this.GetViews(request) as object);
                     }

@@ -12,7 +12,6 @@ using System.Data.Common;
 using System.Data;
 using Microsoft.Data.SqlClient;
 using lanleRa.Microservice.Shared.Response;
-using lanleRa.Microservice.Shared.Extensions;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 

@@ -1,0 +1,9 @@
+namespace lanleRa.Microservice.Shared.Enums;
+
+public enum FileFormat
+{
+    Csv,
+    CsvZip,
+    Parquet,
+    ParquetZip,
+}
