@@ -41,7 +41,7 @@ namespace lanleRa.ConnectorLib.Converters
         private static bool? ParseBoolean(object value)
         {
             if (value == null)
-                return true;
+                return null;
 
             var raw = value.ToString();
             if (string.IsNullOrWhiteSpace(raw))

@@ -79,9 +79,9 @@ namespace lanleRa.ConnectorLib.Filters
                     continue;
                 }
 
-                // The first restriction's own conjunctive is ignored, because nothing precedes it.
+                // The first written part's own conjunctive is ignored, because nothing precedes it.
                 // Every later part carries its prefix, for example "and " or "or ".
-                var conjunctive = index is 0 ? string.Empty : GetConjunctive(restriction.Conjunctive);
+                var conjunctive = parts.Count is 0 ? string.Empty : GetConjunctive(restriction.Conjunctive);
                 // A relaxed part is kept in the filter, but it makes the overall result false. The
                 // service then returns a superset that still needs filtering.
                 var (part, relaxed) = BuildFilterPart(restriction);
@@ -106,7 +106,8 @@ namespace lanleRa.ConnectorLib.Filters
                 var filter = string.Join(" ", parts).Trim();
                 // The parameter name comes from the options, so services can use a name other than
                 // the usual "$filter".
-                request.AddQueryParameter(_options.FilterParameterName, filter);
+                // Values are already escaped by StringEscape, so RestSharp must not encode them again.
+                request.AddQueryParameter(_options.FilterParameterName, filter, false);
             }
 
             return fullyApplied;
@@ -314,7 +315,7 @@ namespace lanleRa.ConnectorLib.Filters
                 return string.Format(_options.OneOfTemplate, fieldName, string.Join(",", values));
             }
 
-            if (_options.UnsupportedRestrictionTypes.Contains(RestrictionType.Equal))
+            if (_options.UnsupportedRestrictionTypes.Contains(RestrictionType.Equal) || (values.Count > 1 && !_options.EnableOrs))
             {
                 return null;
             }
@@ -558,7 +559,7 @@ namespace lanleRa.ConnectorLib.Filters
                     return restriction.Type switch
                     {
                         RestrictionType.Equal => $"({fieldName} ge {singleDayStart} and {fieldName} lt {singleDayEnd})",
-                        RestrictionType.NotEqual => $"({fieldName} lt {singleDayStart} or {fieldName} ge {singleDayEnd})",
+                        RestrictionType.NotEqual when _options.EnableOrs => $"({fieldName} lt {singleDayStart} or {fieldName} ge {singleDayEnd})",
                         RestrictionType.GreaterThan => $"{fieldName} ge {singleDayEnd}",
                         RestrictionType.GreaterThanOrEqual => $"{fieldName} ge {singleDayStart}",
                         RestrictionType.LessThan => $"{fieldName} lt {singleDayStart}",
@@ -584,7 +585,7 @@ namespace lanleRa.ConnectorLib.Filters
                     var rangeEnd = FormatDateTimeBoundary(lastDate.Date.AddDays(1));
                     return restriction.Type is RestrictionType.Between
                         ? $"({fieldName} ge {rangeStart} and {fieldName} lt {rangeEnd})"
-                        : $"({fieldName} lt {rangeStart} or {fieldName} ge {rangeEnd})";
+                        : _options.EnableOrs ? $"({fieldName} lt {rangeStart} or {fieldName} ge {rangeEnd})" : null;
                 case RestrictionType.OneOf:
                 case RestrictionType.NotOneOf:
                     var dates = restriction.Values?.Select(value => value?.DateConstant).ToList();
@@ -596,6 +597,10 @@ namespace lanleRa.ConnectorLib.Filters
                     }
 
                     var exclude = restriction.Type is RestrictionType.NotOneOf;
+                    if (!_options.EnableOrs && (exclude || dates.Select(date => date!.Value.Date).Distinct().Count() > 1))
+                    {
+                        return null;
+                    }
                     // Duplicate days are merged, so two times on the same day produce only one
                     // segment.
                     var daySegments = dates

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using RestSharp;
 
@@ -60,7 +61,9 @@ public static class PagingApplicator
         // parameters are left alone.
         var bodyParameter = request.Parameters.FirstOrDefault(p => p.Type == ParameterType.RequestBody && (string?)p.ContentType == "application/json");
         JsonObject body;
-        if (bodyParameter?.Value is string jsonString && !string.IsNullOrEmpty(jsonString))
+        // A body added as an object is serialized the way the client sends it.
+        var jsonString = bodyParameter?.Value as string ?? (bodyParameter?.Value is { } obj ? JsonSerializer.Serialize(obj, BodyJson) : null);
+        if (!string.IsNullOrEmpty(jsonString))
         {
             // A JSON literal null becomes an empty object, while an array or scalar body throws
             // from AsObject.
@@ -77,6 +80,8 @@ public static class PagingApplicator
         SetJsonValue(body, path, value);
         request.AddJsonBody(body.ToJsonString());
     }
+
+    private static readonly JsonSerializerOptions BodyJson = new(JsonSerializerDefaults.Web) { Converters = { new Rest.NewtonsoftTokenJsonConverter() } };
 
     private static void SetJsonValue(JsonObject root, string path, JsonNode? value)
     {

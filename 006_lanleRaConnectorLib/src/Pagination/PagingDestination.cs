@@ -94,7 +94,8 @@ public static class PagingExtractor
 
     public static string? GetLinkByRel(string linkHeader, string rel)
     {
-        foreach (var part in linkHeader.Split(','))
+        // Entries are split only at a comma that starts a new <url>, so commas inside a URL stay.
+        foreach (var part in System.Text.RegularExpressions.Regex.Split(linkHeader, ",(?=\\s*<)"))
         {
             var segments = part.Split(';');
             // An entry with no parameters cannot carry a rel, so it is skipped.

@@ -402,6 +402,11 @@ namespace lanleRa.ConnectorLib.Sql
 
         private static string GetWhereValue(QueryRestrictionValueModel? value, FieldType fieldType, DatabaseSyntax syntax)
         {
+            if (fieldType == FieldType.Boolean && value.Type == RestrictionValueType.Constant)
+            {
+                return FormatYesNoConstant(value.ConstantValue, syntax);
+            }
+
             var text = value.Type switch
             {
                 RestrictionValueType.Constant => value.ConstantValue?.Replace("'", "''"),
@@ -409,7 +414,7 @@ namespace lanleRa.ConnectorLib.Sql
                 _                             => string.Empty,
             };
 
-            var quoted = fieldType switch
+            var quoted = value.Type == RestrictionValueType.Constant && fieldType switch
             {
                 FieldType.String or
                 FieldType.Date or

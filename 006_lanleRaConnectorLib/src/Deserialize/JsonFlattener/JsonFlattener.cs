@@ -37,6 +37,8 @@ public class JsonFlattener
     {
         // Rows may hold JsonElements tied to doc, so the document must stay undisposed while the
         // rows are in use.
+        if (compiled.SourcePath == null)
+            compiled = new JsonFlattenerCompiledTable { SourcePath = SourceArrayInferrer.Infer(doc.RootElement, compiled.Fields), Fields = compiled.Fields };
         return JsonFlattenerExecutor.Execute(doc.RootElement, compiled);
     }
 

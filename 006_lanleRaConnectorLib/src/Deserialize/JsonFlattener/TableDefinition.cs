@@ -28,7 +28,7 @@ public class TableDefinition
     public string? SourceArray { get; set; }
 
     /// <summary>
-    /// When true, infer SourceArray from field paths (e.g. "businesses[].name").
+    /// When true, infer SourceArray from field paths (e.g. "businesses.name").
     /// When false, SourceArray must be set explicitly.
     /// </summary>
     public bool InferSourceArray { get; set; }

@@ -40,7 +40,8 @@ public static class JsonFlattenerExecutor
         var segment = sourcePath[pathIndex];
 
         // Fields that do not start with this segment's name are read here, at the outer level, and
-        // later copied onto every row produced beneath it.
+        // also passed down as relative paths; the outer value fills a row only where the inner one
+        // is null.
         var (scalarFields, navigatedFields) = PartitionFields(fields, segment);
 
         var scalars = new Dictionary<string, JsonElement?>();
@@ -137,6 +138,7 @@ public static class JsonFlattenerExecutor
             else
             {
                 scalarFields.Add(field);
+                navigatedFields.Add(field);
             }
         }
 

@@ -29,7 +29,7 @@ public static class PathParser
 
         // Empty path means root is the array (json starts as array)
         if (path == "")
-            return Array.Empty<SourceArraySegment>();
+            return [new ArraySegment()];
 
         var segments = new List<SourceArraySegment>();
         var i = 0;

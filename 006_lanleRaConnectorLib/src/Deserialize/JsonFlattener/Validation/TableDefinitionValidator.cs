@@ -36,7 +36,7 @@ public static class TableDefinitionValidator
                 result.Errors.Add(new ValidationError
                 {
                     Code = ValidationErrorCode.SourceArrayNotArray,
-                    Message = "sourceArray must be \"\" (root object) or end with [] (array iteration)",
+                    Message = "sourceArray must be \"\" (root array) or end with [] (array iteration)",
                     Path = definition.SourceArray
                 });
                 // Each SourceArray error returns at once, so field errors are reported only once

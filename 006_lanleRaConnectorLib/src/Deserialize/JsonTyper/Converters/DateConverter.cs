@@ -68,6 +68,7 @@ public class DateConverter : ITypeConverter
     private DateTimeOffset? ParseText(string? str) => _format switch
     {
         DateFormat.Iso8601 => DateTimeOffset.Parse(str!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+        DateFormat.CompactDate => DateTimeOffset.TryParse(str, CultureInfo.InvariantCulture, Utc, out var any) ? any : DateTimeOffset.ParseExact(str!, "yyyyMMdd", CultureInfo.InvariantCulture, Utc),
         DateFormat.UnixSeconds => long.TryParse(str, out var epoch)
             ? DateTimeOffset.FromUnixTimeSeconds(epoch) : (DateTimeOffset?)null,
         DateFormat.UnixMilliseconds => long.TryParse(str, out var epochMs)

@@ -1,0 +1,26 @@
+using lanleRa.ConnectorLib.Deserialize.Csv;
+using lanleRa.Microservice.Shared.Enums;
+using lanleRa.Microservice.Shared.Query;
+
+namespace BackEnd.Tests.ConnectorData;
+
+public class CsvTests
+{
+    [Fact]
+    public void Csv_is_read_into_typed_rows_by_header_name()
+    {
+        QueryFieldModel[] fields =
+        [
+            new() { Name = "name", Type = FieldType.String }, new() { Name = "qty", Type = FieldType.Integer },
+            new() { Name = "day", Type = FieldType.Date }, new() { Name = "missing", Type = FieldType.String },
+        ];
+        const string csv = "day,qty,name\r\n2024-03-05,3,\"Smith, \"\"J\"\"\"\n20240306,,\"two\nlines\"\n";
+
+        var rows = new CsvDeserializer(fields).Deserialize(csv).ToList();
+
+        Assert.Equal(["Smith, \"J\"", "two\nlines"], rows.Select(r => r["name"]));
+        Assert.Equal([3L, null], rows.Select(r => r["qty"]));
+        Assert.Equal([new DateTimeOffset(2024, 3, 5, 0, 0, 0, TimeSpan.Zero), new DateTimeOffset(2024, 3, 6, 0, 0, 0, TimeSpan.Zero)], rows.Select(r => r["day"]));
+        Assert.All(rows, r => Assert.Null(r["missing"]));
+    }
+}

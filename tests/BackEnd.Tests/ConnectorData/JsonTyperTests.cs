@@ -1,0 +1,33 @@
+using lanleRa.ConnectorLib.Deserialize;
+using lanleRa.Microservice.Shared.Enums;
+using lanleRa.Microservice.Shared.Query;
+
+namespace BackEnd.Tests.ConnectorData;
+
+public class JsonTyperTests
+{
+    [Fact]
+    public void Json_rows_are_typed_from_field_metadata_with_default_options()
+    {
+        QueryFieldModel[] fields =
+        [
+            new() { Name = "id", Type = FieldType.Integer }, new() { Name = "price", Alias = "Price", Type = FieldType.Decimal },
+            new() { Name = "paid", Type = FieldType.Boolean }, new() { Name = "created", Type = FieldType.Date },
+            new() { Name = "key", Type = FieldType.Guid }, new() { Name = "note", Type = FieldType.String },
+            new() { Name = "shipped.date", Type = FieldType.String }, new() { Name = "shipped.time", Type = FieldType.String },
+        ];
+        var key = Guid.NewGuid();
+        var json = $$"""{"items":[{"id":"7","price":12.5,"paid":"yes","created":"2024-03-05T10:00:00Z","key":"{{key}}","note":["a","b"],"shipped":"2024-03-06T08:15:00Z"}]}""";
+
+        var row = new JsonDeserializer("items[]", fields, new JsonDeserializerOptions { UseAlias = true, DateTimeSplit = DateTimeSplitDetectors.Suffix() })
+            .Deserialize(json).Single();
+
+        Assert.Equal(7L, row["id"]);
+        Assert.Equal(12.5m, row["Price"]);
+        Assert.Equal(true, row["paid"]);
+        Assert.Equal(new DateTimeOffset(2024, 3, 5, 10, 0, 0, TimeSpan.Zero), row["created"]);
+        Assert.Equal(key, row["key"]);
+        Assert.Equal("a, b", row["note"]);
+        Assert.Equal(("2024-03-06", "08:15:00"), (row["shipped.date"], row["shipped.time"]));
+    }
+}
