@@ -144,14 +144,14 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             if (incDocAttColumnSet.Contains("Id"))
             {
                 fields.Add(new FieldMetadata("IncomingDocuments", "Related Record ID", "Related Record ID"));
-                fields.Add(new FieldMetadata("Attachments", "Id", "Attachment ID", FieldType.Guid, true));
+                fields.Add(new FieldMetadata("Attachments", "Id", "Attachment ID", FieldType.FileLink, true));
             }
             else
             {
                 // Without an "Id" column, a SQL expression builds a composite key from the two
                 // parts that identify a row. For example, entry 12 and line 3000 give "12_3000".
                 // The VARCHAR(20) width fits any integer.
-                fields.Add(new FieldMetadata(string.Empty, "Attachment ID", FieldType.Guid, true)
+                fields.Add(new FieldMetadata(string.Empty, "Attachment ID", FieldType.FileLink, true)
                 {
                     Script = "CAST([Attachments].[Incoming Document Entry No_] AS VARCHAR(20)) + '_' + CAST([Attachments].[Line No_] AS VARCHAR(20))",
                     ScriptLanguage = ScriptLanguage.SQL.ToString()

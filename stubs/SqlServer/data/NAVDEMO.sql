@@ -193,7 +193,8 @@ INSERT INTO [My Company$Sales Header]([Document Type],[No_],[Sell-to Customer No
 INSERT INTO [My Company$Sales Line]([Document Type],[Document No_],[Line No_],[Sell-to Customer No_],[Type],[No_],[Description],[Quantity],[Unit Price],[Amount],[Amount Including VAT],[Dimension Set ID]) VALUES
 (1,'SO1001',10000,'C10000',2,'1000','Bicycle',2,4000.0,8000.0,10000.0,7),
 (1,'SO1001',20000,'C10000',2,'1100','Front Wheel',4,120.0,480.0,600.0,7),
-(0,'SQ1001',10000,'C20000',2,'1200','Back Wheel',1,130.0,130.0,162.5,8);
+(0,'SQ1001',10000,'C20000',2,'1200','Back Wheel',1,130.0,130.0,162.5,8),
+(0,'SQ1001',20000,'C20000',2,'1100','Front Wheel',1,120.0,120.0,150.0,8);
 INSERT INTO [My Company$Incoming Document]([Entry No_],[Description],[Document No_],[Status],[Posted],[Created Date-Time],[Related Record ID]) VALUES
 (1,'Invoice from Fabrikam','PI-1001',1,0,'2024-02-10 08:00:00.000',X'26000000008702000000');
 INSERT INTO [My Company$Incoming Document Attachment]([Incoming Document Entry No_],[Line No_],[Name],[File Extension],[Type],[Document No_],[Created Date-Time],[Content],[Id]) VALUES

@@ -1,4 +1,5 @@
 using lanleRa.DynamicsNavSql.Shared.Entities;
+using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 using System;
@@ -136,9 +137,8 @@ public class AttachmentHelper
         }
 
         var fields = await new IncomingDocumentAttachment().GetFields(new() { Company = company, Service = service, Credentials = credentials });
-        // Single throws unless exactly one field of type File is defined, so the field metadata
-        // must contain one.
-        var fileField = fields.Single(field => field.Type == "File");
+        // Single throws unless exactly one FileLink field (the attachment id) is defined.
+        var fileField = fields.Single(field => field.FieldType == FieldType.FileLink);
         // Without a custom script the GUID Id column is cast to text; a script may refer to the
         // table through the [Attachments] alias.
         var idScript = string.IsNullOrEmpty(fileField.Script) ? "CAST([Attachments].[Id] AS nvarchar(36))" : fileField.Script;

@@ -129,7 +129,7 @@ public static class QueryHelper
 
     private static Dictionary<string,object> ReadRecord(DbDataReader reader, ReadOnlyCollection<DbColumn> columns)
     {
-        var emptyDate = new DateTime(1900, 1, 1);
+        var emptyDate = new DateTime(1753, 1, 1);
         var obj           = new Dictionary<string, object>();
         foreach (var col in columns)
         {
