@@ -310,6 +310,10 @@ internal sealed class RelayHttpClient : IDisposable
         {
             throw;
         }
+        catch (InvalidOperationException)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             throw GatewayDbException.FromProtocol("Gateway scalar response failed: " + ex.Message, ex);
