@@ -4,11 +4,9 @@ using Sellario.DataLakeExporter.Helpers;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using lanleRa.Microservice.Shared.Response;
-using lanleRa.Microservice.Shared.Requests;
 using System.Text.Json;
 using System.Web;
 using System.IO.Compression;
-using lanleRa.Microservice.Shared.Requests.DataLake;
 using lanleRa.Microservice.Shared.Enums;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Specialized;
@@ -17,8 +15,6 @@ using Parquet;
 using Parquet.Data;
 using Parquet.Schema;
 using Parquet.Serialization;
-using Sellario.DataLakeExporter.UI;
-using Sellario.DataLakeExporter.UI.Models;
 
 namespace Sellario.DataLakeExporter
 {

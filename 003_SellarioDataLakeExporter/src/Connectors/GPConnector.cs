@@ -47,7 +47,7 @@ public class GPConnector : IConnector
     /// </summary>
     public string SystemDatabase => service["Database"];
     
-    public async Task<(bool IsValid, string Message)> Validate()
+    public async Task<(bool isConnected, string message)> Validate()
     {
         ValidateRequest request = new ValidateRequest
         {

@@ -357,7 +357,7 @@ namespace Sellario.DataLakeExporter.Connectors
             return DatabaseHelper.GetDbConnection(service!, credentials!);
         }
 
-        public async Task<(bool IsValid, string Message)> Validate()
+        public async Task<(bool isConnected, string message)> Validate()
         {
             ValidateResponse validateResponse = await ValidateHelper.IsValid(new ValidateRequest
             {

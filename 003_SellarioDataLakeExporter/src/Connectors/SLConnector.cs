@@ -51,7 +51,7 @@ public class SLConnector : IConnector
         var metadata = (CompanyMetadataResponse)await MetadataHelper.GetMetadata(null, metadataRequest); 
         // An empty company list is treated as a failure, so callers never receive an empty list
         // from here.
-        if (metadata.Count == 0) throw new Exception("No companies found");
+        if (metadata.Companies.Count == 0) throw new Exception("No companies found");
         var companies = metadata.Companies;
         return companies;
     }

@@ -188,7 +188,7 @@ public class SqlServerConnector : IConnector
         return connector.GetSqlConnection();
     }
     
-    public async Task<(bool valid, string message)> Validate()
+    public async Task<(bool isConnected, string message)> Validate()
 	{
 		try
 		{

@@ -6,6 +6,7 @@ using Amazon.S3.Transfer;
 using Amazon.S3.Util;
 using Microsoft.Data.SqlClient;
 using Sellario.DataLakeExporter.ViewModels;
+using Sellario.DataLakeExporter.Managers;
 using System;
 using System.Collections.Generic;
 using System.Data;

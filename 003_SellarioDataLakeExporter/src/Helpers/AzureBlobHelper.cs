@@ -3,6 +3,7 @@ using Azure.Storage;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;
 using Azure.Storage.Blobs.Specialized;
+using Sellario.DataLakeExporter.Managers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -71,7 +72,10 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
 
         var sharedKeyCredential = credentials["SharedKey"];
 
-        var url = $"https://{storageAccount}.blob.core.windows.net/{container}";
+        // The blob endpoint can be pointed elsewhere (e.g. an emulator) with a template holding
+        // "{account}".
+        var endpoint = Environment.GetEnvironmentVariable("DATALAKE_AZURE_BLOB_ENDPOINT") ?? "https://{account}.blob.core.windows.net";
+        var url = $"{endpoint.Replace("{account}", storageAccount)}/{container}";
         var cred = new StorageSharedKeyCredential(storageAccount, sharedKeyCredential);
         var uri = new Uri(url);
         var creditnals = cred;
@@ -140,9 +144,9 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
             logger.WriteLine(e.Message);
             logger.WriteLine();
 
-            // Removes a partially written blob from the list container. CancellationToken.None
-            // lets this cleanup run even after the caller has cancelled.
-            await DeleteFileIfExists(transaction.BlobFilename, false, CancellationToken.None);
+            // Removes a partially written blob from the container it was written to.
+            // CancellationToken.None lets this cleanup run even after the caller has cancelled.
+            await DeleteFileIfExists(transaction.BlobFilename, table, CancellationToken.None);
 
             return e.Message;
         }

@@ -125,7 +125,7 @@ namespace Sellario.DataLakeExporter.Helpers
                                         ))
                                         .ToArray();
 
-                                    using (var writer = await ParquetWriter.CreateAsync(new ParquetSchema(fieldsParquet), fileStreamParquet))
+                                    await using (var writer = await ParquetWriter.CreateAsync(new ParquetSchema(fieldsParquet), fileStreamParquet))
                                     {
                                         int rowNumber = 0;
 
@@ -343,5 +343,32 @@ namespace Sellario.DataLakeExporter.Helpers
                 yield return row;
             }
         }
+    }
+
+    /// <summary>
+    /// One column of a row group's values, written with the typed writer that Parquet.Net 6 offers
+    /// for its element type.
+    /// </summary>
+    internal sealed class DataColumn(DataField field, Array data)
+    {
+        public Task WriteAsync(ParquetRowGroupWriter writer) => data switch
+        {
+            byte?[] values => writer.WriteAsync(field, new ReadOnlyMemory<byte?>(values)),
+            short?[] values => writer.WriteAsync(field, new ReadOnlyMemory<short?>(values)),
+            int?[] values => writer.WriteAsync(field, new ReadOnlyMemory<int?>(values)),
+            long?[] values => writer.WriteAsync(field, new ReadOnlyMemory<long?>(values)),
+            decimal?[] values => writer.WriteAsync(field, new ReadOnlyMemory<decimal?>(values)),
+            bool?[] values => writer.WriteAsync(field, new ReadOnlyMemory<bool?>(values)),
+            DateTime?[] values => writer.WriteAsync(field, new ReadOnlyMemory<DateTime?>(values)),
+            DateTimeOffset?[] values => writer.WriteAsync(field, new ReadOnlyMemory<DateTimeOffset?>(values)),
+            string?[] values => writer.WriteAsync(field, values),
+            byte[]?[] values => writer.WriteAsync(field, values),
+            _ => throw new NotSupportedException(data.GetType().Name),
+        };
+    }
+
+    internal static class ParquetRowGroupWriterExtensions
+    {
+        public static Task WriteColumnAsync(this ParquetRowGroupWriter writer, DataColumn column) => column.WriteAsync(writer);
     }
 }

@@ -1,6 +1,5 @@
 using Bugsnag;
 using lanleRa.Microservice.Shared.Enums;
-using lanleRa.Microservice.Shared.Requests.DataLake;
 using lanleRa.Microservice.Shared.Response;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -175,7 +174,7 @@ namespace Sellario.DataLakeExporter.Helpers
                 // Another caller may have renewed the token while this one waited.
                 if (Expired())
                 {
-                    SellarioLogin.TokenSet refreshed = await SellarioLogin.RefreshAsync(settings.RefreshToken);
+                    SellarioLogin.TokenSet refreshed = await SellarioLogin.RefreshAsync(settings.RefreshToken, CancellationToken.None);
                     settings.Token = refreshed.AccessToken;
                     // Keeps the old refresh token when the reply does not send a new one.
                     settings.RefreshToken = refreshed.RefreshToken ?? settings.RefreshToken;

@@ -19,11 +19,14 @@ namespace Sellario.DataLakeExporter.Helpers
     // sees the user's password.
     public static class SellarioLogin
     {
-        public const string Authority = "https://login.datahub.example";
+        // Each host can be pointed elsewhere through an environment variable, e.g. at a stand-in
+        // on this machine; the regional host template holds "{region}".
+        public static string Authority => Environment.GetEnvironmentVariable("DATAHUB_AUTHORITY") ?? "https://login.datahub.example";
         public const string ClientId = "YOUR_CLIENT_ID";
         public const string Scopes = "openid user consume author";
         private const string RedirectPath = "/auth/callback";
-        private const string DefaultApi = "https://api.datahub.example";
+        private static string DefaultApi => Environment.GetEnvironmentVariable("DATAHUB_API") ?? "https://api.datahub.example";
+        private static string RegionApi => Environment.GetEnvironmentVariable("DATAHUB_REGION_API") ?? "https://api-{region}.datahub.example";
 
         private static readonly HttpClient http = new HttpClient();
         private static (string Authorize, string Token)? endpoints;
@@ -253,7 +256,7 @@ namespace Sellario.DataLakeExporter.Helpers
             {
                 return DefaultApi;
             }
-            return "https://api-" + region.ToLowerInvariant() + ".datahub.example";
+            return RegionApi.Replace("{region}", region.ToLowerInvariant());
         }
 
         /// <summary>

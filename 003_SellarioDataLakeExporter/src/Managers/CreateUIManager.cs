@@ -1,7 +1,6 @@
 using lanleRa.Microservice.Shared.Response;
 using Sellario.DataLakeExporter.Connectors;
 using Sellario.DataLakeExporter.Helpers;
-using Sellario.DataLakeExporter.UI;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -25,5 +25,5 @@ public class TransactionReportRow
     /// Null until assigned; the row only carries it, and each execution takes the Transaction to
     /// act on as its argument.
     /// </summary>
-    public ReactiveCommand<Transaction, Unit>? ChangeRetry { get; set; }
+    public ReactiveCommand<Transaction, ReactiveUI.Primitives.RxVoid>? ChangeRetry { get; set; }
 }

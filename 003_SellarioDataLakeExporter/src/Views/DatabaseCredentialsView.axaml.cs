@@ -144,7 +144,7 @@ public partial class DatabaseCredentialsView : UserControl
                 AppHelper.Settings.Database.IsValid = true;
                 FileHelper.SaveSettings(AppHelper.Settings);
                 
-                if (AppHelper.InstallDefinition.CompanyType == CompanyType.Entity)
+                if (AppHelper.InstallDefinition.CompanyType == CompanyType.Company)
                 {
                     var companies = await connector.GetCompanies(AppHelper.Bugsnag);
                     AppHelper.Companies = companies;

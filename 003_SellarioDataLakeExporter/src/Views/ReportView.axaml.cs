@@ -35,9 +35,10 @@ public partial class ReportView : UserControl
     public void Create(List<Transaction> transactions)
     {
         Show = true;
-        ReRunFailuresButton.IsVisible = transactions != null ? transactions.Where(transaction => transaction.Status != TransactionStatus.Failed).Any() : false;
+        ReRunFailuresButton.IsVisible = transactions != null ? transactions.Where(transaction => transaction.Status == TransactionStatus.Failed).Any() : false;
+        ReRunFailuresButton.IsEnabled = false;
         SelectedTransactions = new List<Transaction>();
-        EntityGrid.ItemsSource = transactions.Select(transaction =>
+        EntityGrid.ItemsSource = transactions?.Select(transaction =>
         {
             string entityName = transaction.EntityMetadata.Name;
             return new TransactionReportRow
@@ -62,9 +63,8 @@ public partial class ReportView : UserControl
     {
         var psi = new ProcessStartInfo
         {
-            FileName = ".\\logs\\",
+            FileName = Path.GetFullPath(App.LogFolder),
             UseShellExecute = true,
-            Verb = "open"
         };
         Process.Start(psi);
     }

@@ -9,7 +9,6 @@ using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using Material.Icons;
 using lanleRa.Microservice.Shared;
-using Sellario.DataLakeExporter.Helpers.Models;
 using System.Data;
 
 namespace Sellario.DataLakeExporter.Views;
