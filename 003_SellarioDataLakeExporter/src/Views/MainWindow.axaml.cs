@@ -129,8 +129,7 @@ public partial class MainWindow : Window
 
 	/// <summary>
 	/// Picks the first selection page from the install definition. A company or database page takes
-	/// priority over views, and views over lists. A definition that is only tables goes straight to
-	/// the run page.
+	/// priority over views, views over lists, and lists over tables.
 	/// </summary>
 	public async void DatabaseConnected()
 	{
@@ -198,11 +197,16 @@ public partial class MainWindow : Window
 
 		}
 
-		// The equality test, not HasFlag, means this overrides the earlier choice only when tables
-		// are the sole entity type.
-		if (AppHelper.InstallDefinition.EntityType == EntityType.Table)
+		if (AppHelper.InstallDefinition.EntityType.HasFlag(EntityType.Table))
 		{
-			nextPage = "NavProgress";
+			SelectTable.AddTables();
+			AddCheckmark(NavSelectTables);
+			NavSelectTables.IsVisible = true;
+
+			if (nextPage == null)
+			{
+				nextPage = "NavSelectTables";
+			}
 		}
 
 		NavProgress.IsVisible = true;
@@ -307,7 +311,7 @@ public partial class MainWindow : Window
 
 	public async void ViewsSelected()
 	{
-		AddCheckmark(NavSelectTables);
+		AddCheckmark(NavSelectViews);
 		NextButton.IsEnabled = true;
 		NavProgress.IsVisible = true;
 	}
@@ -334,6 +338,7 @@ public partial class MainWindow : Window
 		NavSelectCompany.IsVisible = false;
         NavSelectDatabase.IsVisible = false;
 		NavSelectLists.IsVisible = false;
+		NavSelectTables.IsVisible = false;
 		NavSelectViews.IsVisible = false;
 		NavProgress.IsVisible = false;
 		NavReport.IsVisible = false;
@@ -490,13 +495,18 @@ public partial class MainWindow : Window
                 NextButton.Tag = "NavSelectViews";
                 NextButton.Content = "Next: Select views >";
             }
+            else if (AppHelper.InstallDefinition.EntityType.HasFlag(EntityType.Table))
+            {
+                NextButton.Tag = "NavSelectTables";
+                NextButton.Content = "Next: Select tables >";
+            }
             else
             {
                 NextButton.Tag = "NavProgress";
                 NextButton.Content = "Next: Run >";
             }
         }
-		else if (view is SelectListView || view is SelectViewView)
+		else if (view is SelectListView || view is SelectViewView || view is SelectTableView)
         {
             if (AppHelper.InstallDefinition.CompanyType == CompanyType.Company)
             {

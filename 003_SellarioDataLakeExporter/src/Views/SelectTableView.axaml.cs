@@ -84,6 +84,7 @@ public partial class SelectTableView : UserControl
 
     public void SetIsEnabled(bool isEnabled)
     {
+        IsEnabled = isEnabled;
     }
 }
 
