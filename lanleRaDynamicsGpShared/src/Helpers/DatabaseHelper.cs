@@ -1,5 +1,4 @@
 using System.Data.Common;
-using lanleRa.Gateway.Client;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Response;
 using Microsoft.Data.SqlClient;
@@ -10,17 +9,11 @@ public static class DatabaseHelper
 {
     /// <summary>
     /// GP keeps each company in its own database, named by the company's INTERID; a null or empty
-    /// company connects to the configured system database. Relay credentials go through the gateway
-    /// with the token; otherwise UserType "Windows" picks integrated security, and anything else a
-    /// SQL login with Username and Password.
+    /// company connects to the configured system database, with a SQL login.
     /// </summary>
     public static DbConnection GetDbConnection(string? company, Dictionary<string, string> service, Dictionary<string, string> credentials)
     {
         var database = string.IsNullOrEmpty(company) ? service["Database"] : company;
-        if (credentials.TryGetValue("Type", out var type) && type == "Relay")
-        {
-            return new GatewaySqlConnection(credentials["Token"], database);
-        }
 
         // A blank port leaves the server name without a ",port" suffix.
         service.TryGetValue("Port", out var port);
@@ -30,16 +23,9 @@ public static class DatabaseHelper
             InitialCatalog = database,
             ConnectTimeout = 30,
             TrustServerCertificate = true,
+            UserID = credentials["Username"] ?? "",
+            Password = credentials["Password"] ?? "",
         };
-        if (service.TryGetValue("UserType", out var userType) && userType == "Windows")
-        {
-            builder.IntegratedSecurity = true;
-        }
-        else
-        {
-            builder.UserID = credentials["Username"] ?? "";
-            builder.Password = credentials["Password"] ?? "";
-        }
 
         return new SqlConnection(builder.ConnectionString);
     }
