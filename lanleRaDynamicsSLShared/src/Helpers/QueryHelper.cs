@@ -6,9 +6,7 @@ namespace lanleRa.DynamicsSL.Shared.Helpers;
 public static class QueryHelper
 {
     /// <summary>
-    /// "select [top n] fields from [Entity]", or null when db has no such table or view. For a company
-    /// key "database:company" only that company's rows are kept when the entity has a CpnyID column.
-    /// The caller runs the script as it stands, so the company id goes in as a quoted literal.
+    /// "select [top n] fields from [Entity]", or null when db has no such table or view.
     /// </summary>
     public static string GetSqlScript(SqlConnection db, QueryRequest query)
     {
@@ -18,8 +16,6 @@ public static class QueryHelper
         var fields = query.Query.Fields is { Count: > 0 } list
             ? string.Join(", ", list.Select(field => (field.Script ?? DatabaseHelper.Quote(field.Name)) + " as " + DatabaseHelper.Quote(field.Alias ?? field.Name)))
             : "*";
-        var sql = "select " + (query.Query.MaxRecords > 0 ? "top " + query.Query.MaxRecords + " " : "") + fields + " from " + DatabaseHelper.Quote(query.Entity);
-        var company = query.Company?.Split(':', 2);
-        return company?.Length == 2 && columns.Contains("CpnyID") ? sql + " where [CpnyID] = '" + company[1].Replace("'", "''") + "'" : sql;
+        return "select " + (query.Query.MaxRecords > 0 ? "top " + query.Query.MaxRecords + " " : "") + fields + " from " + DatabaseHelper.Quote(query.Entity);
     }
 }

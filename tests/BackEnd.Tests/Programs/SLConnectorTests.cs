@@ -7,7 +7,7 @@ namespace BackEnd.Tests.Programs;
 
 /// <summary>
 /// The two Dynamics SL installs through the program's SLConnector against the stand-in's SLSYS (system
-/// database: companies 0010 and 0020, both in SLAPP) and SLAPP (tables and quick-query views).
+/// database: companies 0010 in SLAPP and 0020 in SLWEST) and the application databases (tables and quick-query views).
 /// </summary>
 public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
 {
@@ -35,16 +35,16 @@ public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
     }
 
     [Fact]
-    public async Task Quick_queries_list_the_companies_and_export_each_company_s_own_rows()
+    public async Task Quick_queries_list_the_companies_and_export_from_each_company_s_database()
     {
         var connector = Connector();
         Assert.True((await connector.Validate()).Item1);
 
         var companies = await connector.GetCompanies(null!);
-        Assert.Equal(["Demo Company East SLAPP:0010 0010", "Demo Company West SLAPP:0020 0020"], companies.Select(c => $"{c.Name} {c.Database} {c.CompanyId}"));
+        Assert.Equal(["Demo Company East SLAPP:0010 0010", "Demo Company West SLWEST:0020 0020"], companies.Select(c => $"{c.Name} {c.Database} {c.CompanyId}"));
         Assert.Equal(["QQ_ardoc", "QQ_customer"], (await connector.GetEntities(null!)).Select(e => e.Entity));
 
-        var (_, rows) = await Export(connector, "SLAPP:0020", "QQ_ardoc");
+        var (_, rows) = await Export(connector, "SLWEST:0020", "QQ_ardoc");
         Assert.Equal([
             "CpnyID=0020|CustId=C200|CustName=Litware Inc|DocType=IN|RefNbr=000201|DocDate=03/04/2024 00:00:00|OrigDocAmt=4200|DocBal=4200",
             "CpnyID=0020|CustId=C300|CustName=Tailspin Toys|DocType=CM|RefNbr=000202|DocDate=03/11/2024 00:00:00|OrigDocAmt=75.25|DocBal=75.25"], rows);
@@ -55,7 +55,7 @@ public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
     {
         var connector = Connector();
         var databases = (await connector.GetCompanies(null!)).Select(c => c.Database.Split(":")[0]).Append(connector.SystemDatabase).Distinct().ToList();
-        Assert.Equal(["SLAPP", "SLSYS"], databases);
+        Assert.Equal(["SLAPP", "SLWEST", "SLSYS"], databases);
         Assert.Equal(["ARDoc", "Customer"], (await connector.GetTables("SLAPP", null!)).Select(e => e.Entity));
         Assert.Equal(["Company"], (await connector.GetTables("SLSYS", null!)).Select(e => e.Entity));
         Assert.Equal(["QQ_ardoc", "QQ_customer"], (await connector.GetViews("SLAPP", null!)).Select(e => e.Name));
@@ -64,8 +64,7 @@ public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
         Assert.Equal([("CustId", FieldType.String), ("Name", FieldType.String), ("City", FieldType.String), ("CrLmt", FieldType.Decimal), ("Crtd_DateTime", FieldType.DateTime)],
             fields.Select(f => (f.Field, f.FieldType)));
         var (sql, rows) = await Export(connector, "SLAPP", "ARDoc");
-        Assert.Equal(4, rows.Count);
-        Assert.DoesNotContain("where", sql);
+        Assert.Equal(2, rows.Count);
     }
 
     [Fact]
