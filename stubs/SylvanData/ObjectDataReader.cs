@@ -1,6 +1,7 @@
 // Stand-in for Sylvan.Data's ObjectDataReader (the package is not served here): only the builder
-// members that the exporter's SplitHelper calls, reading a sequence of objects as a data reader.
+// members that the exporter's SplitHelper and CsvCopyHelper call, reading a sequence of objects as a data reader.
 using System.Collections;
+using System.Collections.ObjectModel;
 using System.Data.Common;
 
 namespace Sylvan.Data;
@@ -22,7 +23,7 @@ public static class ObjectDataReader
         public DbDataReader Build(IEnumerable<T> data) => new Reader<T>(columns, data.GetEnumerator());
     }
 
-    private sealed class Reader<T>(List<(string Name, Func<T, object?> Get)> columns, IEnumerator<T> rows) : DbDataReader
+    private sealed class Reader<T>(List<(string Name, Func<T, object?> Get)> columns, IEnumerator<T> rows) : DbDataReader, IDbColumnSchemaGenerator
     {
         private bool closed;
 
@@ -63,5 +64,12 @@ public static class ObjectDataReader
         public override int RecordsAffected => -1;
         public override IEnumerator GetEnumerator() => new DbEnumerator(this);
         public override void Close() => closed = true;
+        // Sylvan's CSV writer reads the columns from here.
+        public ReadOnlyCollection<DbColumn> GetColumnSchema() => columns.Select((c, i) => (DbColumn)new Column(c.Name, i)).ToList().AsReadOnly();
+    }
+
+    private sealed class Column : DbColumn
+    {
+        public Column(string name, int ordinal) => (ColumnName, ColumnOrdinal, DataType, AllowDBNull) = (name, ordinal, typeof(object), true);
     }
 }

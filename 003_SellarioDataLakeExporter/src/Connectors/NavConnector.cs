@@ -70,7 +70,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 {
                     Service = service!,
                     Credentials = credentials!,
-                    Type = MetadataType.Tables,
+                    Type = MetadataType.Entities,
                     Company = company.Database!,
                     IncludeViews = false
                 })!)!).Entities.Select(table =>
@@ -101,7 +101,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 // Setup request
                 Service = service!,
                 Credentials = credentials!,
-                Type = MetadataType.Entities,
+                Type = MetadataType.Tables,
                 Company = company!,
                 IncludeViews = false
             }))!;

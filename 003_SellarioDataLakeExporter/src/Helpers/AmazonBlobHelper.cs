@@ -192,7 +192,7 @@ namespace Sellario.DataLakeExporter.Helpers
             // This counts bytes actually sent, which is the compressed size when Zipped is set.
             transaction.BytesUploaded = progress.BytesUploaded;
 
-            return null;
+            return failures.Count != 0 ? "Failed to upload files" : null;
         }
 
         public async Task<(bool,string)> Validate(TextWriter logger)

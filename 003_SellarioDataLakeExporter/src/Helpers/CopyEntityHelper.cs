@@ -99,7 +99,7 @@ public class CopyEntityHelper
                 new ParallelOptions { MaxDegreeOfParallelism = 50 },
                 async (file, ct) => { 
                     progress.CopyAttachment(file.FileName);
-                    await blob.UploadAttachment(file, Console.Out, null, ct);
+                    await blob.UploadAttachment(file, logger, null, ct);
                 }
             );
         }

@@ -74,7 +74,8 @@ namespace Sellario.DataLakeExporter.Helpers
                 foreach (var column in columns)
                 {
                     var ordinal = column.ColumnOrdinal!.Value;
-                    builder.AddColumn(column.ColumnName, record => record[ordinal]);
+                    // The CSV writer takes binary values only from binary-typed columns, so they go as Base64, its binary encoding.
+                    builder.AddColumn(column.ColumnName, record => record[ordinal] is byte[] bytes ? Convert.ToBase64String(bytes) : record[ordinal]);
                 }
 
                 await using (var writer = CsvDataWriter.Create(transaction.LocalFilename))
