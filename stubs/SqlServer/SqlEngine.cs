@@ -29,6 +29,7 @@ public sealed record SqlType(string Name, int Size = 0, byte Precision = 0, byte
             var n and ("char" or "varchar" or "binary" or "varbinary") => new(n, a == "" ? 1 : p),
             var n and ("nchar" or "nvarchar") => new(n, a == "" ? 2 : p < 0 ? -1 : p * 2),
             "sysname" => new("nvarchar", 256),
+            "sql_variant" => new("sql_variant", 8016),
             _ => null,
         };
     }
@@ -38,7 +39,7 @@ public sealed record SqlType(string Name, int Size = 0, byte Precision = 0, byte
         "tinyint" => 48, "smallint" => 52, "int" => 56, "bigint" => 127, "bit" => 104, "float" => 62, "real" => 59,
         "money" => 60, "datetime" => 61, "date" => 40, "time" => 41, "datetime2" => 42, "decimal" => 106,
         "uniqueidentifier" => 36, "timestamp" => 189, "char" => 175, "varchar" => 167, "nchar" => 239,
-        "nvarchar" => 231, "binary" => 173, "varbinary" => 165, "image" => 34, "text" => 35, _ => 99,
+        "nvarchar" => 231, "binary" => 173, "varbinary" => 165, "image" => 34, "text" => 35, "sql_variant" => 98, _ => 99,
     };
 
     public bool IsText => Name is "char" or "varchar" or "nchar" or "nvarchar" or "text" or "ntext";

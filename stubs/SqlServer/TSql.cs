@@ -164,7 +164,8 @@ static class TSql
     {
         var objects = $"SELECT rowid AS object_id, name COLLATE NOCASE AS name, CASE type WHEN 'table' THEN 'U' ELSE 'V' END AS type " +
             $"FROM `{schema}`.sqlite_master WHERE type IN ('table','view') AND substr(name,1,7) <> 'sqlite_'";
-        var columns = $"SELECT o.object_id, o.name AS table_name, p.cid + 1 AS column_id, p.name COLLATE NOCASE AS name, p.type AS decl, " +
+        // A view's computed column has no declared type in SQLite; the catalog gives it sql_variant.
+        var columns = $"SELECT o.object_id, o.name AS table_name, p.cid + 1 AS column_id, p.name COLLATE NOCASE AS name, coalesce(nullif(p.type, ''), 'sql_variant') AS decl, " +
             $"p.`notnull` AS nn, p.dflt_value AS dflt FROM ({objects}) o JOIN pragma_table_info(o.name, '{schema}') p";
         var sysObjects = $"SELECT name, object_id, 1 AS schema_id, 0 AS parent_object_id, type, CASE type WHEN 'U' THEN 'USER_TABLE' ELSE 'VIEW' END AS type_desc FROM ({objects})";
         var catalog = "'" + database.Replace("'", "''") + "' AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA";
