@@ -124,7 +124,6 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Assert.Equal([parts + "2024-03-01.csv", parts + "2024-04-15.csv"], await Blobs("tables", parts));
         Assert.Equal(2, Rows(await Blob("tables", parts + "2024-03-01.csv")));
         Assert.DoesNotContain("ERROR", log.ToString());
-        return 0;
     });
 
     [Fact]
@@ -148,7 +147,6 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
 
         lake.Bucket = "missing";
         Assert.All(await Run(progress), t => Assert.Equal(TransactionStatus.Failed, t.Status));
-        return 0;
     });
 
     [Fact]
@@ -181,6 +179,5 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Succeeded(rerun, 1);
         Assert.Equal(1, Rows(await Blob("lists", $"{Cronus}/file-attachment.csv")));
         Assert.Equal("Signed contract C10000\n", await Blob("lists", $"{Cronus}/Attachments/FA0001"));
-        return 0;
     });
 }

@@ -17,8 +17,6 @@ public static class HeadlessApp
         .UseReactiveUI(_ => { })
         .UseHeadless(new AvaloniaHeadlessPlatformOptions());
 
-    public static Task<T> Run<T>(Func<Task<T>> work) => session.Value.Dispatch(work, CancellationToken.None);
-
     public static Task Run(Func<Task> work) => session.Value.Dispatch(async () => { await work(); return true; }, CancellationToken.None);
 
     public static Task Run(Action work) => session.Value.Dispatch(work, CancellationToken.None);
