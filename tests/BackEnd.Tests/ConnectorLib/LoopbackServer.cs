@@ -5,7 +5,10 @@ using System.Text;
 
 namespace BackEnd.Tests.ConnectorLib;
 
-public sealed record LoopbackRequest(string Method, string Path, NameValueCollection Headers, string Body);
+public sealed record LoopbackRequest(string Method, string Path, NameValueCollection Headers, string Body)
+{
+    public NameValueCollection Query => System.Web.HttpUtility.ParseQueryString(new Uri("http://loopback" + Path).Query);
+}
 
 /// <summary>An HTTP server on 127.0.0.1 and a free port; respond sets the status and headers and returns the body.</summary>
 public sealed class LoopbackServer : IDisposable
