@@ -23,10 +23,10 @@ internal static class TypeConverterFactory
         return field.Type switch
         {
             FieldType.String                                        => new StringConverter(defaults.ArrayToString),
-            FieldType.Integer                                       => new IntegerConverter(defaults.NumericCulture),
-            FieldType.Decimal                                       => new DecimalConverter(defaults.NumericCulture),
+            FieldType.Integer or FieldType.LongInt                  => new IntegerConverter(defaults.NumericCulture),
+            FieldType.Decimal or FieldType.Double                   => new DecimalConverter(defaults.NumericCulture),
             FieldType.Boolean                                       => new BooleanConverter(),
-            FieldType.Date                                          => new DateConverter(defaults.DateFormat, defaults.DatePattern, defaults.NullDateWhen),
+            FieldType.Date or FieldType.DateTime                    => new DateConverter(defaults.DateFormat, defaults.DatePattern, defaults.NullDateWhen),
             FieldType.Time                                          => new TimeConverter(),
             FieldType.TimeSpan                                      => new TimeSpanConverter(field.BaseUnit ?? defaults.TimeSpanUnit),
             FieldType.Currency                                      => new CurrencyConverter(defaults.CurrencyFormat, defaults.CurrencyCulture),

@@ -1,6 +1,10 @@
+using lanleRa.ConnectorLib.ActionSerializer;
 using lanleRa.ConnectorLib.Deserialize;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Query;
+using lanleRa.Microservice.Shared.Request;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace BackEnd.Tests.ConnectorData;
 
@@ -29,5 +33,22 @@ public class JsonTyperTests
         Assert.Equal(key, row["key"]);
         Assert.Equal("a, b", row["note"]);
         Assert.Equal(("2024-03-06", "08:15:00"), (row["shipped.date"], row["shipped.time"]));
+    }
+
+    public static TheoryData<FieldType, string, object, string> Wide => new()
+    {
+        { FieldType.Double, "2.5", 2.5m, "2.5" },
+        { FieldType.LongInt, "9000000000", 9000000000L, "9000000000" },
+        { FieldType.DateTime, "2024-01-02", new DateTimeOffset(2024, 1, 2, 0, 0, 0, TimeSpan.Zero), "\"2024-01-02T00:00:00.0000000+00:00\"" },
+    };
+
+    [Theory, MemberData(nameof(Wide))]
+    public void Double_long_and_date_time_fields_are_typed_when_read_and_when_sent(FieldType type, string text, object read, string sent)
+    {
+        var row = new JsonDeserializer("items[]", [new QueryFieldModel { Name = "v", Type = type }]).Deserialize($$"""{"items":[{"v":"{{text}}"}]}""").Single();
+        var body = new BodySerializer().Serialize(new JObject { ["v"] = text }, [new ActionField { Field = "v", FieldType = type }]);
+
+        Assert.Equal(read, row["v"]);
+        Assert.Equal(sent, body["v"]!.ToString(Formatting.None));
     }
 }
