@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using lanleRa.ConnectorLib.Converters;
 using lanleRa.Microservice.Shared.Enums;
@@ -64,11 +65,12 @@ public class BodySerializer
     /// Sets a value in an object, creating the intermediate objects of a dotted path.
     /// </summary>
     /// <param name="root">The object.</param>
-    /// <param name="path">The path, dot-separated per nested level.</param>
+    /// <param name="path">The path, dot-separated per nested level; the dot of an <c>@odata</c>
+    /// annotation such as <c>@odata.bind</c> stays part of its name.</param>
     /// <param name="value">The value.</param>
     public static void SetPath(JObject root, string path, JToken value)
     {
-        var segments = path.Split('.');
+        var segments = Regex.Split(path, @"(?<!@odata)\.");
         var current = root;
 
         for (var i = 0; i < segments.Length - 1; i++)

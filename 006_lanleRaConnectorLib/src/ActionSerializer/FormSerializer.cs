@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using lanleRa.ConnectorLib.Converters;
 using lanleRa.Microservice.Shared.Request;
@@ -59,7 +60,7 @@ public class FormSerializer
     public string GetKey(string field)
     {
         // Digit-only segments in the field path itself are treated as list indices as well.
-        var segments = field.Split('.').ToList();
+        var segments = Regex.Split(field, @"(?<!@odata)\.").ToList();
 
         // The container becomes the leading key, so field segments all go into brackets: with
         // container "data", "a.b" gives data[a][b].
