@@ -18,7 +18,13 @@ public class AuthenticationTests
     [Fact]
     public async Task Basic_bearer_and_api_key_handlers_sign_every_request()
     {
-        using var server = new LoopbackServer((_, _) => "{}");
+        // The query key's first two tries are busy, so it is sent on two retries as well.
+        var busy = 0;
+        using var server = new LoopbackServer((request, response) =>
+        {
+            if (request.Query["key"] != null && ++busy <= 2) { response.StatusCode = 429; response.AddHeader("Retry-After", "0"); }
+            return "{}";
+        });
         var handlers = new IAuthenticationHandler[]
         {
             new BasicAuthenticationHandler(Request(("Username", "ann"), ("Password", "pw"))),
@@ -35,7 +41,7 @@ public class AuthenticationTests
         Assert.Equal("Basic YW5uOnB3", server.Requests[0].Headers["Authorization"]);
         Assert.Equal("Bearer t1", server.Requests[1].Headers["Authorization"]);
         Assert.Equal("k1", server.Requests[2].Headers["X-Key"]);
-        Assert.Equal("/items?key=k2", server.Requests[3].Path);
+        Assert.Equal(["/items?key=k2", "/items?key=k2", "/items?key=k2"], server.Requests.Skip(3).Select(r => r.Path));
     }
 
     [Fact]

@@ -26,7 +26,7 @@ public class ApiKeyAuthenticationHandler : IAuthenticationHandler
         }
         else if (type.Equals("Query"))
         {
-            request.AddQueryParameter(key, value);
+            request.AddOrUpdateParameter(key, value, ParameterType.QueryString);
         }
         return ValueTask.CompletedTask;
     }
