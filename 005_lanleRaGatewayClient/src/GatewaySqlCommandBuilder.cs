@@ -9,8 +9,8 @@ namespace lanleRa.Gateway.Client;
 /// </summary>
 public sealed class GatewaySqlCommandBuilder : DbCommandBuilder
 {
-    public GatewaySqlCommandBuilder() { }
-    public GatewaySqlCommandBuilder(GatewaySqlDataAdapter adapter) { DataAdapter = adapter; }
+    public GatewaySqlCommandBuilder() { QuotePrefix = "["; QuoteSuffix = "]"; }
+    public GatewaySqlCommandBuilder(GatewaySqlDataAdapter adapter) : this() { DataAdapter = adapter; }
 
     public new GatewaySqlDataAdapter? DataAdapter
     {

@@ -234,6 +234,17 @@ public sealed class RelayTests : IDisposable
         var reloaded = new DataTable();
         adapter.Fill(reloaded);
         Assert.Equal(new object[] { "Contoso plc", "Fabrikam Inc", "Northwind" }, reloaded.Rows.Cast<DataRow>().Select(r => r["Name"]).Order());
+
+        // Names with spaces are bracketed in the generated commands.
+        Command(connection, "CREATE TABLE [Price List] (Id int NOT NULL PRIMARY KEY, [Unit Price] decimal(18,2)); INSERT INTO [Price List] VALUES (1, 9.5)").ExecuteNonQuery();
+        select.CommandText = "SELECT Id, [Unit Price] FROM [Price List]";
+        builder.RefreshSchema();
+        adapter.UpdateCommand = builder.GetUpdateCommand();
+        var prices = new DataTable();
+        adapter.Fill(prices);
+        prices.Rows[0]["Unit Price"] = 12.25m;
+        Assert.Equal(1, adapter.Update(prices));
+        Assert.Equal(12.25m, Scalar(connection, "SELECT [Unit Price] FROM [Price List]"));
     }
 
     [Fact]
