@@ -64,7 +64,7 @@ public static class WireFormat
         // than the stored value fits, e.g. width 0x01 with value 300.
         return payload[0] switch
         {
-            0x01 => checked((byte)val),
+            0x01 => (object)checked((byte)val),
             0x02 => checked((short)val),
             0x04 => checked((int)val),
             0x08 => val,
