@@ -66,11 +66,12 @@ public static class DatabaseHelper
         Read(company, service, credentials, "select name from sys.objects where type = @type order by name", reader => reader.GetString(0), ("@type", type));
 
     /// <summary>
-    /// The table or view behind a "table-", "view-" or "entity-" id; null for any other id.
+    /// The table or view behind a "table-" or "view-" id or a list's id; null for any other id.
     /// </summary>
     internal static string? GetObjectName(string entity) =>
-        new[] { "table-", "view-", "entity-" }.Where(prefix => entity.StartsWith(prefix, StringComparison.Ordinal))
-            .Select(prefix => entity[prefix.Length..]).FirstOrDefault();
+        new[] { "table-", "view-" }.Where(prefix => entity.StartsWith(prefix, StringComparison.Ordinal))
+            .Select(prefix => entity[prefix.Length..])
+            .Concat(MetadataHelper.Lists.Where(list => list.Entity == entity).Select(list => list.Table)).FirstOrDefault();
 
     /// <summary>
     /// The columns of a table or view in column order, tagged with its name as table alias. GP's
@@ -84,12 +85,14 @@ public static class DatabaseHelper
             .ToList();
 
     /// <summary>
-    /// Maps sys.types system_type_id to a field type; GP's tinyint check boxes are Boolean, and
-    /// unknown ids fall back to String.
+    /// Maps sys.types system_type_id to a field type; GP keeps dates in datetime columns, so date,
+    /// smalldatetime and datetime are Date; GP's tinyint check boxes are Boolean, and unknown ids
+    /// fall back to String.
     /// </summary>
     private static FieldType GetFieldType(int type) => type switch
     {
-        40 or 42 or 43 or 58 or 61 => FieldType.DateTime,
+        40 or 58 or 61 => FieldType.Date,
+        42 or 43 => FieldType.DateTime,
         41 => FieldType.Time,
         35 or 99 => FieldType.Text,
         48 or 104 => FieldType.Boolean,

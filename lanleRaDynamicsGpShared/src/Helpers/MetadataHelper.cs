@@ -17,8 +17,46 @@ public static class MetadataHelper
         "from coAttachmentItems inner join CO00105 on CO00105.Attachment_ID = coAttachmentItems.Attachment_ID";
 
     /// <summary>
+    /// The GP lists: each id reads the table or view that the program's split field for it names
+    /// ("gl-account-transaction" splits on svGLTrx.TRXDATE, so it reads svGLTrx); a line list
+    /// reads its header's object.
+    /// </summary>
+    internal static readonly (string Entity, string Name, string Table)[] Lists =
+    [
+        ("gl-account-transaction", "Account transactions", "svGLTrx"),
+        ("gl-bank-deposit", "Bank deposits", "CM10100"),
+        ("gl-bank-transaction", "Bank transactions", "svBankTrx"),
+        ("pa-billing", "Project billings", "paBilling"),
+        ("pa-change-order", "Project change orders", "paChangeOrder"),
+        ("pa-equipment-log-line", "Project equipment log lines", "paEquipmentLog"),
+        ("pa-equipment-log", "Project equipment logs", "paEquipmentLog"),
+        ("pa-iv-transfer", "Project inventory transfers", "paInventoryTransfer"),
+        ("iv-purchase-receipt", "Purchase receipts", "IV10200"),
+        ("iv-inventory-transaction", "Inventory transactions", "svIVTrx"),
+        ("pa-misc-log-line", "Project miscellaneous log lines", "paMiscLog"),
+        ("pa-misc-log", "Project miscellaneous logs", "paMiscLog"),
+        ("pm-payables-dist", "Payables distributions", "PmTrx"),
+        ("pm-payables-trx", "Payables transactions", "svPMTrx"),
+        ("pm-purchase-order-line", "Purchase order lines", "svPopHeader"),
+        ("pm-purchase-order", "Purchase orders", "svPOPTrx"),
+        ("rm-trx-dist", "Receivables distributions", "RmTrx"),
+        ("rm-trx", "Receivables transactions", "svRMTrx"),
+        ("pm-receivings-trx-line", "Receivings transaction lines", "svReceivingLine"),
+        ("pm-receivings-trx", "Receivings transactions", "svReceivingTrx"),
+        ("srv-rma-line", "RMA lines", "srvRmaLine"),
+        ("srv-rma", "RMAs", "srvRma"),
+        ("srv-rtv-line", "RTV lines", "srvRtvLine"),
+        ("srv-rtv", "RTVs", "srvRtv"),
+        ("rm-sales-line-item", "Sales line items", "svSOPTrx"),
+        ("rm-sales-trx", "Sales transactions", "svSOPTrx"),
+        ("pa-timesheet-line", "Project timesheet lines", "paTimesheet"),
+        ("pa-timesheet", "Project timesheets", "paTimesheet"),
+        ("srv-work-order", "Service work orders", "SVC06100"),
+    ];
+
+    /// <summary>
     /// Companies come from SY01500 in the system database, each with the database named by its
-    /// INTERID. Entities are the tables of the company databases ("entity-" + name), led by the
+    /// INTERID. Entities are the lists whose table or view a company database has, led by the
     /// attachment list when a company has GP's attachment table. Tables ("table-" + name), views
     /// ("view-" + name) and fields are read from the database the request's Company names. An
     /// entity id of no such form, or another type, gives null; errors go to Bugsnag and are rethrown.
@@ -33,11 +71,12 @@ public static class MetadataHelper
                 case MetadataType.Companies:
                     return GetCompanies(service, credentials);
                 case MetadataType.Entities:
-                    var tables = GetCompanies(service, credentials).Companies
-                        .SelectMany(company => DatabaseHelper.GetObjects(company.Database, service, credentials, "U"))
-                        .Distinct(StringComparer.OrdinalIgnoreCase).Order(StringComparer.OrdinalIgnoreCase).ToList();
-                    var entities = tables.Select(table => new EntityMetadata("entity-" + table, table)).ToList();
-                    if (tables.Contains("coAttachmentItems", StringComparer.OrdinalIgnoreCase))
+                    var objects = GetCompanies(service, credentials).Companies
+                        .SelectMany(company => DatabaseHelper.GetObjects(company.Database, service, credentials, "U")
+                            .Concat(DatabaseHelper.GetObjects(company.Database, service, credentials, "V")))
+                        .ToHashSet(StringComparer.OrdinalIgnoreCase);
+                    var entities = Lists.Where(list => objects.Contains(list.Table)).Select(list => new EntityMetadata(list.Entity, list.Name)).ToList();
+                    if (objects.Contains("coAttachmentItems"))
                     {
                         entities.Insert(0, new EntityMetadata(AttachmentEntity, "Attachments"));
                     }
@@ -66,9 +105,9 @@ public static class MetadataHelper
                         return null;
                     }
 
-                    // An entity stands for its table in every company; asked without a company, its
-                    // fields come from the first company that has the table.
-                    var databases = string.IsNullOrEmpty(request.Company) && request.Entity.StartsWith("entity-", StringComparison.Ordinal)
+                    // A list stands for its table or view in every company; asked without a company,
+                    // its fields come from the first company that has it.
+                    var databases = string.IsNullOrEmpty(request.Company) && Lists.Any(list => list.Entity == request.Entity)
                         ? GetCompanies(service, credentials).Companies.Select(company => company.Database)
                         : new[] { request.Company };
                     return new FieldMetadataResponse

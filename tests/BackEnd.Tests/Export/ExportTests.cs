@@ -112,17 +112,12 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Assert.Equal(["customer.csv", "incoming-document-attachment.csv"], (await sellario.GetEntities(AzureConnector, log)).Select(e => e.ApiName));
         Assert.Equal([Cronus, MyCompany], (await sellario.GetCompanies(AzureConnector, log)).Select(c => c.DatabaseName));
 
-        // GP tables and views go to the table container; the connector's split field for GL transactions partitions its view.
+        // GP tables and views go to the table container.
         var gp = await Setup(InstallType.GP_TablesAndViews, "DYNAMICS", Lake(), [], []);
         AppHelper.SelectedTables = [new() { Database = "TWO", Entity = (await gp.GetTables("TWO", null)).Single(e => e.Entity == "table-RM00101") }];
         AppHelper.SelectedViews = [new() { Database = "TWO", Entity = (await gp.GetViews("TWO", null)).Single() }];
-        transactions = await TransactionHelper.CreateTransactions(".csv", false);
-        transactions[1].SplitField = await gp.GetSplitField("gl-account-transaction");
-        Succeeded(await Run(progress, () => progress.Run(transactions)), 2);
-        Assert.Equal((2, 3), (Rows(await Blob("tables", "TWO/table-RM00101.csv")), Rows(await Blob("tables", "TWO/view-svGLTrx.csv"))));
-        const string parts = "TWO/view-svGLTrx/TRXDATE/";
-        Assert.Equal([parts + "2024-03-01.csv", parts + "2024-04-15.csv"], await Blobs("tables", parts));
-        Assert.Equal(2, Rows(await Blob("tables", parts + "2024-03-01.csv")));
+        Succeeded(await Run(progress), 2);
+        Assert.Equal((2, 4), (Rows(await Blob("tables", "TWO/table-RM00101.csv")), Rows(await Blob("tables", "TWO/view-svGLTrx.csv"))));
         Assert.DoesNotContain("ERROR", log.ToString());
     });
 
@@ -179,5 +174,29 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Succeeded(rerun, 1);
         Assert.Equal(1, Rows(await Blob("lists", $"{Cronus}/file-attachment.csv")));
         Assert.Equal("Signed contract C10000\n", await Blob("lists", $"{Cronus}/Attachments/FA0001"));
+    });
+
+    [Fact]
+    public Task GP_lists_of_two_companies_upload_date_partitions_and_register_their_split() => HeadlessApp.Run(async () =>
+    {
+        await Setup(InstallType.GP_Entities, "DYNAMICS", Lake(), ["TWO", "THREE"], ["gl-account-transaction", "gl-bank-deposit"]);
+        Succeeded(await Run(new ProgressView()), 4);
+
+        // Each row also lands in its year's, month's and day's file.
+        const string parts = "TWO/gl-account-transaction/TRXDATE/";
+        Assert.Equal(["2023", "2023/12", "2023/12/29", "2024", "2024/3", "2024/3/1", "2024/4", "2024/4/15"], (await Blobs("lists", parts)).Select(blob => blob[parts.Length..^4]));
+        Assert.Equal((4, 3), (Rows(await Blob("lists", "TWO/gl-account-transaction.csv")), Rows(await Blob("lists", parts + "2024.csv"))));
+        Assert.Equal(1, Rows(await Blob("lists", "THREE/gl-bank-deposit/DEPDATE/2023/3/15.csv")));
+
+        // The platform shows both lists, each with its date field as the split.
+        var entities = await new SellarioHelper(AppHelper.Settings.Sellario).GetEntities(AzureConnector, log);
+        Assert.Equal(["gl-account-transaction.csv", "gl-bank-deposit.csv"], entities.Select(e => e.ApiName));
+        using var http = new HttpClient { BaseAddress = new(platform.BaseUrl) };
+        http.DefaultRequestHeaders.Authorization = new("Bearer", AppHelper.Settings.Sellario.Token);
+        foreach (var (entity, split) in entities.Zip(["TRXDATE", "DEPDATE"]))
+        {
+            var fields = JsonNode.Parse(await http.GetStringAsync($"/api/v3/entity/{entity.EntityId}/field"))!["Data"]!.AsArray();
+            Assert.Equal([split], fields.Where(field => (bool?)field!["Split"] == true).Select(field => (string?)field!["Name"]));
+        }
     });
 }

@@ -38,28 +38,33 @@ public class GPConnectorTests(SqlServerFixture fixture) : IClassFixture<SqlServe
     }
 
     [Fact]
-    public async Task Entities_are_the_company_tables_led_by_attachments_and_export_per_company()
+    public async Task Entities_are_the_lists_led_by_attachments_each_with_its_split_field_and_export_per_company()
     {
         var connector = Connector();
         Assert.True((await connector.Validate()).isConnected);
         Assert.Equal([("Fabrikam, Inc.", "TWO"), ("Contoso Ltd.", "THREE")], (await connector.GetCompanies(null)).Select(c => (c.Name, c.Database)));
-        Assert.Equal(["cmp-attachment", "entity-CO00105", "entity-coAttachmentItems", "entity-GL20000", "entity-PM00200", "entity-RM00101"],
-            (await connector.GetEntities(null)).Select(e => e.Entity));
+        // The lists whose table or view a company database has, under the ids the program's split fields name.
+        var entities = await connector.GetEntities(null);
+        Assert.Equal(["cmp-attachment", "gl-account-transaction", "gl-bank-deposit", "iv-purchase-receipt"], entities.Select(e => e.Entity));
+        foreach (var entity in entities.Skip(1))
+        {
+            // The platform entity is registered with fields asked without a company: the first company having the object gives them.
+            var split = await connector.GetSplitField(entity.Entity);
+            Assert.Contains(await connector.GetFields(entity.Entity, null, null), f => f.TableName + "." + f.Field == split && f.FieldType == FieldType.Date);
+        }
 
-        var customer = Assert.Single(await Export(connector, "THREE", "Contoso Ltd.", "entity-RM00101"));
-        Assert.Equal(("CONTOSO0001", 2500m), (customer["CUSTNMBR"], customer["CRLMTAMT"]));
-        Assert.DoesNotContain("DEX_ROW_ID", customer.Keys);
-        // A table one company lacks has no fields there, so that company's job is skipped.
-        Assert.Empty(await connector.GetFields("entity-GL20000", "THREE", null));
-        // The platform entity is registered with fields asked without a company: the first company having the table gives them.
-        Assert.Equal(["VENDORID", "VENDNAME"], (await connector.GetFields("entity-PM00200", null, null)).Select(f => f.Field));
+        var deposit = Assert.Single(await Export(connector, "THREE", "Contoso Ltd.", "gl-bank-deposit"));
+        Assert.Equal(("DEP000007", 310m), (deposit["depositnumber"], deposit["Deposit_Amount"]));
+        Assert.DoesNotContain("DEX_ROW_ID", deposit.Keys);
+        // An object one company lacks has no fields there, so that company's job is skipped.
+        Assert.Empty(await connector.GetFields("iv-purchase-receipt", "THREE", null));
         // The attachment list's file id is exported as the path the attachment copy uploads to.
         Assert.Equal(["Attachments/5A1D6C0E-3F2B-4C8D-9E7A-0B1C2D3E4F50", "Attachments/7B2E8D1F-4A3C-4D9E-8F6B-1C2D3E4F5061"],
             (await Export(connector, "TWO", "Fabrikam, Inc.", "cmp-attachment")).Select(row => (string)row["FileId"]));
     }
 
     [Fact]
-    public async Task Tables_and_views_of_each_database_export_with_versions_logged_and_the_split_field()
+    public async Task Tables_and_views_of_each_database_export_with_versions_logged()
     {
         var connector = Connector();
         var log = new StringWriter();
@@ -67,15 +72,10 @@ public class GPConnectorTests(SqlServerFixture fixture) : IClassFixture<SqlServe
         Assert.Equal($"VERSION INFO: Fabrikam, Inc. --- TWO --- 18.7.1782{Environment.NewLine}VERSION INFO: Contoso Ltd. --- THREE --- 18.5.1556{Environment.NewLine}{Environment.NewLine}", log.ToString());
 
         Assert.Equal(["table-DU000020", "table-SY01500"], (await connector.GetTables("DYNAMICS", null)).Select(e => e.Entity));
-        Assert.Equal(["table-CO00105", "table-coAttachmentItems", "table-GL20000", "table-RM00101"], (await connector.GetTables("TWO", null)).Select(e => e.Entity));
+        Assert.Equal(["table-CM10100", "table-CO00105", "table-coAttachmentItems", "table-GL20000", "table-IV10200", "table-RM00101"], (await connector.GetTables("TWO", null)).Select(e => e.Entity));
         Assert.Equal(["view-svGLTrx"], (await connector.GetViews("TWO", null)).Select(e => e.Entity));
-        Assert.Equal(3, (await Export(connector, "TWO", null, "view-svGLTrx")).Count);
+        Assert.Equal(4, (await Export(connector, "TWO", null, "view-svGLTrx")).Count);
         Assert.Equal(2, (await Export(connector, "DYNAMICS", null, "table-SY01500")).Count);
-
-        // The split field is matched against an entity's fields as "TableName.Field".
-        var split = await connector.GetSplitField("gl-account-transaction");
-        Assert.Contains(await connector.GetFields("view-svGLTrx", "TWO", null), f => f.TableName + "." + f.Field == split && f.FieldType == FieldType.DateTime);
-        Assert.Null(await connector.GetSplitField("entity-RM00101"));
     }
 
     [Fact]
@@ -87,10 +87,8 @@ public class GPConnectorTests(SqlServerFixture fixture) : IClassFixture<SqlServe
         Assert.Equal([("5A1D6C0E-3F2B-4C8D-9E7A-0B1C2D3E4F50", "invoice-2101.pdf", "pdf", 8, "TWO"), ("7B2E8D1F-4A3C-4D9E-8F6B-1C2D3E4F5061", "logo.png", "png", 4, "TWO")],
             files.Select(f => (f.FileId, f.FileName, f.FileType, f.Blob!.Length, f.Company)));
 
-        await foreach (var file in connector.GetFiles("THREE"))
-        {
-            Assert.Equal(("empty.txt", 0), (file.FileName, file.Blob!.Length));
-        }
+        var empty = Assert.Single(await connector.GetFiles("THREE").ToListAsync());
+        Assert.Equal(("empty.txt", 0), (empty.FileName, empty.Blob!.Length));
     }
 
     [Fact]
