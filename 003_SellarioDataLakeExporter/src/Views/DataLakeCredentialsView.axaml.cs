@@ -70,7 +70,8 @@ public partial class DataLakeCredentialsView : UserControl
             {
                 ConnectorId = connector.ConnectorId,
                 ConnectorSetupId = connector.ConnectorSetupId,
-                Zip = Zip.IsChecked,
+                // Only the S3 upload compresses, so an Azure data lake saves no zip choice.
+                Zip = connector.ConnectorSetupId == AzureConnectorSetupId ? null : Zip.IsChecked,
                 StorageAccount = StorageAccount.Text,
                 SharedKey = SharedKey.Text,
                 ListContainer = ListContainer.Text,

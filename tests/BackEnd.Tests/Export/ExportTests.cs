@@ -199,4 +199,26 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
             Assert.Equal([split], fields.Where(field => (bool?)field!["Split"] == true).Select(field => (string?)field!["Name"]));
         }
     });
+
+    [Fact]
+    public Task Azure_run_after_zip_was_ticked_for_S3_registers_the_plain_csv_it_uploads() => HeadlessApp.Run(async () =>
+    {
+        var s3 = new DataLakeSettings { ConnectorId = S3Connector, ConnectorSetupId = new("8e6533e4-7bfc-4614-a135-5c3d186e9e07"), Zip = true, Region = "us-east-1", Bucket = StorageFixture.Bucket, IsValid = true };
+        await Setup(InstallType.NAV_Entities, "NAVDEMO", s3, [Cronus], ["customer"]);
+        // The data lake page, filled from those settings, connects the Azure data lake instead.
+        AppHelper.DataLakeConnectors = await new SellarioHelper(AppHelper.Settings.Sellario).GetDataLakeConnectors(log);
+        var page = new DataLakeCredentialsView();
+        page.AddDataLakes();
+        page.Connectors.SelectedIndex = AppHelper.DataLakeConnectors!.FindIndex(connector => connector.ConnectorId == AzureConnector);
+        (page.StorageAccount.Text, page.SharedKey.Text, page.ListContainer.Text, page.TableContainer.Text) = (StorageFixture.Account, StorageFixture.Key, "lists", "tables");
+        var connected = new TaskCompletionSource();
+        page.Connected = connected.SetResult;
+        page.Connect.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await connected.Task.WaitAsync(TimeSpan.FromSeconds(30));
+
+        Succeeded(await Run(new ProgressView()), 1);
+        var apiName = Assert.Single(await new SellarioHelper(AppHelper.Settings.Sellario).GetEntities(AzureConnector, log)).ApiName;
+        Assert.Equal((null, "customer.csv"), (AppHelper.Settings.DataLake.Zip, apiName));
+        Assert.Equal(3, Rows(await Blob("lists", $"{Cronus}/{apiName}")));
+    });
 }
