@@ -55,11 +55,11 @@ public class NavDatabaseTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
     public async Task Tables_of_a_company_and_of_the_system_database_and_views()
     {
         var company = (await Metadata<EntityMetadataResponse>(MetadataType.Tables, "My Company")).Entities;
-        Assert.Equal(40, company.Count);
+        Assert.Equal(108, company.Count);
         Assert.Contains(company, e => (e.Entity, e.Name) == ("table-My Company$Cust_ Ledger Entry", "Cust. Ledger Entry"));
 
         var system = (await Metadata<EntityMetadataResponse>(MetadataType.Tables, SqlServerFixture.NavDatabase)).Entities;
-        Assert.Equal(["table-Company", "table-Record Link"], system.Select(e => e.Entity));
+        Assert.Equal(["table-Company", "table-Record Link", "table-User"], system.Select(e => e.Entity));
 
         var view = Assert.Single((await Metadata<EntityMetadataResponse>(MetadataType.Queries, "")).Entities);
         Assert.Equal(("table-CRONUS UK Ltd_$Cust_ Ledger Entry$VSIFT$1", "Cust. Ledger Entry$VSIFT$1"), (view.Entity, view.Name));

@@ -221,4 +221,13 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Assert.Equal((null, "customer.csv"), (AppHelper.Settings.DataLake.Zip, apiName));
         Assert.Equal(3, Rows(await Blob("lists", $"{Cronus}/{apiName}")));
     });
+
+    [Fact]
+    public Task Every_offered_NAV_list_exports_for_both_companies() => HeadlessApp.Run(async () =>
+    {
+        await Setup(InstallType.NAV_Entities, "NAVDEMO", Lake(), [Cronus, MyCompany], []);
+        Assert.Equal(103, AppHelper.Entities.Count);
+        AppHelper.SelectedEntities = [.. AppHelper.Entities.Select(entity => entity.Entity)];
+        Succeeded(await Run(new ProgressView()), 206);
+    });
 }
