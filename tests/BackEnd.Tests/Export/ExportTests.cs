@@ -94,7 +94,7 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
     static int Rows(string csv) => csv.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length - 1;
 
     [Fact]
-    public Task Azure_run_of_lists_for_two_companies_with_attachments_and_of_a_table_and_split_view() => HeadlessApp.Run(async () =>
+    public Task Azure_run_of_lists_for_two_companies_with_attachments_and_of_a_table_and_view() => HeadlessApp.Run(async () =>
     {
         await Setup(InstallType.NAV_Entities, "NAVDEMO", Lake(), [Cronus, MyCompany], ["customer", "incoming-document-attachment"]);
         var progress = new ProgressView();
