@@ -54,21 +54,21 @@ public class Campaign : BaseEntity
 	{
 		var fields = new List<FieldMetadata>()
 		{
-			new(alias: "Campaign", field: "No_", caption: "Number", FieldType.String, visible: true),
-			new(alias: "Campaign", field: "Description", caption: "Description", FieldType.String, visible: true),
-			new(alias: "Campaign", field: "Starting Date", caption: "Starting date", FieldType.Date, visible: true),
-			new(alias: "Campaign", field: "Ending Date", caption: "Ending date", FieldType.Date, visible: true),
-			new(alias: "Campaign", field: "Status Code", caption: "Status code", FieldType.String, visible: true),
-			new(alias: "Campaign", field: "Salesperson Code", caption: "Salesperson code", FieldType.String),
-			new(alias: "Campaign", field: "Last Date Modified", caption: "Last date modified", FieldType.Date),
-			new(alias: "Campaign", field: "Global Dimension 1 Code", caption: "Global dimension 1 code", FieldType.String),
-			new(alias: "Campaign", field: "Global Dimension 2 Code", caption: "Global dimension 2 code", FieldType.String),
+			new(table: "Campaign", name: "No_", title: "Number", FieldType.String, searchable: true),
+			new(table: "Campaign", name: "Description", title: "Description", FieldType.String, searchable: true),
+			new(table: "Campaign", name: "Starting Date", title: "Starting date", FieldType.Date, searchable: true),
+			new(table: "Campaign", name: "Ending Date", title: "Ending date", FieldType.Date, searchable: true),
+			new(table: "Campaign", name: "Status Code", title: "Status code", FieldType.String, searchable: true),
+			new(table: "Campaign", name: "Salesperson Code", title: "Salesperson code", FieldType.String),
+			new(table: "Campaign", name: "Last Date Modified", title: "Last date modified", FieldType.Date),
+			new(table: "Campaign", name: "Global Dimension 1 Code", title: "Global dimension 1 code", FieldType.String),
+			new(table: "Campaign", name: "Global Dimension 2 Code", title: "Global dimension 2 code", FieldType.String),
 
-			new(alias: "Salesperson", field: "Name", caption: "Salesperson name", FieldType.String),
-			new(alias: "Salesperson", field: "Phone No_", caption: "Salesperson phone", FieldType.String),
-			new(alias: "Salesperson", field: "E-Mail", caption: "Salesperson email", FieldType.String),
+			new(table: "Salesperson", name: "Name", title: "Salesperson name", FieldType.String),
+			new(table: "Salesperson", name: "Phone No_", title: "Salesperson phone", FieldType.String),
+			new(table: "Salesperson", name: "E-Mail", title: "Salesperson email", FieldType.String),
 
-			new(alias: "CampaignStatus", field: "Description", caption: "Status description", FieldType.String),
+			new(table: "CampaignStatus", name: "Description", title: "Status description", FieldType.String),
 		};
 
 		return Task.FromResult(fields);

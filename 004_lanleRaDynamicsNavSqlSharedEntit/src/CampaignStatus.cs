@@ -36,8 +36,8 @@ public class CampaignStatus : BaseEntity
 	{
 		var fields = new List<FieldMetadata>()
 		{
-			new(alias: "CampaignStatus", field: "Code", caption: "Code", FieldType.String, visible: true),
-			new(alias: "CampaignStatus", field: "Description", caption: "Description", FieldType.String, visible: true),
+			new(table: "CampaignStatus", name: "Code", title: "Code", FieldType.String, searchable: true),
+			new(table: "CampaignStatus", name: "Description", title: "Description", FieldType.String, searchable: true),
 		};
 
 		return Task.FromResult(fields);

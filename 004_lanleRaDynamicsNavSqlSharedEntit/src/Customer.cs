@@ -21,7 +21,7 @@ public class Customer : BaseEntity
     {
         // Metadata is fixed, so it is returned as an already completed task and no work is done
         // per request.
-        return Task.FromResult(new EntityMetadata(id: "customer", label: "Customers", startable: true));
+        return Task.FromResult(new EntityMetadata(requestUrl: "customer", pluralName: "Customers", canGetEntitiesList: true));
     }
 
     /// <summary>
@@ -71,7 +71,7 @@ public class Customer : BaseEntity
         {
             // Customer fields
             new FieldMetadata("Customer", "No_", "Customer number", FieldType.Text, true),
-            new FieldMetadata("Customer", "Name", "Name", FieldType.Text, visible: true),
+            new FieldMetadata("Customer", "Name", "Name", FieldType.Text, primaryText: true),
             new FieldMetadata("Customer", "Name 2", "Name 2", FieldType.Text),
             new FieldMetadata("Customer", "Address", "Address line 1", FieldType.Text),
             new FieldMetadata("Customer", "Address 2", "Address line 2", FieldType.Text),
@@ -203,7 +203,7 @@ public class Customer : BaseEntity
             // PaymentMethod fields
             new FieldMetadata("PaymentMethod", "Description", "Payment method description", FieldType.Text),
             // Calculated fields
-            new FieldMetadata("", "Balance LCY", FieldType.Currency, visible: true)
+            new FieldMetadata("", "Balance LCY", FieldType.Currency, isCalculated: true)
             {
                 Script = "(SELECT COALESCE(SUM(dcle.[Amount (LCY)]), 0) FROM [<<COMPANY_NAME>>$Detailed Cust_ Ledg_ Entry] dcle INNER JOIN [<<COMPANY_NAME>>$Cust_ Ledger Entry] cle ON cle.[Entry No_] = dcle.[Cust_ Ledger Entry No_] WHERE dcle.[Customer No_] = [Customer].[No_] AND cle.[Open] = 1)",
                 ScriptLanguage = nameof(ScriptLanguage.SQL)

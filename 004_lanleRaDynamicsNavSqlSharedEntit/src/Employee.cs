@@ -141,7 +141,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "No_",
                     caption: "Employee number",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -149,7 +149,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "First Name",
                     caption: "First name",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -164,7 +164,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Last Name",
                     caption: "Last name",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -179,7 +179,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Job Title",
                     caption: "Job title",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -222,7 +222,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Phone No_",
                     caption: "Phone number",
                     fieldType: FieldType.Phone,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -230,7 +230,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Mobile Phone No_",
                     caption: "Mobile phone number",
                     fieldType: FieldType.Phone,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -238,7 +238,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "E-Mail",
                     caption: "Email",
                     fieldType: FieldType.Email,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -326,9 +326,9 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(Value: 0, Text: "Active"),
-                        new FieldListItemMetadata(Value: 1, Text: "Inactive"),
-                        new FieldListItemMetadata(Value: 2, Text: "Terminated")
+                        new FieldListItemMetadata(value: 0, text: "Active"),
+                        new FieldListItemMetadata(value: 1, text: "Inactive"),
+                        new FieldListItemMetadata(value: 2, text: "Terminated")
                     }
                 },
 
@@ -532,8 +532,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(Value: 1, Text: "Female"),
-                        new FieldListItemMetadata(Value: 2, Text: "Male")
+                        new FieldListItemMetadata(value: 1, text: "Female"),
+                        new FieldListItemMetadata(value: 2, text: "Male")
                     }
                 });
             }
@@ -615,8 +615,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(Value: 0, Text: "Manual"),
-                        new FieldListItemMetadata(Value: 1, Text: "Apply to oldest")
+                        new FieldListItemMetadata(value: 0, text: "Manual"),
+                        new FieldListItemMetadata(value: 1, text: "Apply to oldest")
                     }
                 });
 

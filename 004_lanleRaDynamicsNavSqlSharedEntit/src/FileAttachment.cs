@@ -64,7 +64,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Table ID",
                     caption: "Table ID",
                     fieldType: FieldType.Number,
-                    visible: true)
+                    isKeyField: true)
                 {
                     // Table ID is numeric, but summing or averaging identifiers would be
                     // meaningless, so summarising is switched off; the enum name is stored as
@@ -77,7 +77,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Primary Key Value 1",
                     caption: "Primary key value 1",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -99,7 +99,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "No_",
                     caption: "Number",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -107,7 +107,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "Description",
                     caption: "Description",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(
@@ -115,7 +115,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     field: "FileName",
                     caption: "File name",
                     fieldType: FieldType.Text,
-                    visible: true
+                    isKeyField: true
                     ),
 
                 new FieldMetadata(

@@ -22,8 +22,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
         {
             return Task.FromResult(new EntityMetadata(
-                    id: "general-ledger-setup",
-                    label: "General ledger setup"));
+                    name: "general-ledger-setup",
+                    displayName: "General ledger setup"));
         }
 
         /// <summary>

@@ -36,8 +36,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 // Returning null instead of metadata hides the entity when no such table exists in
                 // any company.
                 return Task.FromResult(exists ? new EntityMetadata(
-                    id: "incoming-document-attachment",
-                    label: "Incoming document attachments"
+                    name: "incoming-document-attachment",
+                    displayName: "Incoming document attachments"
                 ) : null);
             }
         }

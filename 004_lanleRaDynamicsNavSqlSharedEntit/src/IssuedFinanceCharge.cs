@@ -22,8 +22,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
         {
             return Task.FromResult(new EntityMetadata(
-                    id: "issued-finance-charge",
-                    label: "Issued finance charges"));
+                    name: "issued-finance-charge",
+                    displayName: "Issued finance charges"));
         }
 
         /// <summary>

@@ -14,13 +14,16 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities;
 [Entity("purchase-transaction-line")]
 public class PurchaseTransactionLine : BaseEntity
 {
+    /// <summary>
+    /// The metadata marks this entity as read-only; the Entity attribute has no flag for it.
+    /// </summary>
     public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
     {
         return Task.FromResult(new EntityMetadata(
             "purchase-transaction-line",
             "Purchase transaction lines",
-            startable: true,
-            defaultEntity: false));
+            visible: true,
+            writable: false));
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class Reminder : BaseEntity
 {
     public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
     {
-        return Task.FromResult(new EntityMetadata("reminder", "Reminders", startable: true));
+        return Task.FromResult(new EntityMetadata("reminder", "Reminders", incremental: true));
     }
 
     public override List<TableMetadata> GetTables(string company, Dictionary<string, string>? service, Dictionary<string, string>? credentials)

@@ -14,7 +14,7 @@ public class ReminderLine : BaseEntity
 {
     public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
     {
-        return Task.FromResult(new EntityMetadata("reminder-line", "Reminder lines", startable: true));
+        return Task.FromResult(new EntityMetadata("reminder-line", "Reminder lines", incremental: true));
     }
 
     public override List<TableMetadata> GetTables(string company, Dictionary<string, string>? service, Dictionary<string, string>? credentials)

@@ -13,7 +13,7 @@ public class ReminderTerm : BaseEntity
 {
     public override Task<EntityMetadata> GetEntityMetadata(MetadataRequest request)
     {
-        return Task.FromResult(new EntityMetadata("reminder-term", "Reminder terms", startable: true));
+        return Task.FromResult(new EntityMetadata("reminder-term", "Reminder terms", incremental: true));
     }
 
     public override List<TableMetadata> GetTables(string company, Dictionary<string, string>? service, Dictionary<string, string>? credentials)

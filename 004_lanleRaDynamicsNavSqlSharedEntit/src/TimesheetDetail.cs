@@ -53,10 +53,10 @@ public class TimesheetDetail : BaseEntity
         // Type count from 0. Changing a number changes which stored value a label matches.
         return Task.FromResult(new List<FieldMetadata>
         {
-            new FieldMetadata("Details", "Time Sheet No_", "Time sheet number", FieldType.Text, visible: true),
+            new FieldMetadata("Details", "Time Sheet No_", "Time sheet number", FieldType.Text, isMandatory: true),
             new FieldMetadata("Details", "Time Sheet Line No_", "Time sheet line number", FieldType.Text),
-            new FieldMetadata("Details", "Date", "Date", FieldType.Date, visible: true),
-            new FieldMetadata("Details", "Type", "Type", FieldType.List, visible: true)
+            new FieldMetadata("Details", "Date", "Date", FieldType.Date, isMandatory: true),
+            new FieldMetadata("Details", "Type", "Type", FieldType.List, isMandatory: true)
             {
                 ListItems = new List<FieldListItemMetadata>
                 {
@@ -68,16 +68,16 @@ public class TimesheetDetail : BaseEntity
                 }
             },
             new FieldMetadata("Details", "Resource No_", "Resource number", FieldType.Text),
-            new FieldMetadata("Details", "Job No_", "Job number", FieldType.Text, visible: true),
+            new FieldMetadata("Details", "Job No_", "Job number", FieldType.Text, isMandatory: true),
             new FieldMetadata("Details", "Job Task No_", "Job task number", FieldType.Code),
             new FieldMetadata("Details", "Cause of Absence Code", "Cause of absence code", FieldType.Text),
             new FieldMetadata("Details", "Service Order No_", "Service order number", FieldType.Text),
             new FieldMetadata("Details", "Service Order Line No_", "Service order line number", FieldType.Code),
-            new FieldMetadata("Details", "Quantity", "Quantity", FieldType.Numeric, visible: true),
+            new FieldMetadata("Details", "Quantity", "Quantity", FieldType.Numeric, isMandatory: true),
             new FieldMetadata("Details", "Posted Quantity", "Posted quantity", FieldType.Numeric),
             new FieldMetadata("Details", "Assembly Order No_", "Assembly order number", FieldType.Text),
             new FieldMetadata("Details", "Assembly Order Line No_", "Assembly order line number", FieldType.Text),
-            new FieldMetadata("Details", "Status", "Status", FieldType.List, visible: true)
+            new FieldMetadata("Details", "Status", "Status", FieldType.List, isMandatory: true)
             {
                 ListItems = new List<FieldListItemMetadata>
                 {
@@ -88,7 +88,7 @@ public class TimesheetDetail : BaseEntity
                 }
             },
             new FieldMetadata("Details", "Posted", "Posted", FieldType.Boolean),
-            new FieldMetadata("Resources", "Name", "Resource name", FieldType.Text, visible: true),
+            new FieldMetadata("Resources", "Name", "Resource name", FieldType.Text, isMandatory: true),
             new FieldMetadata("Resources", "Type", "Resource type", FieldType.List)
             {
                 ListItems = new List<FieldListItemMetadata>

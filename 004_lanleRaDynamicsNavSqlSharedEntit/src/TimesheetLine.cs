@@ -68,10 +68,10 @@ public class TimesheetLine : BaseEntity
 
         return Task.FromResult(new List<FieldMetadata>
         {
-            new FieldMetadata("Lines", "Time Sheet No_", "Timesheet number", FieldType.Text, visible: true),
+            new FieldMetadata("Lines", "Time Sheet No_", "Timesheet number", FieldType.Text, isMandatory: true),
             new FieldMetadata("Lines", "Line No_", "Line number", FieldType.Code),
-            new FieldMetadata("Lines", "Time Sheet Starting Date", "Starting date", FieldType.Date, visible: true),
-            new FieldMetadata("Lines", "Type", "Type", FieldType.List, visible: true)
+            new FieldMetadata("Lines", "Time Sheet Starting Date", "Starting date", FieldType.Date, isMandatory: true),
+            new FieldMetadata("Lines", "Type", "Type", FieldType.List, isMandatory: true)
             {
                 ListItems = new List<FieldListItemMetadata>
                 {
@@ -82,10 +82,10 @@ public class TimesheetLine : BaseEntity
                     new FieldListItemMetadata(5, "Assembly order")
                 }
             },
-            new FieldMetadata("Lines", "Job No_", "Job number", FieldType.Text, visible: true),
+            new FieldMetadata("Lines", "Job No_", "Job number", FieldType.Text, isMandatory: true),
             new FieldMetadata("Lines", "Job Task No_", "Job task number", FieldType.Text),
             new FieldMetadata("Lines", "Cause of Absence Code", "Cause of absence code", FieldType.Text),
-            new FieldMetadata("Lines", "Description", "Description", FieldType.Text, visible: true),
+            new FieldMetadata("Lines", "Description", "Description", FieldType.Text, isMandatory: true),
             new FieldMetadata("Lines", "Work Type Code", "Work type code", FieldType.Text),
             new FieldMetadata("Lines", "Approver ID", "Approver ID", FieldType.Text),
             new FieldMetadata("Lines", "Service Order No_", "Service order number", FieldType.Text),
@@ -93,7 +93,7 @@ public class TimesheetLine : BaseEntity
             new FieldMetadata("Lines", "Chargeable", "Chargeable", FieldType.Boolean),
             new FieldMetadata("Lines", "Assembly Order No_", "Assembly order number", FieldType.Text),
             new FieldMetadata("Lines", "Assembly Order Line No_", "Assembly order line number", FieldType.Code),
-            new FieldMetadata("Lines", "Status", "Status", FieldType.List, visible: true)
+            new FieldMetadata("Lines", "Status", "Status", FieldType.List, isMandatory: true)
             {
                 ListItems = new List<FieldListItemMetadata>
                 {
@@ -107,7 +107,7 @@ public class TimesheetLine : BaseEntity
             new FieldMetadata("Lines", "Approval Date", "Approval date", FieldType.Date),
             new FieldMetadata("Lines", "Posted", "Posted", FieldType.Boolean),
             new FieldMetadata("WorkType", "Description", "Work type description", FieldType.Text),
-            new FieldMetadata("Details", "Quantity", "Total quantity", FieldType.Numeric, visible: true),
+            new FieldMetadata("Details", "Quantity", "Total quantity", FieldType.Numeric, isMandatory: true),
             new FieldMetadata("Details", "PostedQuantity", "Total posted quantity", FieldType.Numeric)
         });
     }

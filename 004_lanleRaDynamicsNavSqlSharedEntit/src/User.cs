@@ -44,12 +44,12 @@ public class User : BaseEntity
 
         if (columns.Contains("User Name"))
         {
-            fields.Add(new FieldMetadata("NavUser", "User Name", "User name", FieldType.Text, visible: true));
+            fields.Add(new FieldMetadata("NavUser", "User Name", "User name", FieldType.Text, isMandatory: true));
         }
 
         if (columns.Contains("Full Name"))
         {
-            fields.Add(new FieldMetadata("NavUser", "Full Name", "Full name", FieldType.Text, visible: true));
+            fields.Add(new FieldMetadata("NavUser", "Full Name", "Full name", FieldType.Text, isMandatory: true));
         }
 
         if (columns.Contains("Expiry Date"))

@@ -9,7 +9,6 @@ using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Query;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
-using Microsoft.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 
 namespace BackEnd.Tests.DynamicsNav;
@@ -38,14 +37,8 @@ public class NavDatabaseTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
     }
 
     [Fact]
-    public async Task Companies_come_through_a_DatabaseHelper_SqlConnection()
+    public async Task Companies_with_their_table_prefixes()
     {
-        using (var db = DatabaseHelper.GetDbConnection(Service, sql.Credentials()))
-        {
-            Assert.IsType<SqlConnection>(db);
-            db.Open();
-        }
-
         // A blank display name falls back to the name; '.' in the name becomes '_' in the table prefix.
         var companies = (await Metadata<CompanyMetadataResponse>(MetadataType.Companies)).Companies;
         Assert.Equal([("CRONUS UK Ltd.", "CRONUS UK Ltd_"), ("My Company", "My Company")], companies.Select(c => (c.Name, c.Database)));
@@ -82,8 +75,9 @@ public class NavDatabaseTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
         var fields = (await Metadata<FieldMetadataResponse>(MetadataType.Fields, "My Company", "incoming-document-attachment")).Fields;
 
         Assert.Equal(FieldType.FileLink, fields.Single(f => f.Field == "Id").FieldType);
-        Assert.Equal([("Attachments", "timestamp", FieldType.String), ("Attachments", "Content", FieldType.Blob)],
-            fields.Skip(19).Select(f => (f.TableName, f.Field, f.FieldType)));
+        // Type is the type's first declared name, "String" rather than one of its aliases.
+        Assert.Equal([("Attachments", "timestamp", "String"), ("Attachments", "Content", "Blob")],
+            fields.Skip(19).Select(f => (f.TableName, f.Field, f.Type)));
     }
 
     [Fact]

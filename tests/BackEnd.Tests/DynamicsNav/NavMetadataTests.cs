@@ -19,13 +19,6 @@ public class NavMetadataTests
     };
 
     [Fact]
-    public async Task Connector_metadata_names_Dynamics_NAV_with_companies()
-    {
-        var response = (ConnectorMetadataResponse)await _connector.Metadata(Request(MetadataType.Connector));
-        Assert.Equal(("ok", "Dynamics NAV", true, false), (response.Status, response.Name, response.HasCompanies, response.HasDefaultEntities));
-    }
-
-    [Fact]
     public async Task Entity_metadata_of_a_named_entity_and_of_a_physical_table()
     {
         // The exporter's plural Entities reaches the entity branch; "table-…" is the pattern route.

@@ -109,7 +109,16 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
             Assert.Equal("Invoice PI-1001 from Fabrikam\n", await Blob("lists", $"{company}/Attachments/{id}"));
         }
         var sellario = new SellarioHelper(AppHelper.Settings.Sellario);
-        Assert.Equal(["customer.csv", "incoming-document-attachment.csv"], (await sellario.GetEntities(AzureConnector, log)).Select(e => e.ApiName));
+        var entities = await sellario.GetEntities(AzureConnector, log);
+        Assert.Equal(["customer.csv", "incoming-document-attachment.csv"], entities.Select(e => e.ApiName));
+        // The customer list's fields as the platform holds them: the type numbers its data lake reads, and
+        // as default fields only those the connector marks visible.
+        using var api = new HttpClient { BaseAddress = new(platform.BaseUrl) };
+        api.DefaultRequestHeaders.Authorization = new("Bearer", AppHelper.Settings.Sellario.Token);
+        var fields = JsonNode.Parse(await api.GetStringAsync($"/api/v3/entity/{entities[0].EntityId}/field?limit=500"))!["Data"]!.AsArray();
+        var types = fields.ToDictionary(f => (string)f!["Name"]!, f => (int)f!["FieldType"]!);
+        Assert.Equal((18, 2, 3, 3), (types["Customer_number"], types["Last_modified_date"], types["Amount"], types["Balance_LCY"]));
+        Assert.Equal(["Customer_number"], fields.Where(f => (bool)f!["DefaultField"]!).Select(f => (string)f!["Name"]!));
         Assert.Equal([Cronus, MyCompany], (await sellario.GetCompanies(AzureConnector, log)).Select(c => c.DatabaseName));
 
         // GP tables and views go to the table container; the connector's split field for GL transactions partitions its view.
