@@ -129,7 +129,8 @@ public partial class MainWindow : Window
 
 	/// <summary>
 	/// Picks the first selection page from the install definition. A company or database page takes
-	/// priority over views, views over lists, and lists over tables.
+	/// priority over views, and views over lists. A definition that is only tables goes straight to
+	/// the run page.
 	/// </summary>
 	public async void DatabaseConnected()
 	{
@@ -197,16 +198,11 @@ public partial class MainWindow : Window
 
 		}
 
-		if (AppHelper.InstallDefinition.EntityType.HasFlag(EntityType.Table))
+		// The equality test, not HasFlag, means this overrides the earlier choice only when tables
+		// are the sole entity type.
+		if (AppHelper.InstallDefinition.EntityType == EntityType.Table)
 		{
-			SelectTable.AddTables();
-			AddCheckmark(NavSelectTables);
-			NavSelectTables.IsVisible = true;
-
-			if (nextPage == null)
-			{
-				nextPage = "NavSelectTables";
-			}
+			nextPage = "NavProgress";
 		}
 
 		NavProgress.IsVisible = true;
@@ -338,7 +334,6 @@ public partial class MainWindow : Window
 		NavSelectCompany.IsVisible = false;
         NavSelectDatabase.IsVisible = false;
 		NavSelectLists.IsVisible = false;
-		NavSelectTables.IsVisible = false;
 		NavSelectViews.IsVisible = false;
 		NavProgress.IsVisible = false;
 		NavReport.IsVisible = false;
@@ -346,6 +341,7 @@ public partial class MainWindow : Window
 		AppHelper.SelectedCompanies = new List<string>();
 		AppHelper.SelectedEntities = new List<string>();
         AppHelper.SelectedDatabases = new List<string>();
+        AppHelper.Tables = new List<Table>();
         AppHelper.SelectedTables = new List<Table>();
 		AppHelper.SelectedViews = new List<Table>();
 
@@ -495,18 +491,13 @@ public partial class MainWindow : Window
                 NextButton.Tag = "NavSelectViews";
                 NextButton.Content = "Next: Select views >";
             }
-            else if (AppHelper.InstallDefinition.EntityType.HasFlag(EntityType.Table))
-            {
-                NextButton.Tag = "NavSelectTables";
-                NextButton.Content = "Next: Select tables >";
-            }
             else
             {
                 NextButton.Tag = "NavProgress";
                 NextButton.Content = "Next: Run >";
             }
         }
-		else if (view is SelectListView || view is SelectViewView || view is SelectTableView)
+		else if (view is SelectListView || view is SelectViewView)
         {
             if (AppHelper.InstallDefinition.CompanyType == CompanyType.Company)
             {

@@ -84,7 +84,6 @@ public partial class SelectTableView : UserControl
 
     public void SetIsEnabled(bool isEnabled)
     {
-        IsEnabled = isEnabled;
     }
 }
 

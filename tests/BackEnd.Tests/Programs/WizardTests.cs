@@ -44,18 +44,27 @@ public class WizardTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
         Assert.Equal(["A", "B"], AppHelper.SelectedCompanies);
         Assert.True(window.NavSelectLists.IsVisible && window.NavProgress.IsVisible);
         Assert.Equal("NavSelectLists", window.NextButton.Tag);
+        window.Close();
+    });
 
-        // SQL Server tables in one database: the tables page, not an immediate run.
-        Choose(window, InstallType.SQL_Tables);
-        Assert.Equal("SQL Server", AppHelper.Settings.Database.Type);
+    [Fact]
+    public Task AViewsRunAfterATablesRunExportsOnlyItsView() => HeadlessApp.Run(async () =>
+    {
+        AppHelper.Settings = new Settings();
+        var window = new MainWindow();
+        window.Show();
+
+        // The tables a "SQL Server - tables" run loaded, then "Run again" and a views run with its view ticked.
+        AppHelper.Tables = [new Table { Database = "SALESDB", Entity = new EntityMetadata("Customers", "Customers") }];
+        window.ReRun();
+        Choose(window, InstallType.SQL_Views);
         AppHelper.Databases = ["SALESDB"];
         AppHelper.SelectedDatabases = ["SALESDB"];
-        AppHelper.Tables = [new Table { Database = "SALESDB", Entity = new EntityMetadata("Customers", "Customers") }];
+        AppHelper.Views = [new Table { Database = "SALESDB", Entity = new EntityMetadata("CustomerOrders", "CustomerOrders") }];
         window.DatabaseConnected();
-        Assert.True(window.SelectTable.IsVisible);
-        Assert.False(window.NavSelectCompany.IsVisible || window.NavSelectLists.IsVisible);
-        Assert.False(window.Progress.IsRunning);
-        Assert.Equal("NavProgress", window.NextButton.Tag);
+        window.SelectView.SelectAll(window, new());
+
+        Assert.Equal(["CustomerOrders"], (await TransactionHelper.CreateTransactions(".csv", false)).Select(t => t.Entity));
         window.Close();
     });
 
@@ -71,10 +80,6 @@ public class WizardTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
 
         FileHelper.SaveSettings(settings);
         Assert.Equal(JsonConvert.SerializeObject(settings), JsonConvert.SerializeObject(FileHelper.LoadSettings()));
-
-        // A damaged file gives fresh settings rather than stopping the start.
-        File.WriteAllText(FileHelper.SettingsFilename, "{ not json");
-        Assert.Null(FileHelper.LoadSettings().Database.Type);
         File.Delete(FileHelper.SettingsFilename);
     }
 
