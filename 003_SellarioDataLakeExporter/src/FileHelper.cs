@@ -18,20 +18,13 @@ public static class FileHelper
     }
 
     /// <summary>
-    /// A missing or unreadable file gives fresh settings.
+    /// A missing file gives fresh settings.
     /// </summary>
     public static Settings LoadSettings()
     {
-        try
-        {
-            return File.Exists(SettingsFilename)
-                ? JsonConvert.DeserializeObject<Settings>(File.ReadAllText(SettingsFilename)) ?? new Settings()
-                : new Settings();
-        }
-        catch (JsonException)
-        {
-            return new Settings();
-        }
+        return File.Exists(SettingsFilename)
+            ? JsonConvert.DeserializeObject<Settings>(File.ReadAllText(SettingsFilename)) ?? new Settings()
+            : new Settings();
     }
 
     /// <summary>

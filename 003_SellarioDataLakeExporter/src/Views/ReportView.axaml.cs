@@ -38,7 +38,7 @@ public partial class ReportView : UserControl
         ReRunFailuresButton.IsVisible = transactions != null ? transactions.Where(transaction => transaction.Status == TransactionStatus.Failed).Any() : false;
         ReRunFailuresButton.IsEnabled = false;
         SelectedTransactions = new List<Transaction>();
-        EntityGrid.ItemsSource = transactions?.Select(transaction =>
+        EntityGrid.ItemsSource = transactions.Select(transaction =>
         {
             string entityName = transaction.EntityMetadata.Name;
             return new TransactionReportRow

@@ -32,12 +32,12 @@ public class CustomFieldSort
     {
         // The result only reflects the mapped sorts; custom-field parameters added below never
         // change it.
-        bool applied = _inner.Apply(request, sorts?.Where(s => !(s.Field?.Name?.StartsWith("custom_field.") ?? false)).ToList());
+        bool applied = _inner.Apply(request, sorts.Where(s => !(s.Field?.Name?.StartsWith("custom_field.") ?? false)).ToList());
 
         // Fields named "custom_field.<id>" are added here after the inner sort, which handles only
         // mapped fields. Each one adds its own sort, id and direction parameters, so two custom
         // sorts repeat all three names.
-        foreach (var customSort in (sorts ?? []).Where(s => s.Field?.Name?.StartsWith("custom_field.") ?? false))
+        foreach (var customSort in sorts.Where(s => s.Field?.Name?.StartsWith("custom_field.") ?? false))
         {
             // The prefix is 13 characters, so "custom_field.42" sends "42" as the id parameter.
             string fieldName = customSort.Field!.Name!.Substring("custom_field.".Length);

@@ -60,7 +60,6 @@ public class ExtractedCursorPaginator : IPaginator
         }
 
         string? cursor = null;
-        string? lastContent = null;
         int totalFetched = 0;
 
         // Cancellation ends the sequence quietly rather than throwing.
@@ -75,13 +74,10 @@ public class ExtractedCursorPaginator : IPaginator
 
             var resp = await client.Query(request, null, cancellationToken);
 
-            // A body identical to the previous page ends paging, so a service that ignores the
-            // cursor cannot loop forever.
-            if (string.IsNullOrEmpty(resp.Content) || resp.Content == lastContent)
+            if (string.IsNullOrEmpty(resp.Content))
             {
                 break;
             }
-            lastContent = resp.Content;
 
             // The response is yielded before parsing, so a body that is not valid JSON is still
             // returned to the caller once before paging stops.

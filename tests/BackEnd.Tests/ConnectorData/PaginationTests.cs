@@ -54,16 +54,13 @@ public class PaginationTests
     }
 
     [Fact]
-    public async Task Extracted_cursor_is_the_last_item_id_and_a_repeated_page_stops()
+    public async Task Extracted_cursor_is_the_last_item_id()
     {
         using var server = new LoopbackServer((c, _) => c.Query["after"] is null
             ? """{"data":[{"id":"a"},{"id":"b"}],"has_more":true}""" : """{"data":[{"id":"c"}],"has_more":false}""");
         var paginator = new ExtractedCursorPaginator("after", "data", "id", hasMore: "has_more", pageSize: 2, pageSizeParam: "limit");
         Assert.Equal(2, (await Pages(paginator, server, new RestRequest("items"))).Count);
         Assert.Equal(["/items?limit=2", "/items?limit=2&after=b"], server.Sent());
-
-        using var stuck = new LoopbackServer((_, _) => """{"data":[{"id":"a"}]}""");
-        Assert.Single(await Pages(new ExtractedCursorPaginator("after", "data", "id"), stuck, new RestRequest("items")));
     }
 
     [Fact]

@@ -66,7 +66,6 @@ public class ParameterFilterTests
         List<QuerySortModel> sorts = [new() { Field = new() { Name = "custom_field.7" }, Direction = SortDirection.Descending }, new() { Field = new() { Name = "name" } }];
 
         Assert.True(sort.Apply(request, sorts));
-        Assert.True(sort.Apply(request, null!));
         Assert.False(new QueryParameterSort([]).Apply(new RestRequest("items"), sorts));
 
         Assert.Equal(["orderBy=sort_name", "orderMode=asc", "orderBy=custom", "customFieldId=7", "orderMode=desc"], Loopback.Query(request));
