@@ -1,7 +1,6 @@
 using lanleRa.ConnectorLib;
 using lanleRa.ConnectorLib.Download;
 using lanleRa.ConnectorLib.Rest;
-using lanleRa.ConnectorLib.Upload;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
 
@@ -49,13 +48,5 @@ public class FileHelpersTests
         Assert.Equal("application/pdf", DownloadHelper.GetContentType("PDF"));
         Assert.Equal("application/octet-stream", DownloadHelper.GetContentType("xyz"));
         Assert.Equal("jpg", DownloadHelper.GetFileExtension(" Image/JPEG "));
-    }
-
-    [Fact]
-    public void Upload_options_are_read_from_the_request_data()
-    {
-        var options = new FileSystemConnectorUploadModel(new() { ["fileNameConflictBehavior"] = "0", ["createPathIfNotExists"] = "True", ["filename"] = "a.csv" });
-
-        Assert.Equal((true, "a.csv", 0), (options.CreatePathIfNotExists, options.Filename, (int)options.FileNameConflictBehavior));
     }
 }

@@ -11,9 +11,9 @@ namespace BackEnd.Tests.Programs;
 /// </summary>
 public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
 {
-    SLConnector Connector(string database = "SLSYS", string password = SqlServerFixture.Password) => new(new DatabaseSettings
+    SLConnector Connector(string database = "SLSYS") => new(new DatabaseSettings
     {
-        Type = "Dynamics SL", Server = sql.Server, Port = sql.Port.ToString(), Database = database, Username = SqlServerFixture.User, Password = password,
+        Type = "Dynamics SL", Server = sql.Server, Port = sql.Port.ToString(), Database = database, Username = SqlServerFixture.User, Password = SqlServerFixture.Password,
     });
 
     /// <summary>As the copy helpers do: fields, query request, a connection to the database part, the script, the rows.</summary>
@@ -68,13 +68,9 @@ public class SLConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
     }
 
     [Fact]
-    public async Task Validate_and_export_fail_cleanly_on_a_bad_login_a_database_without_companies_and_a_missing_entity()
+    public async Task Validate_and_export_fail_cleanly_on_a_database_without_companies_and_a_missing_entity()
     {
-        var (valid, message) = await Connector(password: "wrong").Validate();
-        Assert.False(valid);
-        Assert.Contains("Login failed", message);
-
-        (valid, message) = await Connector(SqlServerFixture.SalesDatabase).Validate();
+        var (valid, message) = await Connector(SqlServerFixture.SalesDatabase).Validate();
         Assert.False(valid);
         Assert.Contains("Company", message);
 

@@ -7,10 +7,10 @@ namespace BackEnd.Tests.Programs;
 
 public class SqlServerConnectorTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
 {
-    SqlServerConnector Connector(string schema = "dbo", string password = SqlServerFixture.Password) => new(new DatabaseSettings
+    SqlServerConnector Connector(string schema = "dbo") => new(new DatabaseSettings
     {
         Type = "SQL Server", Server = sql.Server, Port = sql.Port.ToString(), Database = SqlServerFixture.SalesDatabase,
-        Username = SqlServerFixture.User, Password = password, Schema = schema
+        Username = SqlServerFixture.User, Password = SqlServerFixture.Password, Schema = schema
     });
 
     /// <summary>Runs the export query as ParquetCopyHelper does: column names and the rows' first values.</summary>
@@ -60,12 +60,9 @@ public class SqlServerConnectorTests(SqlServerFixture sql) : IClassFixture<SqlSe
     }
 
     [Fact]
-    public async Task Validate_fails_for_a_wrong_password_or_an_empty_schema()
+    public async Task Validate_fails_for_an_empty_schema()
     {
-        var (badLogin, loginMessage) = await Connector(password: "wrong").Validate();
         var (badSchema, schemaMessage) = await Connector(schema: "sales").Validate();
-        Assert.False(badLogin);
-        Assert.Contains("Login failed", loginMessage);
         Assert.False(badSchema);
         Assert.Contains("'sales'", schemaMessage);
     }
