@@ -14,8 +14,8 @@ namespace lanleRa.Database.Shared;
 /// </summary>
 public class Connector(Dictionary<string, string> service, Dictionary<string, string> credentials, string connectionString, IClient bugsnag)
 {
-    const string Tables = "BASE TABLE", Views = "VIEW";
-    readonly IClient client = bugsnag;
+    private const string Tables = "BASE TABLE", Views = "VIEW";
+    private readonly IClient client = bugsnag;
 
     public DbConnection GetSqlConnection()
     {

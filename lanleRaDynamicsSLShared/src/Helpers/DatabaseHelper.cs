@@ -38,13 +38,24 @@ public static class DatabaseHelper
     /// </summary>
     internal static List<string[]> Rows(SqlConnection db, string sql, params (string Name, object Value)[] parameters)
     {
-        if (db.State == ConnectionState.Closed) db.Open();
+        if (db.State == ConnectionState.Closed)
+        {
+            db.Open();
+        }
+
         using var command = new SqlCommand(sql, db);
-        foreach (var (name, value) in parameters) command.Parameters.AddWithValue(name, value);
+        foreach (var (name, value) in parameters)
+        {
+            command.Parameters.AddWithValue(name, value);
+        }
+
         using var reader = command.ExecuteReader();
         var rows = new List<string[]>();
         while (reader.Read())
+        {
             rows.Add([.. Enumerable.Range(0, reader.FieldCount).Select(i => Convert.ToString(reader.GetValue(i))!.Trim())]);
+        }
+
         return rows;
     }
 

@@ -12,7 +12,7 @@ public static class MetadataHelper
     /// application databases, Tables and Views list the database named by Company, and Fields are the
     /// columns of the Entity table or view in the Company's database.
     /// </summary>
-    public static Task<object> GetMetadata(string? path, MetadataRequest request) => Task.Run<object>(() => request.Type switch
+    public static Task<object> GetMetadata(string? path, MetadataRequest request) => Task.FromResult<object>(request.Type switch
     {
         MetadataType.Companies => new CompanyMetadataResponse { Companies = GetCompanies(request) },
         MetadataType.Entities => new EntityMetadataResponse

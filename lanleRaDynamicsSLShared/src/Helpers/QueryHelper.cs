@@ -11,7 +11,10 @@ public static class QueryHelper
     public static string GetSqlScript(SqlConnection db, QueryRequest query)
     {
         var columns = DatabaseHelper.Columns(db, query.Entity).Select(row => row[0]).ToHashSet(StringComparer.OrdinalIgnoreCase);
-        if (columns.Count == 0) return null;
+        if (columns.Count == 0)
+        {
+            return null;
+        }
 
         var fields = query.Query.Fields is { Count: > 0 } list
             ? string.Join(", ", list.Select(field => (field.Script ?? DatabaseHelper.Quote(field.Name)) + " as " + DatabaseHelper.Quote(field.Alias ?? field.Name)))

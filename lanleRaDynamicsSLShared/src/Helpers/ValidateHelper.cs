@@ -9,16 +9,16 @@ public static class ValidateHelper
     /// Valid when the Company table of the system database can be read; otherwise the error's text is
     /// the message.
     /// </summary>
-    public static Task<ValidateResponse> IsValid(ValidateRequest request) => Task.Run(() =>
+    public static Task<ValidateResponse> IsValid(ValidateRequest request)
     {
         try
         {
             DatabaseHelper.Rows(null, request, "select top 1 CpnyID from Company");
-            return new ValidateResponse(true, null);
+            return Task.FromResult(new ValidateResponse(true, null));
         }
         catch (Exception ex)
         {
-            return new ValidateResponse(false, ex.Message);
+            return Task.FromResult(new ValidateResponse(false, ex.Message));
         }
-    });
+    }
 }
