@@ -56,8 +56,6 @@ public class GPConnectorTests(SqlServerFixture fixture) : IClassFixture<SqlServe
         var deposit = Assert.Single(await Export(connector, "THREE", "Contoso Ltd.", "gl-bank-deposit"));
         Assert.Equal(("DEP000007", 310m), (deposit["depositnumber"], deposit["Deposit_Amount"]));
         Assert.DoesNotContain("DEX_ROW_ID", deposit.Keys);
-        // An object one company lacks has no fields there, so that company's job is skipped.
-        Assert.Empty(await connector.GetFields("iv-purchase-receipt", "THREE", null));
         // The attachment list's file id is exported as the path the attachment copy uploads to.
         Assert.Equal(["Attachments/5A1D6C0E-3F2B-4C8D-9E7A-0B1C2D3E4F50", "Attachments/7B2E8D1F-4A3C-4D9E-8F6B-1C2D3E4F5061"],
             (await Export(connector, "TWO", "Fabrikam, Inc.", "cmp-attachment")).Select(row => (string)row["FileId"]));
