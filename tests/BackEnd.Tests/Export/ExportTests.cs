@@ -93,6 +93,14 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
 
     static int Rows(string csv) => csv.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length - 1;
 
+    // An entity's fields as the platform stand-in holds them.
+    async Task<JsonArray> PlatformFields(Guid entityId)
+    {
+        using var api = new HttpClient { BaseAddress = new(platform.BaseUrl) };
+        api.DefaultRequestHeaders.Authorization = new("Bearer", AppHelper.Settings.Sellario.Token);
+        return JsonNode.Parse(await api.GetStringAsync($"/api/v3/entity/{entityId}/field?limit=500"))!["Data"]!.AsArray();
+    }
+
     [Fact]
     public Task Azure_run_of_lists_for_two_companies_with_attachments_and_of_a_table_and_view() => HeadlessApp.Run(async () =>
     {
@@ -113,9 +121,7 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         Assert.Equal(["customer.csv", "incoming-document-attachment.csv"], entities.Select(e => e.ApiName));
         // The customer list's fields as the platform holds them: the type numbers its data lake reads, and
         // as default fields only those the connector marks visible.
-        using var api = new HttpClient { BaseAddress = new(platform.BaseUrl) };
-        api.DefaultRequestHeaders.Authorization = new("Bearer", AppHelper.Settings.Sellario.Token);
-        var fields = JsonNode.Parse(await api.GetStringAsync($"/api/v3/entity/{entities[0].EntityId}/field?limit=500"))!["Data"]!.AsArray();
+        var fields = await PlatformFields(entities[0].EntityId);
         var types = fields.ToDictionary(f => (string)f!["Name"]!, f => (int)f!["FieldType"]!);
         Assert.Equal((18, 2, 3, 3), (types["Customer_number"], types["Last_modified_date"], types["Amount"], types["Balance_LCY"]));
         Assert.Equal(["Customer_number"], fields.Where(f => (bool)f!["DefaultField"]!).Select(f => (string)f!["Name"]!));
@@ -200,12 +206,9 @@ public class ExportTests(SqlServerFixture sql, StorageFixture storage) : IClassF
         // The platform shows both lists, each with its date field as the split.
         var entities = await new SellarioHelper(AppHelper.Settings.Sellario).GetEntities(AzureConnector, log);
         Assert.Equal(["gl-account-transaction.csv", "gl-bank-deposit.csv"], entities.Select(e => e.ApiName));
-        using var http = new HttpClient { BaseAddress = new(platform.BaseUrl) };
-        http.DefaultRequestHeaders.Authorization = new("Bearer", AppHelper.Settings.Sellario.Token);
         foreach (var (entity, split) in entities.Zip(["TRXDATE", "DEPDATE"]))
         {
-            var fields = JsonNode.Parse(await http.GetStringAsync($"/api/v3/entity/{entity.EntityId}/field"))!["Data"]!.AsArray();
-            Assert.Equal([split], fields.Where(field => (bool?)field!["Split"] == true).Select(field => (string?)field!["Name"]));
+            Assert.Equal([split], (await PlatformFields(entity.EntityId)).Where(field => (bool?)field!["Split"] == true).Select(field => (string?)field!["Name"]));
         }
     });
 
