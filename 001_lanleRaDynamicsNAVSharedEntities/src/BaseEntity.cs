@@ -64,7 +64,7 @@ public abstract class BaseEntity
         // becomes 'O''X'. The left join keeps set entries that have no matching value row.
         return @$"select DimensionSet.[Dimension Set ID], DimensionValue.Code, DimensionValue.Name
 from [{{Company}}$Dimension Set Entry] DimensionSet
-left join [{{Company}}$Dimension Value] DimensionValue on DimensionSet.[Dimension Code] = DimensionValue.[Dimension Code]
+left join [{{Company}}$Dimension Value] DimensionValue on DimensionSet.[Dimension Code] = DimensionValue.[Dimension Code] and DimensionSet.[Dimension Value Code] = DimensionValue.Code
 where DimensionSet.[Dimension Code] = '{dimension?.Replace("'", "''")}'";
     }
 }
