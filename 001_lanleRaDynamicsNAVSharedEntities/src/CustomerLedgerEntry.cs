@@ -119,7 +119,7 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 new FieldMetadata("Ledger", "Due Date", "Due date", FieldType.Date, false),
                 new FieldMetadata("Ledger", "Pmt_ Discount Date", "Payment discount date", FieldType.Date, false),
                 new FieldMetadata("Ledger", "Original Pmt_ Disc_ Possible", "Original payment discount possible", FieldType.Decimal, false),
-                new FieldMetadata("Ledger", "Pmt_ Disc_ Given (LCY)", "Payment discount given", FieldType.Text, false),
+                new FieldMetadata("Ledger", "Pmt_ Disc_ Given (LCY)", "Payment discount given", FieldType.Decimal, false),
                 new FieldMetadata("Ledger", "Positive", "Positive", FieldType.YesNo, false),
                 new FieldMetadata("Ledger", "Closed by Entry No_", "Closed by entry number", FieldType.Int, false) { SummaryMethod = Enum.GetName(typeof(SummaryMethod), SummaryMethod.None) },
                 new FieldMetadata("Ledger", "Closed at Date", "Closed at date", FieldType.Date, false),
