@@ -144,7 +144,7 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 new FieldMetadata("Lines", "Blanket Order No_", "Blanket order number", FieldType.Text, false),
                 new FieldMetadata("Lines", "Blanket Order Line No_", "Blanket order line number", FieldType.Integer, false) { SummaryMethod = Enum.GetName(typeof(SummaryMethod), SummaryMethod.None) },
                 new FieldMetadata("Lines", "VAT Base Amount", "Tax base amount", FieldType.Currency, false),
-                new FieldMetadata("Lines", "Unit Cost", "Unit cost", FieldType.Currency, false),
+                new FieldMetadata("Lines", "Unit Cost", "Unit cost", FieldType.Currency, false) { SummaryMethod = Enum.GetName(typeof(SummaryMethod), SummaryMethod.None) },
                 new FieldMetadata("Lines", "System-Created Entry", "System created entry", FieldType.Boolean, false),
                 new FieldMetadata("Lines", "Line Amount", "Line amount", FieldType.Currency, false),
                 new FieldMetadata("Lines", "VAT Difference", "Tax difference", FieldType.Currency, false),
