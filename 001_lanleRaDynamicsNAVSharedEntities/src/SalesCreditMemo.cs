@@ -24,7 +24,7 @@ public class SalesCreditMemo : BaseEntity
         // one row per credit memo rather than one per line. The key pair matches the summary's
         // DocumentNumber to the header's No_. With a FULL join, a line summary whose document
         // number has no header row still appears, with empty header fields.
-        tables.Add(new TableMetadata(GetLineScript(), "Lines", "Header", JoinMethod.FULL, new string[2] { "DocumentNumber", "No_" }));
+        tables.Add(new TableMetadata(GetLineScript(), "Lines", "CreditMemos", JoinMethod.FULL, new string[2] { "DocumentNumber", "No_" }));
         
         // The dimension list is loaded with the caller's company, service and credentials, so the
         // resulting table set can differ between companies. GetFields reads the same list again,
