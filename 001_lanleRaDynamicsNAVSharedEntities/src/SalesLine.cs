@@ -156,7 +156,7 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 new FieldMetadata("Lines", "Shipped Not Invoiced", "Shipped not invoiced", FieldType.String, false),
                 new FieldMetadata("Lines", "Quantity Shipped", "Quantity shipped", FieldType.Decimal, false),
                 new FieldMetadata("Lines", "Quantity Invoiced", "Quantity invoiced", FieldType.Decimal, false),
-                new FieldMetadata("Lines", "Shipment No_", "Shipment number", FieldType.Int, false),
+                new FieldMetadata("Lines", "Shipment No_", "Shipment number", FieldType.String, false),
                 new FieldMetadata("Lines", "Shipment Line No_", "Shipment line number", FieldType.Int, false),
                 new FieldMetadata("Lines", "Profit _", "Profit %", FieldType.Percent, false)
                 {
