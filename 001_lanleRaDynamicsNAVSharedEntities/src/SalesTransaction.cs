@@ -36,12 +36,11 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 foreach (var dimension in dimensions)
                 {
                     // Each dimension becomes its own aliased table, keyed by the dimension's key,
-                    // and joins the header on Dimension Set ID. The join is inner, so a header
-                    // whose set has no entry for this dimension is excluded from results that use
-                    // this table. Configuring several dimensions can therefore narrow the rows
-                    // considerably.
+                    // and joins the header on Dimension Set ID. The join is left, so a header
+                    // whose set has no entry for this dimension is kept with empty dimension
+                    // fields.
                     metadata.Add(new TableMetadata(GetDimensionSql(dimension.Key),
-                        dimension.Key, "Header", JoinMethod.Inner, new[] { "Dimension Set ID", "Dimension Set ID" }));
+                        dimension.Key, "Header", JoinMethod.Left, new[] { "Dimension Set ID", "Dimension Set ID" }));
                 }
             }
 
