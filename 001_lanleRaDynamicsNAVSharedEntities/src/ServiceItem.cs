@@ -102,7 +102,7 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 new FieldMetadata("ServiceItems", "Preferred Resource", "Preferred resource", global::lanleRa.Microservice.Shared.Enums.FieldType.Text, false),
                 new FieldMetadata("ServiceItems", "Variant Code", "Variant code", global::lanleRa.Microservice.Shared.Enums.FieldType.Text, false),
                 new FieldMetadata("ServiceItems", "Service Price Group Code", "Service price group code", global::lanleRa.Microservice.Shared.Enums.FieldType.Text, false),
-                new FieldMetadata("ServiceItems", "Default Contract Cost", "Default contract cost", global::lanleRa.Microservice.Shared.Enums.FieldType.Text, false),
+                new FieldMetadata("ServiceItems", "Default Contract Cost", "Default contract cost", global::lanleRa.Microservice.Shared.Enums.FieldType.Decimal, false),
                 new FieldMetadata("ServiceItems", "Sales_Serv_ Shpt_ Document No_", "Sales/service shipment document number", global::lanleRa.Microservice.Shared.Enums.FieldType.Text, false),
                 new FieldMetadata("ServiceItems", "Sales_Serv_ Shpt_ Line No_", "Sales/service shipment line number", global::lanleRa.Microservice.Shared.Enums.FieldType.Int, false)
                 {
