@@ -31,7 +31,7 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
             var values = new List<TableMetadata>()
             {
                 new TableMetadata("{Company}$Service Header"){ Alias = "Transactions" },
-                new TableMetadata(GetLineScript(), "Lines", "Header", JoinMethod.LEFT, new string[]{ "DocumentType", "Document Type", "DocumentNumber", "No_" })
+                new TableMetadata(GetLineScript(), "Lines", "Transactions", JoinMethod.LEFT, new string[]{ "DocumentType", "Document Type", "DocumentNumber", "No_" })
             };
 
             // GetDimensions is called again in GetFields. The tables and fields describe the same
