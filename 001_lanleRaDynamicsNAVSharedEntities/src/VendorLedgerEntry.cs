@@ -122,6 +122,12 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
+                        new FieldListItemMetadata(1, "Payment"),
+                        new FieldListItemMetadata(2, "Invoice"),
+                        new FieldListItemMetadata(3, "Credit memo"),
+                        new FieldListItemMetadata(4, "Finance charge memo"),
+                        new FieldListItemMetadata(5, "Reminder"),
+                        new FieldListItemMetadata(6, "Refund"),
                     },
                 },
                 new FieldMetadata(
