@@ -406,11 +406,18 @@ public static class WireFormat
     }
 
     /// <summary>
-    /// Writes a decimal's text form as a UTF-8 extension type 1.
+    /// Writes a decimal's text form as a UTF-8 extension type 1, or its binary bits when the text is exactly 16 bytes.
     /// </summary>
     public static void WriteDecimalString(ref MessagePackWriter writer, string value)
     {
         var bytes = Encoding.UTF8.GetBytes(value);
+        if (bytes.Length == 16)
+        {
+            var bits = decimal.GetBits(decimal.Parse(value, System.Globalization.NumberStyles.Float,
+                System.Globalization.CultureInfo.InvariantCulture));
+            for (var i = 0; i < 4; i++)
+                BinaryPrimitives.WriteInt32LittleEndian(bytes.AsSpan(i * 4), bits[i]);
+        }
         writer.WriteExtensionFormatHeader(new ExtensionHeader(ExtDecimal, bytes.Length));
         writer.WriteRaw(bytes);
     }

@@ -105,6 +105,9 @@ public sealed class RelayTests : IDisposable
         Assert.Null(Scalar(connection, "SELECT Name FROM Customers WHERE 1 = 0"));
         Assert.Equal(DBNull.Value, Scalar(connection, "SELECT Email FROM Customers WHERE CustomerId = 2"));
         Assert.Equal(1, Command(connection, "UPDATE Customers SET IsActive = 1 WHERE IsActive = 0").ExecuteNonQuery());
+        // A decimal whose text is sixteen characters, the length of a decimal's binary form on the wire.
+        Command(connection, "CREATE TABLE Amounts (Amount decimal(18,2)); INSERT INTO Amounts VALUES (1234567890123.45)").ExecuteNonQuery();
+        Assert.Equal(1234567890123.45m, Command(connection, "SELECT Amount FROM Amounts WHERE Amount = @p", ("@p", 1234567890123.45m)).ExecuteScalar());
 
         var unset = Command(connection, "SELECT COUNT(*) FROM Customers WHERE Country = @c");
         unset.Parameters.Add("@c", SqlDbType.NChar, 2);
