@@ -63,7 +63,7 @@ namespace Sellario.DataLakeExporter.Helpers
             var client = new AmazonS3Client(new BasicAWSCredentials(Credentials["AccessKey"], Credentials["SecretKey"]), RegionEndpoint.GetBySystemName(Service["AWSRegion"]));
             var bucket = Service["Bucket"];
 
-            await client.DeleteBucketAsync(bucket);
+            await client.DeleteObjectAsync(bucket, filename, cancellationToken);
             return true;
         }
 
