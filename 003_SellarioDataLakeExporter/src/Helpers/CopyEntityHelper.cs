@@ -311,10 +311,13 @@ public class CopyEntityHelper
                 var field = fields
                     .FirstOrDefault(f => f.TableName + "." + f.Field == transaction.SplitField);
 
-                folder = folder + "/" + Regex.Replace(field.Name, "[^a-zA-Z0-9]", "_");
+                if (field != null)
+                {
+                    folder = folder + "/" + Regex.Replace(field.Name, "[^a-zA-Z0-9]", "_");
 
-                if (Directory.Exists(folder)) {
-                    Directory.Delete(folder, true);
+                    if (Directory.Exists(folder)) {
+                        Directory.Delete(folder, true);
+                    }
                 }
             }
 
@@ -359,7 +362,7 @@ public class CopyEntityHelper
                     var splitField = fields.FirstOrDefault(f => f.TableName + "." + f.Field == transaction.SplitField);
 
                     var entityFields = await sellario.GetEntityFields(entityResponse.EntityId, logger);
-                    var entityField = entityFields.FirstOrDefault(f => f.Name == Regex.Replace(splitField.Name, "[^a-zA-Z0-9]", "_"));
+                    var entityField = splitField == null ? null : entityFields.FirstOrDefault(f => f.Name == Regex.Replace(splitField.Name, "[^a-zA-Z0-9]", "_"));
                     if (entityField != null)
                     {
                         await sellario.CreateEntitySplit(entityField.EntityFieldId, logger);
