@@ -120,7 +120,9 @@ namespace Sellario.DataLakeExporter.Helpers
                                     DataField[] fieldsParquet = neededColumns
                                         .Select(c => new DataField(
                                             c.ColumnName,
-                                            c.DataType ?? typeof(string),
+                                            c.DataTypeName == "float" || c.DataTypeName == "real" ? typeof(decimal)
+                                                : c.DataTypeName == "time" ? typeof(DateTime)
+                                                : c.DataType ?? typeof(string),
                                             isNullable: true
                                         ))
                                         .ToArray();
@@ -248,19 +250,26 @@ namespace Sellario.DataLakeExporter.Helpers
                     await writer.WriteColumnAsync(new DataColumn(field, datacolumn.Select(value => (byte[]?)value).ToArray()));
                     break;
                 case "time":
-                    //Converting to DateTimeOffset since it's much easier to handle
+                    //Converting to a UTC DateTime on the Unix epoch, as Parquet takes no DateTimeOffset
                     DateTimeOffset timeOffsetEpoch = DateTimeOffset.UnixEpoch;
 
                     // Parquet has no plain time-of-day type here, so the time is stored as an
                     // offset from the Unix epoch. For example, 13:45:00 becomes
                     // 1970-01-01T13:45:00+00:00.
-                    await writer.WriteColumnAsync(new DataColumn(field, datacolumn.Select(value => (TimeSpan?)value == null ? (DateTimeOffset?)null : timeOffsetEpoch + (TimeSpan)value).ToArray()));
+                    await writer.WriteColumnAsync(new DataColumn(field, datacolumn.Select(value => (TimeSpan?)value == null ? (DateTime?)null : (timeOffsetEpoch + (TimeSpan)value).UtcDateTime).ToArray()));
                     break;
                 case "datetime":
                     await writer.WriteColumnAsync(new DataColumn(field, datacolumn.Select(value => (DateTime?)value).ToArray()));
                     break;
                 case "datetimeoffset":
                     await writer.WriteColumnAsync(new DataColumn(field, datacolumn.Select(value => (DateTimeOffset?)value).ToArray()));
+                    break;
+                default:
+                    Array values = Array.CreateInstance(field.ClrNullableIfHasNullsType, records.Length);
+                    int index = 0;
+                    foreach (object? item in datacolumn)
+                        values.SetValue(item, index++);
+                    await writer.WriteColumnAsync(new DataColumn(field, values));
                     break;
             }
         }
