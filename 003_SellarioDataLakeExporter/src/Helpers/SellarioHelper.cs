@@ -27,6 +27,8 @@ namespace Sellario.DataLakeExporter.Helpers
         /// </summary>
         private const int PageSize = 1000;
 
+        private static readonly HttpClient httpClient = new();
+
         private SellarioSettings settings;
 
         public SellarioHelper(SellarioSettings settings)
@@ -202,8 +204,11 @@ namespace Sellario.DataLakeExporter.Helpers
                 {
                     // Passing the rejected token forces GetToken to refresh even though its expiry
                     // time has not come.
+                    response.Dispose();
                     response = await SendOnce(method, path, body, await GetToken(token));
                 }
+
+                using var finalResponse = response;
 
                 var result = await response.Content.ReadAsStringAsync();
 
@@ -221,10 +226,9 @@ namespace Sellario.DataLakeExporter.Helpers
 
         private async Task<HttpResponseMessage> SendOnce(HttpMethod method, string path, object? body, string token)
         {
-            // Each call builds a new client from settings.Api, so a changed address takes effect
+            // Each call resolves the path against settings.Api, so a changed address takes effect
             // on the next request.
-            var client = new HttpClient { BaseAddress = new Uri(settings.Api) };
-            var request = new HttpRequestMessage(method, path);
+            using var request = new HttpRequestMessage(method, new Uri(new Uri(settings.Api), path));
             request.Headers.Authorization = new("Bearer", token);
 
             if (body != null)
@@ -232,7 +236,7 @@ namespace Sellario.DataLakeExporter.Helpers
                 request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
             }
 
-            return await client.SendAsync(request);
+            return await httpClient.SendAsync(request);
         }
 
         private async Task<List<T>?> GetList<T>(string path, TextWriter logger, string error)
