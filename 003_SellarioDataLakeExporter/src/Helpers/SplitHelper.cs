@@ -29,7 +29,7 @@ internal static class SplitHelper
         // previous one stopped instead of starting again.
         var data = DataReaderToEnumerable(dataReader, columns);
         // If no column matches the field, this is null. The resulting failure inside the loop is
-        // caught, so every batch is skipped and an empty list is returned.
+        // passed on to the caller.
         var column = columns.FirstOrDefault(c => c.ColumnName == field);
         // Rows are processed in batches of 50000. For example, 120000 rows give batches of 50000,
         // 50000 and 20000.
@@ -60,11 +60,12 @@ internal static class SplitHelper
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
-                // The next batch is pulled in finally so that the loop still advances after a
-                // failed batch. Otherwise it would repeat the same batch forever.
+                // The next batch is pulled in finally so that the loop advances after each batch.
+                // A failed batch is passed on to the caller.
                 take = data.Take(50000).ToList();
             }
         }
