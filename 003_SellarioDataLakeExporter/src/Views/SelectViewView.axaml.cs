@@ -29,6 +29,8 @@ public partial class SelectViewView : UserControl
   {
     checkBoxes = new List<CheckBox>();
 
+    AppHelper.SelectedViews = new List<Table>();
+
     SelectViews.Children.Clear();
 
     // The tag "database::::entity" is what SelectAll and Checked split back into the database name

@@ -1,3 +1,5 @@
+using Avalonia.Controls;
+using Avalonia.Threading;
 using BackEnd.Tests.SqlServer;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Response;
@@ -65,6 +67,12 @@ public class WizardTests(SqlServerFixture sql) : IClassFixture<SqlServerFixture>
         window.SelectView.SelectAll(window, new());
 
         Assert.Equal(["CustomerOrders"], (await TransactionHelper.CreateTransactions(".csv", false)).Select(t => t.Entity));
+
+        // Unticking the database rebuilds the view boxes unticked, and its view is no longer exported.
+        window.SelectDatabase.SelectDatabases.Children.OfType<CheckBox>().Single().IsChecked = false;
+        window.SelectDatabase.Checked("SALESDB");
+        Dispatcher.UIThread.RunJobs();
+        Assert.Empty(await TransactionHelper.CreateTransactions(".csv", false));
         window.Close();
     });
 
