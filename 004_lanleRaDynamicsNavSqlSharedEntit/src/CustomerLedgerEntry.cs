@@ -105,7 +105,7 @@ public class CustomerLedgerEntry : BaseEntity
  new FieldMetadata("Ledger", "Due Date", "Due date", FieldType.Date, true),
  new FieldMetadata("Ledger", "Pmt_ Discount Date", "Payment discount date", FieldType.Date, false),
  new FieldMetadata("Ledger", "Original Pmt_ Disc_ Possible", "Original payment discount possible", FieldType.Decimal, false),
- new FieldMetadata("Ledger", "Pmt_ Disc_ Given (LCY)", "Payment discount given", FieldType.String, false),
+ new FieldMetadata("Ledger", "Pmt_ Disc_ Given (LCY)", "Payment discount given", FieldType.Decimal, false),
  new FieldMetadata("Ledger", "Positive", "Positive", FieldType.Boolean, false),
  new FieldMetadata("Ledger", "Closed by Entry No_", "Closed by entry number", FieldType.Int, false) { SummaryMethod = Enum.GetName(typeof(SummaryMethod), SummaryMethod.Max) },
  new FieldMetadata("Ledger", "Closed at Date", "Closed at date", FieldType.Date, false),
@@ -201,9 +201,9 @@ public class CustomerLedgerEntry : BaseEntity
  fields.Add(new FieldMetadata("Ledger", "Direct Debit Mandate ID", "Direct debit mandate ID", FieldType.String, false));
  }
 
- // These fields are offered on version numbers of 91481 and above, based on the version value and
- // not on the column set; the columns are assumed to exist from that version onward.
- if (navVersion >= 91481)
+ // These fields are offered on version numbers of 91481 and above, and only when the column set
+ // holds the electronic-document columns of the localization.
+ if (navVersion >= 91481 && columns.Contains("Electronic Document Sent"))
  {
  fields.Add(new FieldMetadata("Ledger", "Tax Exemption No_", "Tax exemption number", FieldType.String, false));
  fields.Add(new FieldMetadata("Ledger", "STE Transaction ID", "STE transaction ID", FieldType.String, false));
