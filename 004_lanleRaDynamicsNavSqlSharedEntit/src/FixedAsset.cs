@@ -93,8 +93,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "Main asset"),
-                        new FieldListItemMetadata(1, "Component")
+                        new FieldListItemMetadata(1, "Main asset"),
+                        new FieldListItemMetadata(2, "Component")
                     }
                 },
                 new FieldMetadata("FixedAsset", "Component of Main Asset", "Component of main asset", FieldType.Text, false),
