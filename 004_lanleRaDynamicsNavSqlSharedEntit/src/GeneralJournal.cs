@@ -43,7 +43,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             gjb.[Description] AS [Batch Description]
         FROM [{company}$Gen_ Journal Line] gjl
         LEFT OUTER JOIN [{company}$Currency] cur ON cur.[Code] = gjl.[Currency Code]
-        LEFT OUTER JOIN [{company}$Gen_ Journal Batch] gjb ON gjb.[Name] = gjl.[Journal Batch Name]
+        LEFT OUTER JOIN [{company}$Gen_ Journal Batch] gjb ON gjb.[Journal Template Name] = gjl.[Journal Template Name] AND gjb.[Name] = gjl.[Journal Batch Name]
         INNER JOIN [{company}$Gen_ Journal Template] gjt ON gjt.[Name] = gjb.[Journal Template Name] AND gjt.[Type] = 0
         GROUP BY gjl.[Posting Date], gjl.[Document Type], gjl.[Document No_], gjl.[Currency Code],
             cur.[Description], gjb.[Name], gjb.[Description]";
