@@ -37,7 +37,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             ISNULL(SUM(gjl.[Balance (LCY)]), 0) AS [Balance (LCY)],
             ISNULL(SUM(gjl.[VAT Amount]), 0) AS [VAT Amount]
         FROM [{company}$Gen_ Journal Batch] gjb
-        LEFT OUTER JOIN [{company}$Gen_ Journal Line] gjl ON gjl.[Journal Batch Name] = gjb.[Name]
+        LEFT OUTER JOIN [{company}$Gen_ Journal Line] gjl ON gjl.[Journal Batch Name] = gjb.[Name] AND gjl.[Journal Template Name] = gjb.[Journal Template Name]
         INNER JOIN [{company}$Gen_ Journal Template] gjt ON gjt.[Name] = gjb.[Journal Template Name] AND gjt.[Type] = 0
         GROUP BY gjb.[Name], gjb.[Description], gjb.[Bal_ Account Type], gjb.[Bal_ Account No_],
             gjb.[Copy VAT Setup to Jnl_ Lines], gjb.[Allow VAT Difference], gjb.[Journal Template Name]";
