@@ -106,8 +106,9 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems =
                     [
-                        new FieldListItemMetadata(Value: 0, Text: "Posting"),
-                        new FieldListItemMetadata(Value: 1, Text: "All")
+                        new FieldListItemMetadata(Value: 0, Text: " "),
+                        new FieldListItemMetadata(Value: 1, Text: "Posting"),
+                        new FieldListItemMetadata(Value: 2, Text: "All")
                     ]
                 },
                 new FieldMetadata("Jobs", "Last Date Modified", "Last modified date", FieldType.Date),
