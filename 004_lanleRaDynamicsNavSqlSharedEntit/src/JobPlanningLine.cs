@@ -168,9 +168,10 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "Resource"),
-                        new FieldListItemMetadata(1, "Item"),
-                        new FieldListItemMetadata(2, "G/L Account"),
+                        new FieldListItemMetadata(0, " "),
+                        new FieldListItemMetadata(1, "Resource"),
+                        new FieldListItemMetadata(2, "Item"),
+                        new FieldListItemMetadata(3, "G/L Account"),
                     },
                 },
                 new FieldMetadata("Lines", "Unit Price (LCY)", "Unit price (local currency)", FieldType.Amount, false) { SummaryMethod = Enum.GetName(typeof(SummaryMethod), SummaryMethod.None) },
