@@ -98,8 +98,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "Total"),
-                        new FieldListItemMetadata(1, "Excluded"),
+                        new FieldListItemMetadata(1, "Total"),
+                        new FieldListItemMetadata(2, "Excluded"),
                     },
                 },
                 new FieldMetadata("Tasks", "Job Posting Group", "Job posting group", FieldType.Text, false),
@@ -131,8 +131,8 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "Posting"),
-                        new FieldListItemMetadata(1, "All"),
+                        new FieldListItemMetadata(1, "Posting"),
+                        new FieldListItemMetadata(2, "All"),
                     },
                 },
                 new FieldMetadata("Jobs", "Complete", "Job complete", FieldType.Boolean, false),
