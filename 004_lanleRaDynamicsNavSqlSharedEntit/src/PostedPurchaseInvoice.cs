@@ -36,7 +36,8 @@ public class PostedPurchaseInvoice : BaseEntity
         tables.Add(new TableMetadata("{Company}$Location", "Header", JoinMethod.LeftJoin, "Code", "Location Code") { Alias = "Location" });
         tables.Add(new TableMetadata("{Company}$Transaction Type", "Header", JoinMethod.LeftJoin, "Code", "Transaction Type") { Alias = "TransactionType" });
         tables.Add(new TableMetadata("{Company}$Shipment Method", "Header", JoinMethod.LeftJoin, "Code", "Shipment Method Code") { Alias = "ShipmentMethod" });
-        tables.Add(new TableMetadata("{Company}$Payment Method", "Header", JoinMethod.LeftJoin, "Code", "Payment Method Code") { Alias = "PaymentMethod" });
+        if (GetColumnSet(company, "Purch_ Inv_ Header", service, credentials).Contains("Payment Method Code"))
+            tables.Add(new TableMetadata("{Company}$Payment Method", "Header", JoinMethod.LeftJoin, "Code", "Payment Method Code") { Alias = "PaymentMethod" });
         tables.Add(new TableMetadata("{Company}$Responsibility Center", "Header", JoinMethod.LeftJoin, "Code", "Responsibility Center") { Alias = "ResponsibilityCenter" });
         // The dimension tables are added after the fixed joins and are built off the Header alias
         // from the Purch_ Inv_ Header columns.
@@ -288,9 +289,8 @@ public class PostedPurchaseInvoice : BaseEntity
         if (headerCols.Contains("Payment Discount _"))
             fields.Add(new FieldMetadata("Header", "Payment Discount _", "Payment discount %", FieldType.Decimal, false) { SummaryMethod = nameof(SummaryMethod.None) });
 
-        // The Payment Method Code field is added only when this column exists, yet the
-        // PaymentMethod join in GetTables and the PaymentMethod description field do not check for
-        // it.
+        // The Payment Method Code field is added only when this column exists, as is the
+        // PaymentMethod join in GetTables.
         if (headerCols.Contains("Payment Method Code"))
             fields.Add(new FieldMetadata("Header", "Payment Method Code", "Payment method code", FieldType.String, false));
 
