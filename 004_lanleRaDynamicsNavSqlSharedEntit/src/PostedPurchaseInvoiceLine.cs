@@ -181,9 +181,9 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "Acquisition cost"),
-                        new FieldListItemMetadata(1, "Maintenance"),
-                        new FieldListItemMetadata(2, "Appreciation")
+                        new FieldListItemMetadata(1, "Acquisition cost"),
+                        new FieldListItemMetadata(2, "Maintenance"),
+                        new FieldListItemMetadata(4, "Appreciation")
                     }
                 },
                 new FieldMetadata("Lines", "Depreciation Book Code", "Depreciation book code", FieldType.String, false),
