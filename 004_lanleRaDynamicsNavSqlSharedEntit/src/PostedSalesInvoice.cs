@@ -34,6 +34,7 @@ public class PostedSalesInvoice : BaseEntity
         // Order matters: the root table comes first, then the lookups that refer to it, then the
         // dimension tables.
         var tables = new List<TableMetadata>();
+        var headerColumns = GetColumnSet(company, "Sales Invoice Header", service, credentials);
 
         // This is the only table without a join. The alias "Header" is referenced by every lookup
         // below, by the dimension tables and by the computed line scripts, so renaming it breaks
@@ -47,10 +48,13 @@ public class PostedSalesInvoice : BaseEntity
         // with null currency columns.
         tables.Add(new TableMetadata("{Company}$Currency", "Header", JoinMethod.Left,
             new string[] { "Code", "Currency Code" }) { Alias = "Currency" });
-        // This join is added whatever the database version. The header's "Campaign No_" field is
-        // only offered when that column exists.
-        tables.Add(new TableMetadata("{Company}$Campaign", "Header", JoinMethod.Left,
-            new string[] { "No_", "Campaign No_" }) { Alias = "Campaign" });
+        // This join is added only when the header has the "Campaign No_" column, like the header's
+        // "Campaign No_" field.
+        if (headerColumns.Contains("Campaign No_"))
+        {
+            tables.Add(new TableMetadata("{Company}$Campaign", "Header", JoinMethod.Left,
+                new string[] { "No_", "Campaign No_" }) { Alias = "Campaign" });
+        }
         // The payment terms lookup supplies the description and, when present, the discount %
         // field offered in GetFields.
         tables.Add(new TableMetadata("{Company}$Payment Terms", "Header", JoinMethod.Left,
@@ -63,10 +67,13 @@ public class PostedSalesInvoice : BaseEntity
             new string[] { "Code", "Shipment Method Code" }) { Alias = "ShipmentMethod" });
         tables.Add(new TableMetadata("{Company}$Shipping Agent", "Header", JoinMethod.Left,
             new string[] { "Code", "Shipping Agent Code" }) { Alias = "ShippingAgent" });
-        // This join is added unconditionally. The header's "Payment Method Code" field is only
-        // offered when the column exists.
-        tables.Add(new TableMetadata("{Company}$Payment Method", "Header", JoinMethod.Left,
-            new string[] { "Code", "Payment Method Code" }) { Alias = "PaymentMethod" });
+        // This join is added only when the header has the "Payment Method Code" column, like the
+        // header's "Payment Method Code" field.
+        if (headerColumns.Contains("Payment Method Code"))
+        {
+            tables.Add(new TableMetadata("{Company}$Payment Method", "Header", JoinMethod.Left,
+                new string[] { "Code", "Payment Method Code" }) { Alias = "PaymentMethod" });
+        }
         tables.Add(new TableMetadata("{Company}$Transport Method", "Header", JoinMethod.Left,
             new string[] { "Code", "Transport Method" }) { Alias = "TransportMethod" });
         tables.Add(new TableMetadata("{Company}$Responsibility Center", "Header", JoinMethod.Left,
