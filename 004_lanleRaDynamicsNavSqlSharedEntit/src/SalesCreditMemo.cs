@@ -169,7 +169,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 				new FieldMetadata("CreditMemos", "Currency Code", "Currency code", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Currency Factor", "Exchange rate", FieldType.Decimal, false),
 				new FieldMetadata("CreditMemos", "Customer Price Group", "Customer price group", FieldType.Text, false),
-				new FieldMetadata("CreditMemos", "Prices Including VAT", "Prices include tax", FieldType.Currency, false),
+				new FieldMetadata("CreditMemos", "Prices Including VAT", "Prices include tax", FieldType.Boolean, false),
 				new FieldMetadata("CreditMemos", "Invoice Disc_ Code", "Invoice discount code", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Customer Disc_ Group", "Customer discount group", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Language Code", "Language code", FieldType.Text, false),
