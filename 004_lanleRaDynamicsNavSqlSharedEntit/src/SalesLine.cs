@@ -227,7 +227,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 new FieldMetadata("Lines", "Shipped Not Invoiced", "Shipped not invoiced", FieldType.Text, false),
                 new FieldMetadata("Lines", "Quantity Shipped", "Quantity shipped", FieldType.Quantity, false),
                 new FieldMetadata("Lines", "Quantity Invoiced", "Quantity invoiced", FieldType.Quantity, false),
-                new FieldMetadata("Lines", "Shipment No_", "Shipment number", FieldType.Integer, false),
+                new FieldMetadata("Lines", "Shipment No_", "Shipment number", FieldType.Text, false),
                 new FieldMetadata("Lines", "Shipment Line No_", "Shipment line number", FieldType.Integer, false),
                 new FieldMetadata("Lines", "Bill-to Customer No_", "Bill to customer number", FieldType.Text, false),
                 new FieldMetadata("Lines", "Inv_ Discount Amount", "Invoice discount amount", FieldType.Decimal, false),
