@@ -189,7 +189,7 @@ public class SalesTransaction : BaseEntity
             new("Header", "Ship-to County", "Ship to state", FieldType.String),
             new("Header", "Bal_ Account Type", "Balance account type", FieldType.List)
             {
-                ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Customer"), new FieldListItemMetadata(2, "Vendor"), new FieldListItemMetadata(3, "Bank account"), new FieldListItemMetadata(4, "Fixed asset"), new FieldListItemMetadata(5, "IC partner"), new FieldListItemMetadata(6, "Employee") }
+                ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Bank account") }
             },
             new("Header", "Exit Point", "Exit point", FieldType.String),
             new("Header", "Correction", "Correction", FieldType.Boolean),
@@ -432,7 +432,7 @@ public class SalesTransaction : BaseEntity
         {
             fields.Add(new FieldMetadata("Header", "Job Queue Status", "Job queue status", FieldType.List)
             {
-                ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(0, "Scheduled for posting"), new FieldListItemMetadata(1, "Error"), new FieldListItemMetadata(2, "Posting") }
+                ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(1, "Scheduled for posting"), new FieldListItemMetadata(2, "Error"), new FieldListItemMetadata(3, "Posting") }
             });
         }
 
