@@ -110,7 +110,7 @@ public class ServiceItem : BaseEntity
       new("ServiceItems", "Preferred Resource", "Preferred resource", FieldType.String, false),
       new("ServiceItems", "Variant Code", "Variant code", FieldType.String, false),
       new("ServiceItems", "Service Price Group Code", "Service price group code", FieldType.String, false),
-      new("ServiceItems", "Default Contract Cost", "Default contract cost", FieldType.String, false),
+      new("ServiceItems", "Default Contract Cost", "Default contract cost", FieldType.Decimal, false),
     };
 
     // Check if the field is present.
