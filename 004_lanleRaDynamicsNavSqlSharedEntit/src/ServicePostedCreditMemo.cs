@@ -206,9 +206,9 @@ public class ServicePostedCreditMemo : BaseEntity
 			{
 				ListItems = new List<FieldListItemMetadata>
 				{
-					new FieldListItemMetadata(1L, "Low"),
-					new FieldListItemMetadata(2L, "Medium"),
-					new FieldListItemMetadata(3L, "High")
+					new FieldListItemMetadata(0L, "Low"),
+					new FieldListItemMetadata(1L, "Medium"),
+					new FieldListItemMetadata(2L, "High")
 				}
 			},
 			new FieldMetadata("Header", "Phone No_", "Phone number", FieldType.TelephoneNumber, isPrimaryKey: false),
