@@ -154,7 +154,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             // Each field names the alias it belongs to, so every alias used here must match one
             // declared in GetTables. For List fields, the numbers are the integer values stored in
             // the column and the text is the label shown for each. The numbering is not the same
-            // for every field: Type and Priority start at 1, while the other lists start at 0.
+            // for every field: Type starts at 1, while the other lists start at 0.
             List<FieldMetadata> fields =
             [
                 new FieldMetadata("Lines", "Document No_", "Document number", FieldType.String, true),
@@ -394,9 +394,9 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(1L, "Low"),
-                        new FieldListItemMetadata(2L, "Medium"),
-                        new FieldListItemMetadata(3L, "High")
+                        new FieldListItemMetadata(0L, "Low"),
+                        new FieldListItemMetadata(1L, "Medium"),
+                        new FieldListItemMetadata(2L, "High")
                     }
                 },
                 new FieldMetadata("Header", "Phone No_", "Header phone number", FieldType.Phone, false),
