@@ -189,9 +189,9 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>()
                     {
-                        new FieldListItemMetadata(1, "Low"),
-                        new FieldListItemMetadata(2, "Medium"),
-                        new FieldListItemMetadata(3, "High")
+                        new FieldListItemMetadata(0, "Low"),
+                        new FieldListItemMetadata(1, "Medium"),
+                        new FieldListItemMetadata(2, "High")
                     }
                 },
                 new FieldMetadata("Header", "Phone No_", "Phone number", FieldType.PhoneNumber, false),
