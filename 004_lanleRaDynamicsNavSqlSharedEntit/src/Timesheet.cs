@@ -88,7 +88,7 @@ public class Timesheet : BaseEntity
         _ = request.Service;
         _ = request.Credentials;
         // Integer line-number fields use Count as their summary so they are counted rather than
-        // summed. List fields map stored option integers to labels, for example a Type of 3 reads
+        // summed. List fields map stored option integers to labels, for example a Type of 4 reads
         // as "Absence". The Jobs "Blocked" item 0 is a single space, standing for the blank
         // option.
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
@@ -103,11 +103,12 @@ public class Timesheet : BaseEntity
             {
                 ListItems = new System.Collections.Generic.List<FieldListItemMetadata>
                 {
-                    new FieldListItemMetadata(0, "Resource"),
-                    new FieldListItemMetadata(1, "Job"),
-                    new FieldListItemMetadata(2, "Service"),
-                    new FieldListItemMetadata(3, "Absence"),
-                    new FieldListItemMetadata(4, "Assembly Order")
+                    new FieldListItemMetadata(0, " "),
+                    new FieldListItemMetadata(1, "Resource"),
+                    new FieldListItemMetadata(2, "Job"),
+                    new FieldListItemMetadata(3, "Service"),
+                    new FieldListItemMetadata(4, "Absence"),
+                    new FieldListItemMetadata(5, "Assembly Order")
                 }
             },
             new FieldMetadata("TimesheetDetails", "Quantity", "Quantity", FieldType.Decimal, true),
