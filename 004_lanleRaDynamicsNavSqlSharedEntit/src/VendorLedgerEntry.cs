@@ -57,7 +57,18 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 },
                 new FieldMetadata("Ledger", "Vendor No_", "Vendor number", FieldType.Text, true),
                 new FieldMetadata("Ledger", "Posting Date", "Posting date", FieldType.Date, true),
-                new FieldMetadata("Ledger", "Document Type", "Document type", FieldType.List, true) { ListItems = new() },
+                new FieldMetadata("Ledger", "Document Type", "Document type", FieldType.List, true)
+                {
+                    ListItems = new List<FieldListItemMetadata>
+                    {
+                        new FieldListItemMetadata(1, "Payment"),
+                        new FieldListItemMetadata(2, "Invoice"),
+                        new FieldListItemMetadata(3, "Credit memo"),
+                        new FieldListItemMetadata(4, "Finance charge memo"),
+                        new FieldListItemMetadata(5, "Reminder"),
+                        new FieldListItemMetadata(6, "Refund"),
+                    }
+                },
                 new FieldMetadata("Ledger", "Document No_", "Document number", FieldType.Text, true),
                 new FieldMetadata("Ledger", "Description", "Description", FieldType.Text, true),
                 new FieldMetadata("Ledger", "Currency Code", "Currency code", FieldType.Text),
