@@ -118,10 +118,13 @@ namespace lanleRa.DynamicsNavSql.Shared
         /// </summary>
         public static FieldMetadataResponse GetTableFields(Dictionary<string, string> service, Dictionary<string, string> credentials, string entity, string companyPrefix, bool removeBlankStrings, bool removeBlankDates, bool removeBlankNumbers, bool removeBlobs)
         {
-            var db = DatabaseHelper.GetDbConnection(service, credentials);
             var table = entity.Substring(6);
 
-            var fields = DatabaseHelper.GetTableFields(db, table, removeBlankStrings, removeBlankDates, removeBlankNumbers, removeBlobs);
+            List<DatabaseField> fields;
+            using (var db = DatabaseHelper.GetDbConnection(service, credentials))
+            {
+                fields = DatabaseHelper.GetTableFields(db, table, removeBlankStrings, removeBlankDates, removeBlankNumbers, removeBlobs);
+            }
 
             var metadataFields = new List<FieldMetadata>();
             foreach (var field in fields)
@@ -457,7 +460,7 @@ namespace lanleRa.DynamicsNavSql.Shared
             var quotedTable = DatabaseHelper.QuoteIdentifier(table);
             var quotedField = DatabaseHelper.QuoteIdentifier(field);
             // rtrim means values made only of spaces count as blank.
-            var sql = $"select top 1 {quotedField} from {quotedTable} where rtrim({quotedField}) != ''";
+            var sql = $"select top 1 {quotedField} from {quotedTable} where rtrim(cast({quotedField} as nvarchar(max))) != ''";
             return DatabaseHelper.GetSingleValue(db, sql) != null;
         }
 
