@@ -269,7 +269,7 @@ public static class QueryHelper
             tableAliases.Add(table.Alias ?? table.Table);
         }
 
-        var query = sb.ToString().Replace("{Company}", company);
+        var query = sb.ToString().Replace("{Company}", company?.Replace("]", "]]"));
         return (query, tableAliases);
     }
 
