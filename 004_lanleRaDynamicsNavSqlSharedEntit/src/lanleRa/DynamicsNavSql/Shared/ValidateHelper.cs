@@ -44,7 +44,7 @@ namespace lanleRa.DynamicsNavSql.Shared
                     dataTable.Load(dataReader);
                     dataSet.Tables.Add(dataTable);
                     db.Close();
-                    if (dataSet == null || dataSet.Tables.Count == 0)
+                    if (dataSet == null || dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)
                     {
                         return "No companies found";
                     }
