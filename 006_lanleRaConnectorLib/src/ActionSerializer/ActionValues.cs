@@ -183,7 +183,7 @@ internal static class ActionValues
         {
             null => default,
             DateTime dateTime => DateOnly.FromDateTime(DateOutputConverter.ToUtc(dateTime)),
-            DateTimeOffset dateTimeOffset => DateOnly.FromDateTime(dateTimeOffset.DateTime),
+            DateTimeOffset dateTimeOffset => DateOnly.FromDateTime(dateTimeOffset.UtcDateTime),
             _ => DateOnly.TryParse(System.Convert.ToString(date, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, out var parsedDate)
                 ? parsedDate
                 : throw InvalidValue(outputField, $"'{date}' is not a valid date")
@@ -193,7 +193,7 @@ internal static class ActionValues
         {
             null => default,
             DateTime dateTime => TimeOnly.FromDateTime(DateOutputConverter.ToUtc(dateTime)),
-            DateTimeOffset dateTimeOffset => TimeOnly.FromDateTime(dateTimeOffset.DateTime),
+            DateTimeOffset dateTimeOffset => TimeOnly.FromDateTime(dateTimeOffset.UtcDateTime),
             TimeSpan timeSpan => TimeOnly.FromTimeSpan(timeSpan),
             _ => TimeOnly.TryParse(System.Convert.ToString(time, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture, out var parsedTime)
                 ? parsedTime
