@@ -94,7 +94,7 @@ public static class DateTimeHelper
             {
                 return value; // not utc, no conversion needed
             }
-            return TimeZoneInfo.ConvertTime(utcTime, from, to);
+            return TimeZoneInfo.ConvertTime(DateTime.SpecifyKind(utcTime, DateTimeKind.Unspecified), from, to);
         }
     }
 
