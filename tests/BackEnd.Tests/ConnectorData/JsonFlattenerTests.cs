@@ -23,6 +23,10 @@ public class JsonFlattenerTests
         var rows = JsonFlattener.Flatten(doc, JsonFlattener.Compile(definition));
 
         Assert.Equal(["3|1|a|2", "3|1|b|1", "3|2|c|5"], rows.Select(r => Cells(r, "page", "order", "sku", "qty")));
+
+        // A null order yields no rows, and the orders after it still flatten.
+        using var withNull = JsonDocument.Parse("""{"orders":[null,{"id":4,"lines":[{"sku":"d","qty":1}]}]}""");
+        Assert.Equal(["|4|d|1"], JsonFlattener.Flatten(withNull, JsonFlattener.Compile(definition)).Select(r => Cells(r, "page", "order", "sku", "qty")));
     }
 
     [Fact]

@@ -54,7 +54,7 @@ public static class JsonFlattenerExecutor
         }
         else
         {
-            if (!current.TryGetProperty(segment.Name, out section))
+            if (current.ValueKind != JsonValueKind.Object || !current.TryGetProperty(segment.Name, out section))
             {
                 // A missing segment yields no rows at all, and the outer scalars are dropped with
                 // them, rather than one row of nulls.
