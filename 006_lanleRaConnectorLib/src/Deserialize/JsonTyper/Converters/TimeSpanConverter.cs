@@ -89,7 +89,22 @@ public class TimeSpanConverter : ITypeConverter
                 return TimeSpan.TryParse(str, out var tsValue) ? tsValue : null;
 
             default:
-                // Try .NET's TimeSpan format
+                // A plain integer is read in the configured unit
+                if (int.TryParse(str, out var num))
+                {
+                    TimeSpan? fromNumber = _unit switch
+                    {
+                        TimeSpanUnit.Seconds => TimeSpan.FromSeconds(num),
+                        TimeSpanUnit.Minutes => TimeSpan.FromMinutes(num),
+                        TimeSpanUnit.Hours => TimeSpan.FromHours(num),
+                        TimeSpanUnit.Days => TimeSpan.FromDays(num),
+                        _ => null
+                    };
+                    if (fromNumber != null)
+                        return fromNumber;
+                }
+
+                // Otherwise try .NET's TimeSpan format
                 return TimeSpan.TryParse(str, out var parsed) ? parsed : null;
         }
     }
