@@ -141,14 +141,14 @@ public static class SplitRestrictionHelper
 	}
 	/// <summary>
 	/// Builds one daily restriction per row from a date column in <paramref name="data"/>.
-	/// When <paramref name="useRange"/> is <see langword="true"/>, each restriction spans the 24-hour
-	/// period starting at the row's date value.
+	/// When <paramref name="useRange"/> is <see langword="true"/>, each restriction spans the row's date,
+	/// both bounds inclusive.
 	/// </summary>
 	/// <param name="data">Rows returned by the split query.</param>
 	/// <param name="field">Date field name on <paramref name="table"/> to restrict.</param>
 	/// <param name="table">Table name embedded in each restriction.</param>
 	/// <param name="useRange">
-	/// <see langword="true"/> produces a 24-hour range per row; <see langword="false"/> produces a single date equality.
+	/// <see langword="true"/> produces a one-day range per row; <see langword="false"/> produces a single date equality.
 	/// </param>
 	public static List<QueryRestrictionModel> GetDailyRestrictions(
 		List<JObject> data,
@@ -183,13 +183,13 @@ public static class SplitRestrictionHelper
 		};
 
 	/// <summary>
-	/// Creates a daily restriction, optionally extended to a 24-hour range.
+	/// Creates a daily restriction, optionally as a one-day range.
 	/// </summary>
 	/// <param name="date">The base date of the restriction.</param>
 	/// <param name="field">Field name to filter (e.g., "purchase_date").</param>
 	/// <param name="table">Optional table name containing the field.</param>
 	/// <param name="useRange">
-	/// If <see langword="true"/>, generates a 24-hour range from the given date.
+	/// If <see langword="true"/>, generates a range from the given date to the same date.
 	/// If <see langword="false"/>, produces a single-date equality.
 	/// </param>
 	private static QueryRestrictionModel GetDailyRestriction(DateTime date, string field, string? table = null, bool useRange = true)
@@ -203,8 +203,8 @@ public static class SplitRestrictionHelper
 		{
 			restriction.Type = RestrictionType.IsBetween;
 			
-			// The upper bound is the next day, so an inclusive IsBetween also covers the following
-			// midnight; 2024-03-05 gives 2024-03-05 to 2024-03-06.
+			// Both bounds are the same date, as with the month and year ranges, so adjacent days
+			// do not overlap; 2024-03-05 gives 2024-03-05 to 2024-03-05.
 			restriction.Values =
 			[
 				new()
@@ -217,7 +217,7 @@ public static class SplitRestrictionHelper
 				new()
 				{
 					Type = RestrictionValueType.Constant,
-					ConstantValue = date.AddDays(1).ToString("yyyy-MM-dd")
+					ConstantValue = date.ToString("yyyy-MM-dd")
 				}
 			];
 		}

@@ -20,7 +20,7 @@ public class SplitRestrictionTests
 
         Assert.Equal(["item.code AB", "item.code ABC"], codes.Select(Show));
         Assert.Equal(["ledger.posted 2024-01-01..2024-01-31", "ledger.posted 2024-02-01..2024-02-29", "ledger.posted 2024-03-01..2024-03-31"], months.Select(Show));
-        Assert.Equal(["ledger.posted 2023-01-01..2023-12-31", "ledger.posted 2024-03-05..2024-03-06"], years.Concat(days).Select(Show));
+        Assert.Equal(["ledger.posted 2023-01-01..2023-12-31", "ledger.posted 2024-03-05..2024-03-05"], years.Concat(days).Select(Show));
         Assert.Equal([RestrictionType.Equals, RestrictionType.StartsWith], codes.Select(r => r.Type));
         Assert.All(months.Concat(years).Concat(days), r => Assert.Equal(RestrictionType.Between, r.Type));
         Assert.Throws<ArgumentException>(() => SplitRestrictionHelper.GetStringRestrictions([new JObject()], null, "code", "item", null));
