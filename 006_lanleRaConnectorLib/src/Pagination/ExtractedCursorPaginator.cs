@@ -60,6 +60,7 @@ public class ExtractedCursorPaginator : IPaginator
         }
 
         string? cursor = null;
+        string? previousContent = null;
         int totalFetched = 0;
 
         // Cancellation ends the sequence quietly rather than throwing.
@@ -74,10 +75,12 @@ public class ExtractedCursorPaginator : IPaginator
 
             var resp = await client.Query(request, null, cancellationToken);
 
-            if (string.IsNullOrEmpty(resp.Content))
+            if (string.IsNullOrEmpty(resp.Content) || resp.Content == previousContent)
             {
                 break;
             }
+
+            previousContent = resp.Content;
 
             // The response is yielded before parsing, so a body that is not valid JSON is still
             // returned to the caller once before paging stops.
@@ -120,8 +123,13 @@ public class ExtractedCursorPaginator : IPaginator
 
                 // Only a property on the last array item is read; a missing field or a non-object
                 // last item ends paging at the check below, even if the service reports more data.
-                cursor = last.TryGetProperty(_cursorField, out var f) ? f.ToString() : null;
+                var previousCursor = cursor;
+                cursor = last.ValueKind == JsonValueKind.Object && last.TryGetProperty(_cursorField, out var f) ? f.ToString() : null;
                 totalFetched += arr.Value.GetArrayLength();
+                if (cursor == previousCursor)
+                {
+                    break;
+                }
             }
 
             if (string.IsNullOrEmpty(cursor))

@@ -61,6 +61,10 @@ public class PaginationTests
         var paginator = new ExtractedCursorPaginator("after", "data", "id", hasMore: "has_more", pageSize: 2, pageSizeParam: "limit");
         Assert.Equal(2, (await Pages(paginator, server, new RestRequest("items"))).Count);
         Assert.Equal(["/items?limit=2", "/items?limit=2&after=b"], server.Sent());
+
+        // A service that ignores the cursor and answers the same page ends paging after that page.
+        using var same = new LoopbackServer((_, _) => """{"data":[{"id":"a"}]}""");
+        Assert.Single(await Pages(new ExtractedCursorPaginator("after", "data", "id"), same, new RestRequest("items")));
     }
 
     [Fact]
