@@ -37,6 +37,7 @@ public class LinkHeaderPaginator : IPaginator
 
         RestRequest? nextRequest = request;
         string? previousUrl = null;
+        var pagesYielded = 0;
 
         while (nextRequest != null)
         {
@@ -52,6 +53,11 @@ public class LinkHeaderPaginator : IPaginator
             // Yields before reading the Link header, so the last page is still returned when it
             // carries no next link.
             yield return response;
+            pagesYielded++;
+            if (count.HasValue && pageSize.HasValue && (long)pagesYielded * pageSize.Value >= count.Value)
+            {
+                break;
+            }
 
             var nextLink = PagingExtractor.ExtractString(PagingSource.LinkHeader(_rel), response, null);
             if (string.IsNullOrWhiteSpace(nextLink))
