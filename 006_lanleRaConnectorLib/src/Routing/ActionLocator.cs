@@ -82,6 +82,7 @@ public static class ActionLocator
             .Where(x => !x.Attr.IsExact && !x.Attr.IsCatchAll)
             .OrderByDescending(x => x.Attr.LiteralGroupCount)
             .ThenBy(x => x.Attr.CaptureNames.Count)
+            .ThenByDescending(x => x.Attr.Pattern.Length - x.Attr.CaptureNames.Sum(n => n.Length + 1))
             .ToList();
 
         foreach (var c in regexCandidates)
