@@ -68,8 +68,7 @@ public static class EntityActionLocator
     }
 
     //Phase 2 ­ Catch-all location (this yields a non-exact)
-    var catchall = candidates.FirstOrDefault(x => x.attr.IsActionCatchAll);
-    if (catchall.type is not null)
+    foreach (var catchall in candidates.Where(x => x.attr.IsActionCatchAll))
       if(catchall.attr.TryMatchAction(actionName, out Dictionary<string, string> actionCaptures))
       {
         object instance = ActivatorUtilities.CreateInstance(serviceProvider, catchall.type);
