@@ -141,10 +141,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     ListItems = new List<FieldListItemMetadata>
                     {
-                        new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Customer"),
-                        new FieldListItemMetadata(2, "Vendor"), new FieldListItemMetadata(3, "Bank account"),
-                        new FieldListItemMetadata(4, "Fixed asset"), new FieldListItemMetadata(5, "IC partner"),
-                        new FieldListItemMetadata(6, "Employee")
+                        new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Bank account")
                     }
                 },
                 new FieldMetadata("CreditMemos", "Order Address Code", "Order address code", FieldType.String),

@@ -164,12 +164,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 new FieldMetadata("Header", "Bal_ Account Type", "Balance account type", FieldType.LIST) { ListItems = new List<FieldListItemMetadata>
                 {
                     new FieldListItemMetadata(0, "G/L account"),
-                    new FieldListItemMetadata(1, "Customer"),
-                    new FieldListItemMetadata(2, "Vendor"),
-                    new FieldListItemMetadata(3, "Bank account"),
-                    new FieldListItemMetadata(4, "Fixed asset"),
-                    new FieldListItemMetadata(5, "IC partner"),
-                    new FieldListItemMetadata(6, "Employee")
+                    new FieldListItemMetadata(1, "Bank account")
                 } },
                 new FieldMetadata("Header", "Order Address Code", "Order address code", FieldType.TEXT),
                 new FieldMetadata("Header", "Entry Point", "Entry point", FieldType.TEXT),

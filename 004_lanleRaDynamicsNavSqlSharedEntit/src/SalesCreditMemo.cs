@@ -197,7 +197,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 				new FieldMetadata("CreditMemos", "Sell-to County", "Sell to state", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Ship-to Post Code", "Ship to postal code", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Ship-to County", "Ship to state", FieldType.Text, false),
-				new FieldMetadata("CreditMemos", "Bal_ Account Type", "Balance account type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Customer"), new FieldListItemMetadata(2, "Vendor"), new FieldListItemMetadata(3, "Bank account"), new FieldListItemMetadata(4, "Fixed asset"), new FieldListItemMetadata(5, "IC partner"), new FieldListItemMetadata(6, "Employee") } },
+				new FieldMetadata("CreditMemos", "Bal_ Account Type", "Balance account type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(0, "G/L account"), new FieldListItemMetadata(1, "Bank account") } },
 				new FieldMetadata("CreditMemos", "Exit Point", "Exit point", FieldType.Text, false),
 				new FieldMetadata("CreditMemos", "Correction", "Correction", FieldType.Boolean, false),
 				new FieldMetadata("CreditMemos", "Document Date", "Document date", FieldType.Date, false),
