@@ -239,9 +239,9 @@ public class ServicePostedInvoiceLine : BaseEntity
             new FieldMetadata("Header", "Description", "Header description", FieldType.String, false),
             new FieldMetadata("Header", "Priority", "Header priority", FieldType.Enum, false) { ListItems =
             [
-                new FieldListItemMetadata(1, "Low"),
-                new FieldListItemMetadata(2, "Medium"),
-                new FieldListItemMetadata(3, "High")
+                new FieldListItemMetadata(0, "Low"),
+                new FieldListItemMetadata(1, "Medium"),
+                new FieldListItemMetadata(2, "High")
             ] },
             new FieldMetadata("Header", "Phone No_", "Header phone number", FieldType.Phone, false),
             new FieldMetadata("Header", "E-Mail", "Header email", FieldType.Email, false),
