@@ -118,7 +118,7 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             if (colSet.Contains("Add_-Currency Line Amount"))
                 f.Add(new FieldMetadata("Ledger", "Add_-Currency Line Amount", "Additional currency line amount", FieldType.CodeID, false));
             if (colSet.Contains("Job Task No_"))
-                f.Add(new FieldMetadata("Ledger", "Job Task No_", "Job task number", FieldType.Number, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+                f.Add(new FieldMetadata("Ledger", "Job Task No_", "Job task number", FieldType.CodeID, false));
             if (colSet.Contains("Line Amount (LCY)"))
                 f.Add(new FieldMetadata("Ledger", "Line Amount (LCY)", "Line amount (local currency)", FieldType.Currency, false));
             if (colSet.Contains("Unit Cost"))
