@@ -20,6 +20,11 @@ namespace Sellario.DataLakeExporter.Helpers;
 /// </summary>
 public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
 {
+    private static readonly HttpClient httpClient = new()
+    {
+        Timeout = TimeSpan.FromMinutes(10),
+    };
+
     /// <summary>
     /// The flag picks the container: true gives the table container, false the list container. Both
     /// use the same storage account and shared key.
@@ -83,10 +88,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
         // that large blocks are not cut off by the default limits.
         var options = new BlobClientOptions(BlobClientOptions.ServiceVersion.V2025_11_05)
         {
-            Transport = new HttpClientTransport(new HttpClient()
-            {
-                Timeout = TimeSpan.FromMinutes(10),
-            }),
+            Transport = new HttpClientTransport(httpClient),
             Retry =
             {
                 NetworkTimeout = TimeSpan.FromMinutes(10),
