@@ -37,8 +37,8 @@ public class NextPathPaginator : IPaginator
         if (_pageSize.HasValue && _pageSizeParam is not null)
         {
             // Page size is capped by the requested count, e.g. page size 100 with count 30 asks
-            // for 30. Count only shapes the first request; it does not limit how many pages are
-            // yielded.
+            // for 30. Paging also ends once the pages yielded, counted at this size, reach the
+            // count.
             var size = count.HasValue ? Math.Min(_pageSize.Value, count.Value) : _pageSize.Value;
             PagingApplicator.Apply(_pageSizeParam, request, size);
         }
@@ -47,6 +47,7 @@ public class NextPathPaginator : IPaginator
         var origin = client.Options.BaseUrl?.GetLeftPart(UriPartial.Authority) ?? "";
         var nextRequest = request;
         string? previousBody = null;
+        var pagesYielded = 0;
 
         while (true)
         {
@@ -59,6 +60,11 @@ public class NextPathPaginator : IPaginator
             }
             previousBody = response.Content;
             yield return response;
+            pagesYielded++;
+            if (count.HasValue && _pageSize.HasValue && (long)pagesYielded * Math.Min(_pageSize.Value, count.Value) >= count.Value)
+            {
+                yield break;
+            }
 
             // The response is yielded before its next link is read, so a consumer that stops early
             // never triggers the extra request.
