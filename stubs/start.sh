@@ -16,7 +16,7 @@ command -v moto_server >/dev/null || { echo "moto_server (Python package moto[se
 
 dotnet build "$root/stubs/SqlServer" -v q -nologo
 dotnet build "$root/stubs/Platform" -v q -nologo
-dotnet build "$root/003_SellarioDataLakeExporter/src" -v q -nologo
+dotnet build "$root/SellarioDataLakeExporter/src" -v q -nologo
 
 "$root/stubs/storage/node_modules/.bin/azurite-blob" --blobHost 127.0.0.1 --blobPort 10000 --location "$run/azurite" --skipApiVersionCheck --silent & pids+=($!)
 moto_server -H 127.0.0.1 -p 4566 >"$run/moto.log" 2>&1 & pids+=($!)
@@ -38,4 +38,4 @@ export AWS_ENDPOINT_URL_S3=http://127.0.0.1:4566
 export PATH="$root/stubs/browser:$PATH"
 
 cd "$root"
-dotnet run --no-build --project "$root/003_SellarioDataLakeExporter/src"
+dotnet run --no-build --project "$root/SellarioDataLakeExporter/src"

@@ -69,7 +69,7 @@ public static class DatabaseHelper
     }
 
     /// <summary>
-    /// Maps an INFORMATION_SCHEMA DATA_TYPE to a field type as 004's NAV helper maps system type
+    /// Maps an INFORMATION_SCHEMA DATA_TYPE to a field type as the NAV connector's helper maps system type
     /// ids, except that tinyint is a number here; unknown types are String.
     /// </summary>
     public static FieldType GetFieldType(string type)

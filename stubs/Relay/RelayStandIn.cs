@@ -1,5 +1,5 @@
 // Stand-in for the gateway relay and its on-premises agent, for testing only: speaks the HTTP protocol of
-// the gateway client (005) on 127.0.0.1, checks the enrollment token's Basic credentials, signs each command
+// the gateway client on 127.0.0.1, checks the enrollment token's Basic credentials, signs each command
 // with the client's signing key and verifies it as the agent would, and runs the SQL on the SQL Server
 // stand-in's SqlEngine. Beyond the engine it knows PRINT, WAITFOR DELAY, SET @var = expr, RETURN and
 // CREATE PROCEDURE name ... AS body (procedures are kept in memory per database).
@@ -40,7 +40,7 @@ public sealed class RelayStandIn : IDisposable
     public string ClientSecret { get; } = Guid.NewGuid().ToString("N");
     public string CommandSigningKey { get; }
 
-    /// <summary>base64 JSON of the relay URL and the client's id, secret and signing key, as 005 decodes it.</summary>
+    /// <summary>base64 JSON of the relay URL and the client's id, secret and signing key, as the gateway client decodes it.</summary>
     public string EnrollmentToken => Token(ClientSecret, CommandSigningKey);
 
     public string Token(string secret, string signingKey) => Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(
@@ -389,7 +389,7 @@ public sealed class RelayStandIn : IDisposable
         WireFormat.WriteErrorPayload(ref w, SqlInfo(e, line));
     }
 
-    /// <summary>A variable's value as the CLR type of the parameter's SqlDbType, so 005 reads it by that type code.</summary>
+    /// <summary>A variable's value as the CLR type of the parameter's SqlDbType, so the gateway client reads it by that type code.</summary>
     static object? As(object? v, int code) => v == null ? null : (SqlDbType)code switch
     {
         SqlDbType.Bit => Convert.ToBoolean(v, Inv), SqlDbType.TinyInt => Convert.ToByte(v, Inv), SqlDbType.SmallInt => Convert.ToInt16(v, Inv),
@@ -422,7 +422,7 @@ public sealed class RelayStandIn : IDisposable
         }
     }
 
-    /// <summary>A parameter or bulk value as 005's MsgPack.WriteValue sends it (a Variant parameter as [innerCode, value]).</summary>
+    /// <summary>A parameter or bulk value as the gateway client's MsgPack.WriteValue sends it (a Variant parameter as [innerCode, value]).</summary>
     static object? ReadValue(ref MessagePackReader r)
     {
         switch (r.NextMessagePackType)

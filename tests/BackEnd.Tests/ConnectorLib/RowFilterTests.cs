@@ -12,7 +12,7 @@ public class RowFilterTests
     [Fact]
     public void Rows_pass_every_and_restriction_from_the_first_on_or_any_or_restriction()
     {
-        // 004 marks the first restriction of a query First.
+        // The NAV connector marks the first restriction of a query First.
         List<QueryRestrictionModel> restrictions =
         [
             On("No", RestrictionType.GreaterThanOrEqual, RestrictionConjunctive.First, "2"),

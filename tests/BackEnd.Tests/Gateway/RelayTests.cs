@@ -13,7 +13,7 @@ using Stubs.Relay;
 
 namespace BackEnd.Tests.Gateway;
 
-/// <summary>The gateway client (005) against the relay stand-in (stubs/Relay), one stand-in per test.</summary>
+/// <summary>The gateway client against the relay stand-in (stubs/Relay), one stand-in per test.</summary>
 public sealed class RelayTests : IDisposable
 {
     readonly RelayStandIn relay = RelayStandIn.Start();

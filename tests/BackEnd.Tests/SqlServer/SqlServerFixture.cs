@@ -4,7 +4,7 @@ namespace BackEnd.Tests.SqlServer;
 
 /// <summary>
 /// Runs the SQL Server stand-in (stubs/SqlServer) in-process on a free loopback port, with the demo
-/// databases from its data/ scripts; Service and Credentials are shaped as 004's DatabaseHelper reads them.
+/// databases from its data/ scripts; Service and Credentials are shaped as the NAV connector's DatabaseHelper reads them.
 /// </summary>
 public sealed class SqlServerFixture : IDisposable
 {
