@@ -4,7 +4,7 @@ namespace lanleRa.Gateway.Shared;
 /// Single source of truth for the on-disk locations the gateway agent uses.
 ///
 /// Layout (under %ProgramData% by default):
-///   lanleRa Solutions\Gateway\connections\*.dat   - one per registered connection (BEST-219)
+///   lanleRa Solutions\Gateway\connections\*.dat   - one per registered connection
 ///   lanleRa Solutions\Gateway\gateway-settings.dat - operational tuning (timeouts, proxy)
 ///
 /// Every component derives paths from these helpers so agent, enroll, and ConfigApp never drift
