@@ -173,12 +173,12 @@ public abstract class GatewayDbDataReaderBase : DbDataReader, IDbColumnSchemaGen
                     case FrameType.Info:
                         // Normally dispatched while reading; handle defensively.
                         var ir = new MessagePackReader(msg);
-                        if (MsgPack.TryReadInfoFrame(ref ir, out int rv, out byte rnum, out byte rstate, out int rproc, out string? rserver, out string? rmsg, out string? rjson))
+                        if (MsgPack.TryReadInfoFrame(ref ir, out int number, out byte state, out byte @class, out int lineNumber, out string? procedure, out string? server, out string? message))
                         {
                             if (_infoMessageDispatcher != null)
                             {
                                 var ea = InfoMessageHelper.Build(new[] {
-                                    new InfoMessageHelper.InfoFrameData(rv, rnum, rstate, rproc, rserver, rmsg, rjson) });
+                                    new InfoMessageHelper.InfoFrameData(number, state, @class, lineNumber, procedure, server, message) });
                                 _infoMessageDispatcher(ea);
                             }
                         }

@@ -69,11 +69,11 @@ internal sealed class RelayHttpClient : IDisposable
     {
         var reader = new MessagePackReader(msg);
         if (!MsgPack.TryReadInfoFrame(ref reader, out int messageNumber, out byte state, out byte classByte,
-                out int lineNumber, out string message, out string procedureName, out string serverName))
+                out int lineNumber, out string procedure, out string server, out string message))
             return false;
         if (dispatcher != null)
         {
-            var args = InfoMessageHelper.Build(new[] { new InfoMessageHelper.InfoFrameData(messageNumber, state, classByte, lineNumber, message, procedureName, serverName) });
+            var args = InfoMessageHelper.Build(new[] { new InfoMessageHelper.InfoFrameData(messageNumber, state, classByte, lineNumber, procedure, server, message) });
             dispatcher(args);
         }
         return true;
@@ -159,12 +159,12 @@ internal sealed class RelayHttpClient : IDisposable
             if (firstRecordMsg.HasValue && MsgPack.TryReadGatewayError(firstRecordMsg.Value, out var firstRecordError))
                 throw GatewayDbException.FromGatewayError(firstRecordError!, innerException: null);
 
-            var out_ = response;
+            var ownedResponse = response;
             // Nulling the local before returning keeps the finally block from disposing a response
             // that ExecuteReaderResponse now owns and streams rows from.
             response = null; // Transfer ownership to ExecuteReaderResponse.
             return new ExecuteReaderResponse(
-                schema, msgReader, out_,
+                schema, msgReader, ownedResponse,
                 firstRecordMsg,
                 commandToken,
                 infoMessageDispatcher,
