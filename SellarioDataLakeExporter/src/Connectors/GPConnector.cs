@@ -101,11 +101,11 @@ public class GPConnector : IConnector
                 foreach (DataRow row in result.Tables[0].Rows)
                 {
                     var companyName = row["CMPNYNAM"].ToString().Trim();
-                    var interceptId = row["INTERID"].ToString().Trim();
+                    var interId = row["INTERID"].ToString().Trim();
                     var major = row["versionMajor"].ToString().Trim();
                     var minor = row["versionMinor"].ToString().Trim();
                     var build = row["versionBuild"].ToString().Trim();
-                    writer.WriteLine($"VERSION INFO: {companyName} --- {interceptId} --- {major}.{minor}.{build}");
+                    writer.WriteLine($"VERSION INFO: {companyName} --- {interId} --- {major}.{minor}.{build}");
                 }
 
                 writer.WriteLine();

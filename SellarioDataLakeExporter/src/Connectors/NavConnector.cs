@@ -185,7 +185,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 return null;
             }
 
-            FieldMetadataResponse fieldMetadaResponse = (FieldMetadataResponse)(await connector.Metadata(new MetadataRequest
+            FieldMetadataResponse fieldMetadataResponse = (FieldMetadataResponse)(await connector.Metadata(new MetadataRequest
             {
                 Service = service!,
                 Credentials = credentials!,
@@ -194,7 +194,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 Company = company
             }))!;
 
-            List<FieldMetadata>? fields = fieldMetadaResponse?.Fields;
+            List<FieldMetadata>? fields = fieldMetadataResponse?.Fields;
 
             // Remove version-specific columns that don't exist in this NAV version
             if (fields != null)

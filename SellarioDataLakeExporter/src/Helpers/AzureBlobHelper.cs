@@ -210,7 +210,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
                     failures.Add(filename); // add on failure
                 }
             }
-            var failures2 = new List<CopyFileRefrence>();
+            var retryFailures = new List<CopyFileRefrence>();
             // The single retry uses the plain upload overload, with no progress reporting, no
             // transfer options and no cancellation.
             foreach (var filename in failures)
@@ -222,7 +222,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
                 }
                 catch (Exception)
                 {
-                    failures2.Add(filename);
+                    retryFailures.Add(filename);
                 }
             }
             // The byte count comes from progress reports, so it can include bytes from failed
@@ -230,7 +230,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
             transaction.BytesUploaded = progress.BytesUploaded;
             // Only files that fail both attempts make the batch fail; a file that succeeds on
             // retry counts as a success.
-            if (failures2.Count != 0)
+            if (retryFailures.Count != 0)
             {
                 return "Failed to upload files";
             }

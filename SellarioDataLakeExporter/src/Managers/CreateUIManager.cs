@@ -38,9 +38,9 @@ namespace Sellario.DataLakeExporter.Managers
             _total = 0;
         }
 
-        public _BulkUploadProgress GetFileProgress(string filename)
+        public FileUploadProgress GetFileProgress(string filename)
         {
-            return new _BulkUploadProgress(filename, this);
+            return new FileUploadProgress(filename, this);
         }
 
         public void Report(string filename, long bytes)
@@ -85,13 +85,13 @@ namespace Sellario.DataLakeExporter.Managers
     /// Binds one filename so an uploader that only takes IProgress&lt;long&gt; can report into the
     /// shared tracker.
     /// </summary>
-    public class _BulkUploadProgress : IProgress<long>
+    public class FileUploadProgress : IProgress<long>
     {
         string _filename;
         BulkUploadProgress _progress;
 
 
-        public _BulkUploadProgress(string filename, BulkUploadProgress progress)
+        public FileUploadProgress(string filename, BulkUploadProgress progress)
         {
             _filename = filename;
             _progress = progress;

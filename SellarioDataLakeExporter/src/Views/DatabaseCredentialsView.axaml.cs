@@ -155,7 +155,7 @@ public partial class DatabaseCredentialsView : UserControl
                 if (AppHelper.InstallDefinition.CompanyType == CompanyType.Database)
                 {
                     var companies = await connector.GetCompanies(AppHelper.Bugsnag);
-                    var systemDb = companies.Select(company =>
+                    var databaseNames = companies.Select(company =>
                         {
                             string database = company.Database;
                             
@@ -168,8 +168,8 @@ public partial class DatabaseCredentialsView : UserControl
                         .ToList();
                     // The system database is added to the company databases and then
                     // de-duplicated, so it appears once even when a company already uses it.
-                    systemDb.Add(connector.SystemDatabase);
-                    var databases = systemDb.Distinct().ToList();
+                    databaseNames.Add(connector.SystemDatabase);
+                    var databases = databaseNames.Distinct().ToList();
                     
                     AppHelper.Databases = databases;
                     // All databases start selected, including the system database.

@@ -157,7 +157,7 @@ public partial class MainWindow : Window
 
         if (AppHelper.InstallDefinition.CompanyType == CompanyType.Database)
         {
-            SelectDatabase.AddDabases();
+            SelectDatabase.AddDatabases();
 
             // Same rule for databases: the selection page only appears when there are at least
             // two.

@@ -21,7 +21,7 @@ namespace Sellario.DataLakeExporter.Views
         /// <summary>
         /// One box per database, ticked where the database is already selected.
         /// </summary>
-        public void AddDabases()
+        public void AddDatabases()
         {
             checkBoxes = AppHelper.Databases.Select(database => new CheckBox
             {
