@@ -120,9 +120,9 @@ public sealed class GatewaySqlBulkCopy : IDisposable, IAsyncDisposable
         }
 
         DbColumnDef[] schema = BuildSourceSchema(reader);
-        // Type code 23 is the value ClrTypeToSqlDbType gives unmapped CLR types
-        // (SqlDbType.Variant). Such columns need an agent that advertises bulkVariantIntegers.
-        if (schema.Any(static column => column.TypeCode == 23))
+        // SqlDbType.Variant is the type ClrTypeToSqlDbType gives unmapped CLR types. Such
+        // columns need an agent that advertises bulkVariantIntegers.
+        if (schema.Any(static column => column.TypeCode == (int)SqlDbType.Variant))
         {
             if (!_connection.AgentCapabilities.TryGetValue("bulkVariantIntegers", out bool canTransferVariantInteger)
                 || !canTransferVariantInteger)
@@ -205,9 +205,9 @@ public sealed class GatewaySqlBulkCopy : IDisposable, IAsyncDisposable
             for (int i = 0; i < schema.Length; i++)
             {
                 object? value = reader.IsDBNull(i) ? null : reader.GetValue(i);
-                // For code-23 columns the integer-specific encoding is tried first. Values it does
+                // For Variant columns the integer-specific encoding is tried first. Values it does
                 // not take fall back to the generic writer.
-                if (!(schema[i].TypeCode == 23 && WireFormat.TryWriteBulkInteger(ref writer, value)))
+                if (!(schema[i].TypeCode == (int)SqlDbType.Variant && WireFormat.TryWriteBulkInteger(ref writer, value)))
                     MsgPack.WriteValue(ref writer, value);
             }
             writer.Flush();

@@ -72,7 +72,7 @@ internal static class MsgPack
 
     internal static byte[] SerializeRequest(
         string sql, string database, DbParamDef[] parameters,
-        int commandType = 1, // CommandType.Text
+        int commandType = (int)CommandType.Text,
         int commandTimeoutSeconds = 0, int behaviorFlags = 0,
         bool fireInfoMessageEventOnUserErrors = false)
     {
@@ -727,15 +727,13 @@ internal static class MsgPack
         // The payload is copied to an array because the WireFormat decoders and the Guid
         // constructor take byte arrays.
         var bytes = ext.Data.ToArray();
-        // ext codes: 0x01 Decimal, 0x02 Guid, 0x03 DateTime,
-        // 0x04 DateTimeOffset, 0x05 TimeSpan.
         return ext.TypeCode switch
         {
-            1 => WireFormat.DecodeDecimalExt(bytes),
-            2 => new Guid(bytes),
-            3 => WireFormat.DecodeDateTime(bytes),
-            4 => WireFormat.DecodeDateTimeOffset(bytes),
-            5 => new TimeSpan(BinaryPrimitives.ReadInt64LittleEndian(bytes)),
+            WireFormat.ExtDecimal => WireFormat.DecodeDecimalExt(bytes),
+            WireFormat.ExtGuid => new Guid(bytes),
+            WireFormat.ExtDateTime => WireFormat.DecodeDateTime(bytes),
+            WireFormat.ExtDateTimeOffset => WireFormat.DecodeDateTimeOffset(bytes),
+            WireFormat.ExtTimeSpan => new TimeSpan(BinaryPrimitives.ReadInt64LittleEndian(bytes)),
             _ => throw GatewayDbException.FromProtocol($"Unknown ext type code {ext.TypeCode} in value."),
         };
     }
@@ -861,7 +859,7 @@ internal static class MsgPack
     internal static decimal ReadDecimal(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 1);
+        CheckExtTypeCode(in ext, WireFormat.ExtDecimal);
         try
         {
             // The decode accepts both the 16-byte bit form and the string form. Each failure type
@@ -890,7 +888,7 @@ internal static class MsgPack
     internal static double ReadDecimalAsDouble(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 1);
+        CheckExtTypeCode(in ext, WireFormat.ExtDecimal);
         // Only exactly 16 bytes is treated as the bit form; any other length, including 0, goes to
         // string parsing.
         if (ext.Data.Length == 16)
@@ -924,7 +922,7 @@ internal static class MsgPack
     internal static Guid ReadGuid(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 2);
+        CheckExtTypeCode(in ext, WireFormat.ExtGuid);
         CheckExtLength(in ext, 16);
         try
         {
@@ -941,7 +939,7 @@ internal static class MsgPack
     internal static DateTime ReadDateTime(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 3);
+        CheckExtTypeCode(in ext, WireFormat.ExtDateTime);
         CheckExtLength(in ext, 9);
         try
         {
@@ -956,7 +954,7 @@ internal static class MsgPack
     internal static DateTimeOffset ReadDateTimeOffset(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 4);
+        CheckExtTypeCode(in ext, WireFormat.ExtDateTimeOffset);
         CheckExtLength(in ext, 10);
         try
         {
@@ -974,7 +972,7 @@ internal static class MsgPack
     internal static TimeSpan ReadTimeSpan(ref MessagePackReader r)
     {
         var ext = r.ReadExtensionFormat();
-        CheckExtTypeCode(in ext, 5);
+        CheckExtTypeCode(in ext, WireFormat.ExtTimeSpan);
         CheckExtLength(in ext, 8);
         try
         {

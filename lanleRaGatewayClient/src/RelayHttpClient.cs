@@ -48,7 +48,7 @@ internal sealed class RelayHttpClient : IDisposable
     /// With no agent ceiling set (0 or negative), the cap is one hour.
     /// </summary>
     private int EffectiveMaxSeconds =>
-        AgentMaxCommandTimeoutSeconds <= 0 ? 3600 : AgentMaxCommandTimeoutSeconds;
+        AgentMaxCommandTimeoutSeconds <= 0 ? GatewayTimeouts.DefaultMaxCommandTimeoutSeconds : AgentMaxCommandTimeoutSeconds;
 
     /// <summary>Clamp per-call SQL command budget before setting X-Command-Timeout header.</summary>
     private int EffectiveCommandSeconds(int requested) =>

@@ -338,7 +338,7 @@ namespace Sellario.DataLakeExporter.Helpers
                         break;
                     }
 
-                    context.Response.StatusCode = 404;
+                    context.Response.StatusCode = (int)HttpStatusCode.NotFound;
                     context.Response.Close();
                 }
 
