@@ -21,7 +21,7 @@ public sealed class GatewayInfoMessageEventArgs : EventArgs
     public GatewayInfoMessageEventArgs(IList<GatewayInfoMessageError> errors, string source = "lanleRa.Gateway")
     {
         ArgumentNullException.ThrowIfNull(errors);
-        Errors = new ReadOnlyCollection<GatewayInfoMessageError>((IList<GatewayInfoMessageError>)errors);
+        Errors = new ReadOnlyCollection<GatewayInfoMessageError>(errors);
         Message = errors.Count > 0 ? errors[0].Message : "";
         Source = source;
     }

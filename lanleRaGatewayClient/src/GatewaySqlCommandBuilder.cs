@@ -21,7 +21,7 @@ public sealed class GatewaySqlCommandBuilder : DbCommandBuilder
     protected override void ApplyParameterInfo(DbParameter parameter, DataRow row, StatementType statementType, bool whereClause)
     {
         // Use the schema row's ProviderType when it carries one; otherwise fall back to NVarChar.
-        var typed = (GatewaySqlParameter)(object)parameter;
+        var typed = (GatewaySqlParameter)parameter;
         // A ProviderType that is not a boxed int, such as DBNull, gives NVarChar.
         typed.SqlDbType = row["ProviderType"] is int providerType
             ? (System.Data.SqlDbType)providerType

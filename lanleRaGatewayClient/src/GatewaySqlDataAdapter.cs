@@ -9,8 +9,5 @@ namespace lanleRa.Gateway.Client;
 public sealed class GatewaySqlDataAdapter : DbDataAdapter
 {
     public GatewaySqlDataAdapter() { }
-    /// <summary>
-    /// The cast picks the base DbCommand SelectCommand property.
-    /// </summary>
-    public GatewaySqlDataAdapter(GatewaySqlCommand selectCommand) { SelectCommand = (DbCommand?)selectCommand; }
+    public GatewaySqlDataAdapter(GatewaySqlCommand selectCommand) { SelectCommand = selectCommand; }
 }
