@@ -295,11 +295,10 @@ namespace Sellario.DataLakeExporter.Connectors
             };
 
             // Check If Fields Have Matching Aliases.
-            QueryRequest queryRequest = request;
             // Fields whose names differ only in punctuation or spaces get the same alias. For
             // example, "No." and "No_" both become "No_". Each member of such a group gets a
             // numbered suffix, so there are no duplicate output columns.
-            foreach (var duplicates in queryRequest.Query!.Fields!.GroupBy(field => field.Alias!))
+            foreach (var duplicates in request.Query!.Fields!.GroupBy(field => field.Alias!))
             {
                 if (duplicates.Count() > 1)
                 {

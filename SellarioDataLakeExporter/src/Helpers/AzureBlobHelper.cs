@@ -83,7 +83,6 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
         var url = $"{endpoint.Replace("{account}", storageAccount)}/{container}";
         var cred = new StorageSharedKeyCredential(storageAccount, sharedKeyCredential);
         var uri = new Uri(url);
-        var creditnals = cred;
         // The HttpClient timeout and the per-try network timeout are both raised to ten minutes so
         // that large blocks are not cut off by the default limits.
         var options = new BlobClientOptions(BlobClientOptions.ServiceVersion.V2025_11_05)
@@ -95,7 +94,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
             }
         };
             
-        return new BlobContainerClient(uri, creditnals, options);
+        return new BlobContainerClient(uri, cred, options);
     }
 
     public async Task<string> UploadFile(Transaction transaction, TextWriter logger,

@@ -55,7 +55,7 @@ internal static class SplitHelper
                 }
                 else
                 {
-                    filenames = filenames = filenames.Concat(await SplitStringFile(take, filename, blobFilename, column!, columns, splitProgress)).Distinct().ToList();
+                    filenames = filenames.Concat(await SplitStringFile(take, filename, blobFilename, column!, columns, splitProgress)).Distinct().ToList();
                 }
             }
             catch (Exception)

@@ -191,7 +191,6 @@ public class Transaction
         return new Progress<long>(value =>
         {
             BytesUploaded = value;
-            var percentComplete = value * 1.0 / total;
             progress.UpdateBytesUploaded(value);
         });
     }

@@ -48,9 +48,6 @@ namespace Sellario.DataLakeExporter.Managers
             // Throws KeyNotFoundException for a filename not passed to the constructor.
             _bytes[filename].Bytes = bytes;
 
-            var finished = _bytes.Where(value => value.Value.Finished).Count();
-            var total = _bytes.Count();
-
             // Each report holds a file's cumulative byte count, so the total is summed again
             // instead of adding deltas.
             _total = _bytes.Sum(x => x.Value.Bytes);
