@@ -185,7 +185,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 return null;
             }
 
-            FieldMetadataResponse fieldMetadaResponse = (FieldMetadataResponse)(await connector.Metadata(new MetadataRequest
+            FieldMetadataResponse fieldMetadataResponse = (FieldMetadataResponse)(await connector.Metadata(new MetadataRequest
             {
                 Service = service!,
                 Credentials = credentials!,
@@ -194,7 +194,7 @@ namespace Sellario.DataLakeExporter.Connectors
                 Company = company
             }))!;
 
-            List<FieldMetadata>? fields = fieldMetadaResponse?.Fields;
+            List<FieldMetadata>? fields = fieldMetadataResponse?.Fields;
 
             // Remove version-specific columns that don't exist in this NAV version
             if (fields != null)
@@ -295,11 +295,10 @@ namespace Sellario.DataLakeExporter.Connectors
             };
 
             // Check If Fields Have Matching Aliases.
-            QueryRequest queryRequest = request;
             // Fields whose names differ only in punctuation or spaces get the same alias. For
             // example, "No." and "No_" both become "No_". Each member of such a group gets a
             // numbered suffix, so there are no duplicate output columns.
-            foreach (var duplicates in queryRequest.Query!.Fields!.GroupBy(field => field.Alias!))
+            foreach (var duplicates in request.Query!.Fields!.GroupBy(field => field.Alias!))
             {
                 if (duplicates.Count() > 1)
                 {

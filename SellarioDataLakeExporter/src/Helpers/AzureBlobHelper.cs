@@ -83,7 +83,6 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
         var url = $"{endpoint.Replace("{account}", storageAccount)}/{container}";
         var cred = new StorageSharedKeyCredential(storageAccount, sharedKeyCredential);
         var uri = new Uri(url);
-        var creditnals = cred;
         // The HttpClient timeout and the per-try network timeout are both raised to ten minutes so
         // that large blocks are not cut off by the default limits.
         var options = new BlobClientOptions(BlobClientOptions.ServiceVersion.V2025_11_05)
@@ -95,7 +94,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
             }
         };
             
-        return new BlobContainerClient(uri, creditnals, options);
+        return new BlobContainerClient(uri, cred, options);
     }
 
     public async Task<string> UploadFile(Transaction transaction, TextWriter logger,
@@ -210,7 +209,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
                     failures.Add(filename); // add on failure
                 }
             }
-            var failures2 = new List<CopyFileRefrence>();
+            var retryFailures = new List<CopyFileRefrence>();
             // The single retry uses the plain upload overload, with no progress reporting, no
             // transfer options and no cancellation.
             foreach (var filename in failures)
@@ -222,7 +221,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
                 }
                 catch (Exception)
                 {
-                    failures2.Add(filename);
+                    retryFailures.Add(filename);
                 }
             }
             // The byte count comes from progress reports, so it can include bytes from failed
@@ -230,7 +229,7 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
             transaction.BytesUploaded = progress.BytesUploaded;
             // Only files that fail both attempts make the batch fail; a file that succeeds on
             // retry counts as a success.
-            if (failures2.Count != 0)
+            if (retryFailures.Count != 0)
             {
                 return "Failed to upload files";
             }

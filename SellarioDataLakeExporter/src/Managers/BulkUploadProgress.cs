@@ -38,18 +38,15 @@ namespace Sellario.DataLakeExporter.Managers
             _total = 0;
         }
 
-        public _BulkUploadProgress GetFileProgress(string filename)
+        public FileUploadProgress GetFileProgress(string filename)
         {
-            return new _BulkUploadProgress(filename, this);
+            return new FileUploadProgress(filename, this);
         }
 
         public void Report(string filename, long bytes)
         {
             // Throws KeyNotFoundException for a filename not passed to the constructor.
             _bytes[filename].Bytes = bytes;
-
-            var finished = _bytes.Where(value => value.Value.Finished).Count();
-            var total = _bytes.Count();
 
             // Each report holds a file's cumulative byte count, so the total is summed again
             // instead of adding deltas.
@@ -85,13 +82,13 @@ namespace Sellario.DataLakeExporter.Managers
     /// Binds one filename so an uploader that only takes IProgress&lt;long&gt; can report into the
     /// shared tracker.
     /// </summary>
-    public class _BulkUploadProgress : IProgress<long>
+    public class FileUploadProgress : IProgress<long>
     {
         string _filename;
         BulkUploadProgress _progress;
 
 
-        public _BulkUploadProgress(string filename, BulkUploadProgress progress)
+        public FileUploadProgress(string filename, BulkUploadProgress progress)
         {
             _filename = filename;
             _progress = progress;
