@@ -62,12 +62,12 @@ public class ServicePostedInvoiceLine : BaseEntity
         string company = request.Company;
         Dictionary<string, string> service = request.Service;
         Dictionary<string, string> credentials = request.Credentials;
-        // Despite its name, this set holds the columns of the "Service Invoice Line" table. The
+        // This set holds the columns of the "Service Invoice Line" table. The
         // optional line fields below are checked against it.
-        HashSet<string> headerColumns = GetColumnSet(company, "Service Invoice Line", service, credentials);
+        HashSet<string> lineColumns = GetColumnSet(company, "Service Invoice Line", service, credentials);
         // These are the columns of the "Service Invoice Header" table. This set only decides
         // whether the optional header country/region field is offered.
-        HashSet<string> parentHeaderColumns = GetColumnSet(company, "Service Invoice Header", service, credentials);
+        HashSet<string> headerColumns = GetColumnSet(company, "Service Invoice Header", service, credentials);
         // The Currency columns are read only to decide whether the Symbol field is offered.
         HashSet<string> currencyColumns = GetColumnSet(company, "Currency", service, credentials);
 
@@ -301,22 +301,22 @@ public class ServicePostedInvoiceLine : BaseEntity
         // Each optional column is offered only when the company's table actually has it. Otherwise
         // a selected field would name a column the query cannot find. These fields are appended
         // after the fixed list, so they always appear at the end.
-        if (headerColumns.Contains("Pmt_ Discount Amount"))
+        if (lineColumns.Contains("Pmt_ Discount Amount"))
             fields.Add(new FieldMetadata("Lines", "Pmt_ Discount Amount", "Payment discount amount", FieldType.Currency, false));
-        if (headerColumns.Contains("Responsibility Center Code"))
+        if (lineColumns.Contains("Responsibility Center Code"))
             fields.Add(new FieldMetadata("Lines", "Responsibility Center Code", "Responsibility center code", FieldType.String, false));
-        if (headerColumns.Contains("VAT _"))
+        if (lineColumns.Contains("VAT _"))
             fields.Add(new FieldMetadata("Lines", "VAT _", "Tax %", FieldType.Percentage, false) { SummaryMethod = nameof(SummaryMethod.None) });
-        if (headerColumns.Contains("Dimension Set ID"))
+        if (lineColumns.Contains("Dimension Set ID"))
             fields.Add(new FieldMetadata("Lines", "Dimension Set ID", "Dimension set ID", FieldType.Number, false) { SummaryMethod = nameof(SummaryMethod.None) });
-        if (parentHeaderColumns.Contains("Country_Region Code"))
+        if (headerColumns.Contains("Country_Region Code"))
             fields.Add(new FieldMetadata("Header", "Country_Region Code", "Header country/region code", FieldType.String, false));
         if (currencyColumns.Contains("Symbol"))
             fields.Add(new FieldMetadata("Currency", "Symbol", "Currency symbol", FieldType.String, false));
 
         // This receives the line table's column set, so any dimension fields it adds are judged
         // against the line table, not the header.
-        AddDimensionFields(fields, company, service, credentials, headerColumns);
+        AddDimensionFields(fields, company, service, credentials, lineColumns);
 
         // The work above is synchronous, so the result is returned as an already completed task.
         return Task.FromResult(fields);
