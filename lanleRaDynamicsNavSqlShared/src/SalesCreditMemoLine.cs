@@ -114,12 +114,12 @@ public class SalesCreditMemoLine : BaseEntity
         // optional fields rely on column presence instead.
         int      navVersion = DatabaseHelper.GetNavVersion(service, credentials);
         // These column sets are read once. Every optional field below is then tested against the
-        // set of its own table: lcs for lines, hcs for header, ccs for currency, jcs for job.
+        // set of its own table.
         // Using the wrong set would offer a column that the query can't find.
-        var      lcs        = BaseEntity.GetColumnSet(company, "Sales Cr_Memo Line", service, credentials);
-        var      hcs        = BaseEntity.GetColumnSet(company, "Sales Cr_Memo Header", service, credentials);
-        var      ccs        = BaseEntity.GetColumnSet(company, "Currency", service, credentials);
-        var      jcs        = BaseEntity.GetColumnSet(company, "Job", service, credentials);
+        var      lineColumns = BaseEntity.GetColumnSet(company, "Sales Cr_Memo Line", service, credentials);
+        var      headerColumns = BaseEntity.GetColumnSet(company, "Sales Cr_Memo Header", service, credentials);
+        var      currencyColumns = BaseEntity.GetColumnSet(company, "Currency", service, credentials);
+        var      jobColumns = BaseEntity.GetColumnSet(company, "Job", service, credentials);
 
         var fields = new List<FieldMetadata>
         {
@@ -331,16 +331,16 @@ public class SalesCreditMemoLine : BaseEntity
 
         // --- Optional fields present only in certain NAV versions ---
 
-        if (lcs.Contains("Line Discount _"))
+        if (lineColumns.Contains("Line Discount _"))
             fields.Add(new FieldMetadata("Lines", "Line Discount _", "Line discount %", FieldType.Percent, false) { SummaryMethod = nameof(SummaryMethod.Group) });
 
         // The field is added only when this column exists in the line table. If the column is
         // absent, it is left out of the metadata.
-        if (lcs.Contains("VAT Clause Code"))
+        if (lineColumns.Contains("VAT Clause Code"))
             fields.Add(new FieldMetadata("Lines", "VAT Clause Code", "Tax clause code", FieldType.Text, false));
 
         // These codes skip 3 and 4. Only the values listed here receive a label.
-        if (lcs.Contains("IC Partner Ref_ Type"))
+        if (lineColumns.Contains("IC Partner Ref_ Type"))
             fields.Add(new FieldMetadata("Lines", "IC Partner Ref_ Type", "IC partner reference type", FieldType.List, false)
             {
                 ListItems =
@@ -354,60 +354,60 @@ public class SalesCreditMemoLine : BaseEntity
                 ]
             });
 
-        if (lcs.Contains("IC Partner Reference"))
+        if (lineColumns.Contains("IC Partner Reference"))
             fields.Add(new FieldMetadata("Lines", "IC Partner Reference", "IC partner reference", FieldType.Text, false));
 
-        if (lcs.Contains("Prepayment Line"))
+        if (lineColumns.Contains("Prepayment Line"))
             fields.Add(new FieldMetadata("Lines", "Prepayment Line", "Prepayment line", FieldType.Boolean, false));
 
-        if (lcs.Contains("IC Partner Code"))
+        if (lineColumns.Contains("IC Partner Code"))
             fields.Add(new FieldMetadata("Lines", "IC Partner Code", "IC partner code", FieldType.Text, false));
 
-        if (lcs.Contains("Posting Date"))
+        if (lineColumns.Contains("Posting Date"))
             fields.Add(new FieldMetadata("Lines", "Posting Date", "Posting date", FieldType.Date, false));
 
-        if (lcs.Contains("Job Task No_"))
+        if (lineColumns.Contains("Job Task No_"))
             fields.Add(new FieldMetadata("Lines", "Job Task No_", "Job task number", FieldType.Text, false));
 
-        if (lcs.Contains("Job Contract Entry No_"))
+        if (lineColumns.Contains("Job Contract Entry No_"))
             fields.Add(new FieldMetadata("Lines", "Job Contract Entry No_", "Job contract entry number", FieldType.Text, false));
 
         // This checks the header column set because the field belongs to the "Header" alias.
-        if (hcs.Contains("Campaign No_"))
+        if (headerColumns.Contains("Campaign No_"))
             fields.Add(new FieldMetadata("Header", "Campaign No_", "Campaign number", FieldType.Text, false));
 
-        if (hcs.Contains("Sell-to Contact No_"))
+        if (headerColumns.Contains("Sell-to Contact No_"))
             fields.Add(new FieldMetadata("Header", "Sell-to Contact No_", "Sell to contact number", FieldType.Text, false));
 
-        if (hcs.Contains("Bill-to Contact No_"))
+        if (headerColumns.Contains("Bill-to Contact No_"))
             fields.Add(new FieldMetadata("Header", "Bill-to Contact No_", "Bill to contact number", FieldType.Text, false));
 
         // This checks the job column set, so "Complete" is offered only when the Job table has the
         // column.
-        if (jcs.Contains("Complete"))
+        if (jobColumns.Contains("Complete"))
             fields.Add(new FieldMetadata("Job", "Complete", "Job complete", FieldType.Boolean, false));
 
-        if (lcs.Contains("VAT _"))
+        if (lineColumns.Contains("VAT _"))
             fields.Add(new FieldMetadata("Lines", "VAT _", "Tax %", FieldType.Percent, false) { SummaryMethod = nameof(SummaryMethod.Group) });
 
         // This is grouped rather than summed, because it is an ID, not a quantity.
-        if (lcs.Contains("Dimension Set ID"))
+        if (lineColumns.Contains("Dimension Set ID"))
             fields.Add(new FieldMetadata("Lines", "Dimension Set ID", "Dimension set ID", FieldType.Integer, false) { SummaryMethod = nameof(SummaryMethod.Group) });
 
         // This is a percentage and is grouped, like the other rate fields, rather than summed.
-        if (hcs.Contains("Payment Discount _"))
+        if (headerColumns.Contains("Payment Discount _"))
             fields.Add(new FieldMetadata("Header", "Payment Discount _", "Payment discount %", FieldType.Percent, false) { SummaryMethod = nameof(SummaryMethod.Group) });
 
-        if (hcs.Contains("Payment Method Code"))
+        if (headerColumns.Contains("Payment Method Code"))
             fields.Add(new FieldMetadata("Header", "Payment Method Code", "Payment method code", FieldType.Text, false));
 
         // This checks the currency column set. The "Currency" alias is joined through the header,
         // not the line.
-        if (ccs.Contains("Symbol"))
+        if (currencyColumns.Contains("Symbol"))
             fields.Add(new FieldMetadata("Currency", "Symbol", "Currency symbol", FieldType.Text, false));
 
         // Dimension fields
-        BaseEntity.AddDimensionFields(fields, company, service, credentials, lcs);
+        BaseEntity.AddDimensionFields(fields, company, service, credentials, lineColumns);
 
         // Tax category and deferral code on newer versions
         if (navVersion >= 80190)
