@@ -71,13 +71,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
+            string company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
 
             // Reads the actual column names of the depreciation book table for this company, using
             // the request's service and credential settings.
-            HashSet<string> faBookColumns = GetColumnSet(db, "FA Depreciation Book", service, credentials);
+            HashSet<string> faBookColumns = GetColumnSet(company, "FA Depreciation Book", service, credentials);
 
             List<FieldMetadata> result = new List<FieldMetadata>
             {

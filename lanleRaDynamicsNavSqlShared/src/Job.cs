@@ -73,11 +73,11 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
+            string company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
 
-            HashSet<string> columns = GetColumnSet(db, "Job", service, credentials);
+            HashSet<string> columns = GetColumnSet(company, "Job", service, credentials);
 
             List<FieldMetadata> fields = new()
             {

@@ -74,13 +74,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         {
             // The company name must not be null here, because it is passed on with the
             // null-forgiving operator to look up the Loaner columns.
-            string? db = request.Company;
+            string? company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
             
             // The Loaner column set is read so that fields which exist only in some databases are
             // offered only where the column is there.
-            var columns = BaseEntity.GetColumnSet(db!, "Loaner", service, credentials);
+            var columns = BaseEntity.GetColumnSet(company!, "Loaner", service, credentials);
 
             //Worth a mention, comment has the same line numbers.
             var fields = new List<FieldMetadata>() { 

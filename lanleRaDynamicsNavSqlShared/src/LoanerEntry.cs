@@ -76,12 +76,12 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         {
             // The company name must not be null here, because it is passed on with the
             // null-forgiving operator to look up the Customer columns.
-            string? db = request.Company;
+            string? company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
 
             //Get column sets from dependent tables.
-            var customerColumns = BaseEntity.GetColumnSet(db!, "Customer", service, credentials);
+            var customerColumns = BaseEntity.GetColumnSet(company!, "Customer", service, credentials);
 
             //Build fields list.
             var fields = new List<FieldMetadata>() { 

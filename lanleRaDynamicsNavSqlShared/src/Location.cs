@@ -56,13 +56,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         {
             // The company name must not be null here, because it is passed on with the
             // null-forgiving operator to look up the Location columns.
-            string? db = request.Company;
+            string? company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
 
             // The column set decides which optional bin, assembly and FEFO fields are offered
             // below, since not every database has these columns.
-            var columns = BaseEntity.GetColumnSet(db!, "Location", service, credentials);
+            var columns = BaseEntity.GetColumnSet(company!, "Location", service, credentials);
 
             // These base columns are offered for every database. The option fields store integers,
             // and their list items map each stored value to its display text, for example 1 to

@@ -41,13 +41,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
+            string company = request.Company;
             Dictionary<string, string> service = request.Service;
             Dictionary<string, string> credentials = request.Credentials;
 
             // Reads the columns that actually exist on the stage table, because the completed
             // percent column is optional and is added only when present.
-            System.Collections.Generic.HashSet<string> availableColumns = BaseEntity.GetColumnSet(db, "Sales Cycle Stage", service, credentials);
+            System.Collections.Generic.HashSet<string> availableColumns = BaseEntity.GetColumnSet(company, "Sales Cycle Stage", service, credentials);
 
             List<FieldMetadata> fields = new List<FieldMetadata>
             {

@@ -34,13 +34,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var db = request.Company;
+            var company = request.Company;
             var service = request.Service;
             var credentials = request.Credentials;
 
             // The actual column names are read from the database so that optional columns can be
             // detected before they are offered.
-            var columns = GetColumnSet(db, "Salesperson_Purchaser", service, credentials);
+            var columns = GetColumnSet(company, "Salesperson_Purchaser", service, credentials);
 
             var fields = new List<FieldMetadata>
             {
