@@ -47,18 +47,18 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var companyName = request.Company;
+            var company = request.Company;
             var service = request.Service;
-            var creds = request.Credentials;
+            var credentials = request.Credentials;
             const string tableName = "Job Ledger Entry";
 
             // The column set is read once and shared by every optional check below and by
             // AddDimensionFields, so all of them see the same snapshot of the table.
-            var colSet = GetColumnSet(companyName, tableName, service, creds);
+            var columns = GetColumnSet(company, tableName, service, credentials);
 
             // The last argument marks a field as shown by default; only the first eight fixed
             // fields and the optional total cost and total price in local currency set it.
-            var f = new List<FieldMetadata>
+            var fields = new List<FieldMetadata>
             {
                 new FieldMetadata("Ledger", "Entry No_", "Entry number", FieldType.Number, true)
                     { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) },
@@ -104,89 +104,89 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             // Each optional column is offered only when the company's table has it, so a query
             // never names a column that the database lacks; the fixed list above is assumed to
             // exist in every version.
-            if (colSet.Contains("Unit Cost (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Unit Cost (LCY)", "Unit cost", FieldType.Currency, false));
-            if (colSet.Contains("Total Cost (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Total Cost (LCY)", "Total cost", FieldType.Currency, true));
+            if (columns.Contains("Unit Cost (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Unit Cost (LCY)", "Unit cost", FieldType.Currency, false));
+            if (columns.Contains("Total Cost (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Total Cost (LCY)", "Total cost", FieldType.Currency, true));
             // Price and cost columns in local currency have counterparts without the (LCY) suffix
             // further down; each is checked on its own, so a table can offer either one, both or
             // neither.
-            if (colSet.Contains("Unit Price (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Unit Price (LCY)", "Unit price", FieldType.Currency, false));
-            if (colSet.Contains("Total Price (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Total Price (LCY)", "Total price", FieldType.Currency, true));
-            if (colSet.Contains("Add_-Currency Line Amount"))
-                f.Add(new FieldMetadata("Ledger", "Add_-Currency Line Amount", "Additional currency line amount", FieldType.CodeID, false));
-            if (colSet.Contains("Job Task No_"))
-                f.Add(new FieldMetadata("Ledger", "Job Task No_", "Job task number", FieldType.CodeID, false));
-            if (colSet.Contains("Line Amount (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Line Amount (LCY)", "Line amount (local currency)", FieldType.Currency, false));
-            if (colSet.Contains("Unit Cost"))
-                f.Add(new FieldMetadata("Ledger", "Unit Cost", "Unit cost", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
-            if (colSet.Contains("Total Cost"))
-                f.Add(new FieldMetadata("Ledger", "Total Cost", "Total cost", FieldType.Currency, false));
-            if (colSet.Contains("Unit Price"))
-                f.Add(new FieldMetadata("Ledger", "Unit Price", "Unit price", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
-            if (colSet.Contains("Total Price"))
-                f.Add(new FieldMetadata("Ledger", "Total Price", "Total price", FieldType.Currency, false));
-            if (colSet.Contains("Line Amount"))
-                f.Add(new FieldMetadata("Ledger", "Line Amount", "Line amount", FieldType.Currency, false));
-            if (colSet.Contains("Line Discount Amount"))
-                f.Add(new FieldMetadata("Ledger", "Line Discount Amount", "Line discount amount", FieldType.Currency, false));
-            if (colSet.Contains("Line Discount Amount (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Line Discount Amount (LCY)", "Line discount amount (local currency)", FieldType.Currency, false));
-            if (colSet.Contains("Currency Code"))
-                f.Add(new FieldMetadata("Ledger", "Currency Code", "Currency code", FieldType.CodeID, false));
-            if (colSet.Contains("Currency Factor"))
-                f.Add(new FieldMetadata("Ledger", "Currency Factor", "Exchange rate", FieldType.Decimal, false));
-            if (colSet.Contains("Description 2"))
-                f.Add(new FieldMetadata("Ledger", "Description 2", "Description 2", FieldType.CodeID, false));
+            if (columns.Contains("Unit Price (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Unit Price (LCY)", "Unit price", FieldType.Currency, false));
+            if (columns.Contains("Total Price (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Total Price (LCY)", "Total price", FieldType.Currency, true));
+            if (columns.Contains("Add_-Currency Line Amount"))
+                fields.Add(new FieldMetadata("Ledger", "Add_-Currency Line Amount", "Additional currency line amount", FieldType.CodeID, false));
+            if (columns.Contains("Job Task No_"))
+                fields.Add(new FieldMetadata("Ledger", "Job Task No_", "Job task number", FieldType.CodeID, false));
+            if (columns.Contains("Line Amount (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Line Amount (LCY)", "Line amount (local currency)", FieldType.Currency, false));
+            if (columns.Contains("Unit Cost"))
+                fields.Add(new FieldMetadata("Ledger", "Unit Cost", "Unit cost", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Total Cost"))
+                fields.Add(new FieldMetadata("Ledger", "Total Cost", "Total cost", FieldType.Currency, false));
+            if (columns.Contains("Unit Price"))
+                fields.Add(new FieldMetadata("Ledger", "Unit Price", "Unit price", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Total Price"))
+                fields.Add(new FieldMetadata("Ledger", "Total Price", "Total price", FieldType.Currency, false));
+            if (columns.Contains("Line Amount"))
+                fields.Add(new FieldMetadata("Ledger", "Line Amount", "Line amount", FieldType.Currency, false));
+            if (columns.Contains("Line Discount Amount"))
+                fields.Add(new FieldMetadata("Ledger", "Line Discount Amount", "Line discount amount", FieldType.Currency, false));
+            if (columns.Contains("Line Discount Amount (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Line Discount Amount (LCY)", "Line discount amount (local currency)", FieldType.Currency, false));
+            if (columns.Contains("Currency Code"))
+                fields.Add(new FieldMetadata("Ledger", "Currency Code", "Currency code", FieldType.CodeID, false));
+            if (columns.Contains("Currency Factor"))
+                fields.Add(new FieldMetadata("Ledger", "Currency Factor", "Exchange rate", FieldType.Decimal, false));
+            if (columns.Contains("Description 2"))
+                fields.Add(new FieldMetadata("Ledger", "Description 2", "Description 2", FieldType.CodeID, false));
             // These choice values start at 1, unlike the Type field, which starts at 0 for the
             // same three names; each list maps the integer stored in its own column, so neither
             // can be copied onto the other.
-            if (colSet.Contains("Ledger Entry Type"))
-                f.Add(new FieldMetadata("Ledger", "Ledger Entry Type", "Ledger entry type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(1, "Resource"), new FieldListItemMetadata(2, "Item"), new FieldListItemMetadata(3, "G/L account") } });
-            if (colSet.Contains("Ledger Entry No_"))
-                f.Add(new FieldMetadata("Ledger", "Ledger Entry No_", "Ledger entry number", FieldType.Number, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
-            if (colSet.Contains("Serial No_"))
-                f.Add(new FieldMetadata("Ledger", "Serial No_", "Serial number", FieldType.CodeID, false));
-            if (colSet.Contains("Lot No_"))
-                f.Add(new FieldMetadata("Ledger", "Lot No_", "Lot number", FieldType.CodeID, false));
-            if (colSet.Contains("Line Discount _"))
-                f.Add(new FieldMetadata("Ledger", "Line Discount _", "Line discount %", FieldType.Percent, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Ledger Entry Type"))
+                fields.Add(new FieldMetadata("Ledger", "Ledger Entry Type", "Ledger entry type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(1, "Resource"), new FieldListItemMetadata(2, "Item"), new FieldListItemMetadata(3, "G/L account") } });
+            if (columns.Contains("Ledger Entry No_"))
+                fields.Add(new FieldMetadata("Ledger", "Ledger Entry No_", "Ledger entry number", FieldType.Number, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Serial No_"))
+                fields.Add(new FieldMetadata("Ledger", "Serial No_", "Serial number", FieldType.CodeID, false));
+            if (columns.Contains("Lot No_"))
+                fields.Add(new FieldMetadata("Ledger", "Lot No_", "Lot number", FieldType.CodeID, false));
+            if (columns.Contains("Line Discount _"))
+                fields.Add(new FieldMetadata("Ledger", "Line Discount _", "Line discount %", FieldType.Percent, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
             // Choice values 1 to 3 are the stored integers for this column; a value outside this
             // list has no label here.
-            if (colSet.Contains("Line Type"))
-                f.Add(new FieldMetadata("Ledger", "Line Type", "Line type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(1, "Budget"), new FieldListItemMetadata(2, "Billable"), new FieldListItemMetadata(3, "Both budget and billable") } });
-            if (colSet.Contains("Original Unit Cost (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Original Unit Cost (LCY)", "Original unit cost (local currency)", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
-            if (colSet.Contains("Original Total Cost (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Original Total Cost (LCY)", "Original total cost (total currency)", FieldType.Currency, false));
-            if (colSet.Contains("Original Unit Cost"))
-                f.Add(new FieldMetadata("Ledger", "Original Unit Cost", "Original unit cost", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
-            if (colSet.Contains("Original Total Cost"))
-                f.Add(new FieldMetadata("Ledger", "Original Total Cost", "Original total cost", FieldType.Currency, false));
-            if (colSet.Contains("Original Total Cost (ACY)"))
-                f.Add(new FieldMetadata("Ledger", "Original Total Cost (ACY)", "Original total cost (additional currency)", FieldType.Currency, false));
-            if (colSet.Contains("Adjusted"))
-                f.Add(new FieldMetadata("Ledger", "Adjusted", "Adjusted", FieldType.Boolean, false));
-            if (colSet.Contains("DateTime Adjusted"))
-                f.Add(new FieldMetadata("Ledger", "DateTime Adjusted", "Date/time adjusted", FieldType.CodeID, false));
-            if (colSet.Contains("Quantity (Base)"))
-                f.Add(new FieldMetadata("Ledger", "Quantity (Base)", "Quantity (base)", FieldType.Decimal, false));
-            if (colSet.Contains("Posted Service Shipment No_"))
-                f.Add(new FieldMetadata("Ledger", "Posted Service Shipment No_", "Posted service shipment number", FieldType.CodeID, false));
-            if (colSet.Contains("Direct Unit Cost (LCY)"))
-                f.Add(new FieldMetadata("Ledger", "Direct Unit Cost (LCY)", "Direct unit cost", FieldType.Currency, false));
-            if (colSet.Contains("Country_Region Code"))
-                f.Add(new FieldMetadata("Ledger", "Country_Region Code", "Country/regionm", FieldType.CodeID, false));
-            if (colSet.Contains("Dimension Set ID"))
-                f.Add(new FieldMetadata("Ledger", "Dimension Set ID", "Dimension set ID", FieldType.Number, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Line Type"))
+                fields.Add(new FieldMetadata("Ledger", "Line Type", "Line type", FieldType.List, false) { ListItems = new List<FieldListItemMetadata> { new FieldListItemMetadata(1, "Budget"), new FieldListItemMetadata(2, "Billable"), new FieldListItemMetadata(3, "Both budget and billable") } });
+            if (columns.Contains("Original Unit Cost (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Original Unit Cost (LCY)", "Original unit cost (local currency)", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Original Total Cost (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Original Total Cost (LCY)", "Original total cost (total currency)", FieldType.Currency, false));
+            if (columns.Contains("Original Unit Cost"))
+                fields.Add(new FieldMetadata("Ledger", "Original Unit Cost", "Original unit cost", FieldType.Currency, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
+            if (columns.Contains("Original Total Cost"))
+                fields.Add(new FieldMetadata("Ledger", "Original Total Cost", "Original total cost", FieldType.Currency, false));
+            if (columns.Contains("Original Total Cost (ACY)"))
+                fields.Add(new FieldMetadata("Ledger", "Original Total Cost (ACY)", "Original total cost (additional currency)", FieldType.Currency, false));
+            if (columns.Contains("Adjusted"))
+                fields.Add(new FieldMetadata("Ledger", "Adjusted", "Adjusted", FieldType.Boolean, false));
+            if (columns.Contains("DateTime Adjusted"))
+                fields.Add(new FieldMetadata("Ledger", "DateTime Adjusted", "Date/time adjusted", FieldType.CodeID, false));
+            if (columns.Contains("Quantity (Base)"))
+                fields.Add(new FieldMetadata("Ledger", "Quantity (Base)", "Quantity (base)", FieldType.Decimal, false));
+            if (columns.Contains("Posted Service Shipment No_"))
+                fields.Add(new FieldMetadata("Ledger", "Posted Service Shipment No_", "Posted service shipment number", FieldType.CodeID, false));
+            if (columns.Contains("Direct Unit Cost (LCY)"))
+                fields.Add(new FieldMetadata("Ledger", "Direct Unit Cost (LCY)", "Direct unit cost", FieldType.Currency, false));
+            if (columns.Contains("Country_Region Code"))
+                fields.Add(new FieldMetadata("Ledger", "Country_Region Code", "Country/regionm", FieldType.CodeID, false));
+            if (columns.Contains("Dimension Set ID"))
+                fields.Add(new FieldMetadata("Ledger", "Dimension Set ID", "Dimension set ID", FieldType.Number, false) { SummaryMethod = System.Enum.GetName(typeof(SummaryMethod), SummaryMethod.SUM) });
 
             // Dimension fields are appended after all ledger fields and are chosen from the same
             // column set, so they follow the columns this company's table actually has.
-            AddDimensionFields(f, companyName, service, creds, colSet);
-            return Task.FromResult(f);
+            AddDimensionFields(fields, company, service, credentials, columns);
+            return Task.FromResult(fields);
         }
     }
 }
