@@ -1,5 +1,4 @@
 using lanleRa.ConnectorLib.Routing;
-using H = lanleRa.DynamicsNavSql.Shared.DatabaseHelper;
 using lanleRa.Microservice.Shared.Enums;
 using lanleRa.Microservice.Shared.Request;
 using lanleRa.Microservice.Shared.Response;
@@ -85,7 +84,7 @@ public class PurchaseLine : BaseEntity
         // The version and the three column sets are read from the live database for this request.
         // The field list depends on that database's schema, so two companies or servers can return
         // different field sets for the same entity.
-        var NavVersion = H.GetNavVersion(service, credentials);
+        var NavVersion = DatabaseHelper.GetNavVersion(service, credentials);
         // Column names here are the SQL names, in which characters such as "%" or "." appear as
         // "_". For example, the column "Line Discount _" is shown to users as "Line discount %".
         var PurchaseLineColumns = GetColumnSet(company, "Purchase Line", service, credentials);
