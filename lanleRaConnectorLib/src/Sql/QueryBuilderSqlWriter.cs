@@ -10,13 +10,13 @@ namespace lanleRa.ConnectorLib.Sql
 {
     public class QueryBuilderSqlWriter
     {
-        private DatabaseSyntax                 ls; // Language Syntax
+        private DatabaseSyntax                 _syntax;
         private readonly StringBuilder         sb; // String Builder
         private          int                   indent;
 
         public QueryBuilderSqlWriter(DatabaseSyntax syntax)
         {
-            ls = syntax;
+            _syntax = syntax;
             sb = new StringBuilder();
         }
 
@@ -56,17 +56,17 @@ namespace lanleRa.ConnectorLib.Sql
 
         public virtual void Table(QueryBuilderTable table)
         {
-            Write(string.Format(ls.TableFormat, table.Name));
+            Write(string.Format(_syntax.TableFormat, table.Name));
         }
 
         public virtual void TableWithAlias(QueryBuilderTable table)
         {
-            Write(string.Format(ls.TableAlias, string.Format(ls.TableFormat, table.Name), table.Alias));
+            Write(string.Format(_syntax.TableAlias, string.Format(_syntax.TableFormat, table.Name), table.Alias));
         }
 
         private string GetField(QueryBuilderTable table, QueryBuilderField field)
         {
-            return string.Format(ls.FieldFormatTable, table.Alias, field.Name);
+            return string.Format(_syntax.FieldFormatTable, table.Alias, field.Name);
         }
 
         public void Field(QueryBuilderTable table, QueryBuilderField field)
@@ -76,7 +76,7 @@ namespace lanleRa.ConnectorLib.Sql
 
         public void FieldWithAlias(QueryBuilderTable table, QueryBuilderField field)
         {
-            Write(string.Format(ls.Alias, string.Format(ls.FieldFormatTable, table.Alias, field.Name), field.Alias));
+            Write(string.Format(_syntax.Alias, string.Format(_syntax.FieldFormatTable, table.Alias, field.Name), field.Alias));
         }
 
         public void Select()
@@ -99,12 +99,12 @@ namespace lanleRa.ConnectorLib.Sql
                 var groupByFields  = table.Fields.Where(field => field.SummaryMethod == null);
 
                 var summaryResults = summaryFields.Select(field => string.Concat(Enumerable.Repeat("\t", indent)) + GetSummaryFieldWithAlias(table, field)).ToList();
-                var groupByResults = groupByFields.Select(field => string.Concat(Enumerable.Repeat("\t", indent)) + string.Format(ls.Alias, string.Format(ls.FieldFormatTable, table.Alias, field.Name), field.Alias)).ToList();
+                var groupByResults = groupByFields.Select(field => string.Concat(Enumerable.Repeat("\t", indent)) + string.Format(_syntax.Alias, string.Format(_syntax.FieldFormatTable, table.Alias, field.Name), field.Alias)).ToList();
                 results = summaryResults.Concat(groupByResults).ToList();
             }
             else
             {
-                results = table.Fields.ConvertAll(field => string.Concat(Enumerable.Repeat("\t", indent)) + string.Format(ls.Alias, string.Format(ls.FieldFormatTable, table.Alias, field.Name), field.Alias));
+                results = table.Fields.ConvertAll(field => string.Concat(Enumerable.Repeat("\t", indent)) + string.Format(_syntax.Alias, string.Format(_syntax.FieldFormatTable, table.Alias, field.Name), field.Alias));
             }
 
             var everything = new List<string>();
@@ -116,7 +116,7 @@ namespace lanleRa.ConnectorLib.Sql
         public void SelectFields(QueryBuilderTable table)
         {
             var fieldList = GetFieldList(table);
-            sb.AppendJoin(ls.FieldSeparator + "\n", fieldList);
+            sb.AppendJoin(_syntax.FieldSeparator + "\n", fieldList);
             NewLine();
         }
 
@@ -128,11 +128,11 @@ namespace lanleRa.ConnectorLib.Sql
                 {
                     if (pred != child.Joins[0])
                     {
-                        Write(ls.Join.And);
+                        Write(_syntax.Join.And);
                     }
-                    Write(string.Format(ls.Join.Equality,
-                                           string.Format(ls.FieldFormatTable, table.Alias, pred.FromField),
-                                           string.Format(ls.FieldFormatTable, child.Alias, pred.ToField)));
+                    Write(string.Format(_syntax.Join.Equality,
+                                           string.Format(_syntax.FieldFormatTable, table.Alias, pred.FromField),
+                                           string.Format(_syntax.FieldFormatTable, child.Alias, pred.ToField)));
                 }
             }
         }
@@ -163,24 +163,24 @@ namespace lanleRa.ConnectorLib.Sql
 
         private void JoinType(JoinMethod? type)
         {
-            var join = ls.Join ?? throw new ConnectorException("The '" + ls.Name + "' SQL syntax does not define join.", null, 0);
+            var join = _syntax.Join ?? throw new ConnectorException("The '" + _syntax.Name + "' SQL syntax does not define join.", null, 0);
 
             switch (type)
             {
                 case JoinMethod.Inner:
-                    Write(Required(ls, join.Inner));
+                    Write(Required(_syntax, join.Inner));
 
                     break;
                 case JoinMethod.Left:
-                    Write(Required(ls, join.Left));
+                    Write(Required(_syntax, join.Left));
 
                     break;
                 case JoinMethod.Right:
-                    Write(Required(ls, join.Right));
+                    Write(Required(_syntax, join.Right));
 
                     break;
                 case JoinMethod.Outer:
-                    Write(Required(ls, join.Outer));
+                    Write(Required(_syntax, join.Outer));
 
                     break;
             }
@@ -225,7 +225,7 @@ namespace lanleRa.ConnectorLib.Sql
             if (!(table.Summary)) return;
 
             var groupByFields = table.Fields.Where(field => field.SummaryMethod == null);
-            Write("GROUP BY " + string.Join(ls.FieldSeparator + " ", groupByFields.Select(field => GetField(table, field))));
+            Write("GROUP BY " + string.Join(_syntax.FieldSeparator + " ", groupByFields.Select(field => GetField(table, field))));
         }
 
         public void ChildWhereClause(QueryBuilderTable table)
@@ -243,7 +243,7 @@ namespace lanleRa.ConnectorLib.Sql
                 {
                     foreach (var restriction in field.Restrictions)
                     {
-                        var rwhere = GetWhereItem(table, field, restriction, ls);
+                        var rwhere = GetWhereItem(table, field, restriction, _syntax);
                         if (!(string.IsNullOrWhiteSpace(rwhere)))
                         {
                             filterItems.Add(rwhere);
@@ -257,7 +257,7 @@ namespace lanleRa.ConnectorLib.Sql
                 return;
             }
 
-            var where = string.Join(GetWhereConjunctive(RestrictionConjunctive.And, ls) + " ", filterItems);
+            var where = string.Join(GetWhereConjunctive(RestrictionConjunctive.And, _syntax) + " ", filterItems);
 
             Write(" and ");
             Write(where);
@@ -278,7 +278,7 @@ namespace lanleRa.ConnectorLib.Sql
                 {
                     foreach (var restriction in field.Restrictions)
                     {
-                        var rwhere = GetWhereItem(table, field, restriction, ls);
+                        var rwhere = GetWhereItem(table, field, restriction, _syntax);
                         if (!(string.IsNullOrWhiteSpace(rwhere)))
                         {
                             filterItems.Add(rwhere);
@@ -292,7 +292,7 @@ namespace lanleRa.ConnectorLib.Sql
                 return;
             }
 
-            var where = string.Join(GetWhereConjunctive(RestrictionConjunctive.And, ls) + " ", filterItems);
+            var where = string.Join(GetWhereConjunctive(RestrictionConjunctive.And, _syntax) + " ", filterItems);
 
             Write(where);
         }
