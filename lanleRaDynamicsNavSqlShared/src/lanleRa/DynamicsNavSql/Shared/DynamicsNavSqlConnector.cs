@@ -271,8 +271,8 @@ namespace lanleRa.DynamicsNavSql.Shared
         /// </summary>
         private static EntityMetadata GetTableEntityMetadata(string table, string companyPrefix)
         {
-            var readableCompanyPrefix = table.Replace(companyPrefix + "$", "");
-            return new EntityMetadata("table-" + table, readableCompanyPrefix.Replace("_", "."), false, false);
+            var tableWithoutCompany = table.Replace(companyPrefix + "$", "");
+            return new EntityMetadata("table-" + table, tableWithoutCompany.Replace("_", "."), false, false);
         }
     }
 }
