@@ -33,9 +33,6 @@ public class Dimension : BaseEntity
     /// <inheritdoc />
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        var _ = request.Company;
-        var __ = request.Service;
-        var ___ = request.Credentials;
         // The field list is fixed and does not depend on the request, so it never checks which
         // columns the company's table has.
         return Task.FromResult(new List<FieldMetadata>

@@ -97,9 +97,6 @@ public class DimensionSets : BaseEntity
     /// <inheritdoc />
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        var _ = request.Company;
-        var __ = request.Service;
-        var ___ = request.Credentials;
         // Names must match the aliases in the script exactly; the eight code columns are not
         // marked the way the value code columns are.
         return Task.FromResult(new List<FieldMetadata>

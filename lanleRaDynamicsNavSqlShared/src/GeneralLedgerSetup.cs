@@ -87,12 +87,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// <returns>The fields' metadata</returns>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            // The request values are read and discarded, because this field list is fixed and does
-            // not depend on the company's schema.
-            _ = request.Company;
-            _ = request.Service;
-            _ = request.Credentials;
-
             var fields = new List<FieldMetadata>();
 
             // These code columns come from the setup row itself, so they are filled even when the

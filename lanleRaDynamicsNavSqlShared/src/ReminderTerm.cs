@@ -26,11 +26,6 @@ public class ReminderTerm : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // The request values are read and discarded; the field list is fixed and does not depend
-        // on company, service or credentials.
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         // No optional-column checks are made here, so every install must have all of these columns
         // or queries on this entity fail.
         return Task.FromResult(new List<FieldMetadata>

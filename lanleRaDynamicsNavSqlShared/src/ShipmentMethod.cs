@@ -35,11 +35,6 @@ public class ShipmentMethod : BaseEntity
 
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // The request properties are read and discarded; the field list is fixed and does not
-        // depend on company, service or credentials.
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
         {
             new FieldMetadata("ShipmentMethod", "Code", "Code", FieldType.Text, true),

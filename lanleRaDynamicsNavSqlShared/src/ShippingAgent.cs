@@ -38,9 +38,6 @@ public class ShippingAgent : BaseEntity
     /// </summary>
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
         {
             new FieldMetadata("ShippingAgent", "Code", "Code", FieldType.Text, true),

@@ -38,9 +38,6 @@ public class TaxGroup : BaseEntity
     /// </summary>
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
         {
             new FieldMetadata("TaxGroup", "Code", "Code", FieldType.Text, true),

@@ -37,9 +37,6 @@ public class Territory : BaseEntity
     /// </summary>
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
         {
             new FieldMetadata("Territory", "Code", "Code", FieldType.Text, true),

@@ -84,9 +84,6 @@ public class Timesheet : BaseEntity
     /// </summary>
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         // Integer line-number fields use Count as their summary so they are counted rather than
         // summed. List fields map stored option integers to labels, for example a Type of 4 reads
         // as "Absence". The Jobs "Blocked" item 0 is a single space, standing for the blank

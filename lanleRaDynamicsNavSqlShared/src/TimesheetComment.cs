@@ -42,9 +42,6 @@ public class TimesheetComment : BaseEntity
     /// </summary>
     public override Task<System.Collections.Generic.List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
         return Task.FromResult(new System.Collections.Generic.List<FieldMetadata>
         {
             new FieldMetadata("TimeSheetCommentLine", "No_", "Number", FieldType.Text, true),

@@ -43,12 +43,6 @@ public class TimesheetDetail : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // The request values are read but not used. The field list is the same for every company
-        // and does not depend on which columns exist.
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
-
         // List items map stored integers to labels. Type counts from 1, while Status and resource
         // Type count from 0. Changing a number changes which stored value a label matches.
         return Task.FromResult(new List<FieldMetadata>

@@ -62,10 +62,6 @@ public class TimesheetLine : BaseEntity
     /// </summary>
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-        _ = request.Service;
-        _ = request.Credentials;
-
         return Task.FromResult(new List<FieldMetadata>
         {
             new FieldMetadata("Lines", "Time Sheet No_", "Timesheet number", FieldType.Text, isMandatory: true),

@@ -30,8 +30,6 @@ public class User : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        _ = request.Company;
-
         var service = request.Service;
         var credentials = request.Credentials;
 
