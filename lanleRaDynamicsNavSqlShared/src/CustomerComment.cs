@@ -40,10 +40,6 @@ public class CustomerComment : BaseEntity
 
  public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
  {
- var company = request.Company;
- var service = request.Service;
- var credentials = request.Credentials;
-
  var fields = new List<FieldMetadata>
  {
  new FieldMetadata("CommentLine", "No_", "Number", FieldType.String, true),

@@ -48,15 +48,10 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         }
 
         /// <summary>
-        /// company, service and credentials are read but the field list is the same for every
-        /// database, with no column or version checks.
+        /// The field list is the same for every database, with no column or version checks.
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var company = request.Company;
-            var service = request.Service;
-            var credentials = request.Credentials;
-
             return Task.FromResult(new List<FieldMetadata>
             {
                 new FieldMetadata(

@@ -31,11 +31,6 @@ public class FinanceChargeTerm : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // These request values are read but not used, since both fields exist in every case.
-        var company = request.Company;
-        var service = request.Service;
-        var credentials = request.Credentials;
-
         return Task.FromResult(new List<FieldMetadata> {
             new FieldMetadata("FinanceChargeTerms", "Code", "Code", FieldType.String, true),
             new FieldMetadata("FinanceChargeTerms", "Description", "Description", FieldType.String, true)

@@ -31,11 +31,6 @@ public class FiscalPeriod : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // Read for symmetry with the other entities and unused, since all three fields are fixed.
-        var company = request.Company;
-        var service = request.Service;
-        var credentials = request.Credentials;
-
         return Task.FromResult(new List<FieldMetadata> {
             new FieldMetadata("AccountingPeriod", "Name", "Name", FieldType.String, true),
             new FieldMetadata("AccountingPeriod", "Starting Date", "Starting date", FieldType.Date, true),

@@ -67,10 +67,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
-            Dictionary<string, string> service = request.Service;
-            Dictionary<string, string> credentials = request.Credentials;
-
             return Task.FromResult(new List<FieldMetadata>
             {
                 new FieldMetadata("GeneralJournal", "Posting Date", "Posting date", FieldType.DateTime, true),

@@ -57,10 +57,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
-            Dictionary<string, string> service = request.Service;
-            Dictionary<string, string> credentials = request.Credentials;
-
             return Task.FromResult(new List<FieldMetadata>
             {
                 new FieldMetadata("GenJournalBatch", "Name", "Name", FieldType.Text, true),

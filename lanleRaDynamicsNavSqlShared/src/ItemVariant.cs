@@ -35,10 +35,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string db = request.Company;
-            Dictionary<string, string> service = request.Service;
-            Dictionary<string, string> credentials = request.Credentials;
-
             return Task.FromResult<List<FieldMetadata>>(
             [
                 new FieldMetadata("ItemVariant", "Code", "Code", FieldType.Text, true),

@@ -66,15 +66,10 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         }
 
         /// <summary>
-        /// Every field here is fixed; nothing depends on which columns exist. The company, service
-        /// and credentials are read but not used in building the list.
+        /// Every field here is fixed; nothing depends on which columns exist.
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string company = request.Company;
-            Dictionary<string, string> service = request.Service;
-            Dictionary<string, string> credentials = request.Credentials;
-
             // The list item numbers must match the integer values stored in the database for each
             // option, because list fields are decoded by those numbers. Job Task Type, for
             // example, stores 0 for Posting through 4 for End - total.

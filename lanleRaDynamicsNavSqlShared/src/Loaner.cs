@@ -64,13 +64,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// <returns>You can return null to scrap the entity. Otherwise return a valid list of fields.</returns>
         public override Task<List<FieldMetadata>?> GetFields(MetadataRequest request)
         {
-            // Only the request values are read here; this field list is fixed and does not look up
-            // the table's columns.
-            string? company = request.Company;
-            Dictionary<string, string> service = request.Service;
-            Dictionary<string, string> credentials = request.Credentials;
-            
-
             // Each field names the alias it comes from, so "Loaner" and "Item" must match the
             // aliases set in GetTables; the final flag marks the fields offered by default.
             return Task.FromResult<List<FieldMetadata>?>(new List<FieldMetadata>() { 

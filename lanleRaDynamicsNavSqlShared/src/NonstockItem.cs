@@ -56,10 +56,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var company = request.Company;
-            var service = request.Service;
-            var credentials = request.Credentials;
-
             var fields = new List<FieldMetadata>();
 
             // The first argument must match a table alias from GetTables, and the column names

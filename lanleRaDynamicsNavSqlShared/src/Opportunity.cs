@@ -49,10 +49,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var company = request.Company;
-            var service = request.Service;
-            var credentials = request.Credentials;
-
             var fields = new List<FieldMetadata>();
 
             fields.Add(new FieldMetadata("Opportunity", "No_", "Number", FieldType.String, true));

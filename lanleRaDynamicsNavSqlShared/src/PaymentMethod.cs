@@ -36,10 +36,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
 
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            var company = request.Company;
-            var service = request.Service;
-            var credentials = request.Credentials;
-
             var fields = new List<FieldMetadata>();
 
             fields.Add(new FieldMetadata("PaymentMethod", "Code", "Code", FieldType.String, true));

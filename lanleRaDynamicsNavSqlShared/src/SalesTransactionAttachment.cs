@@ -42,12 +42,6 @@ public class SalesTransactionAttachment : BaseEntity
 
     public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
     {
-        // These locals are read from the request but not used; the field list is fixed and does
-        // not depend on the database.
-        string company = request.Company;
-        Dictionary<string, string> service = request.Service;
-        Dictionary<string, string> credentials = request.Credentials;
-
         // The first argument of each field must equal the table alias "Attachment" so the field
         // resolves to that table.
         return Task.FromResult(new List<FieldMetadata>

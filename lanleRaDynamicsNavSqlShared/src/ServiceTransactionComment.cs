@@ -37,9 +37,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override async Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            // service and credentials are read here but not used when building the field list.
-            var service = request.Service;
-            var credentials = request.Credentials;
             // Each field names its table by alias, so these strings must match the aliases set in
             // GetTables or the column cannot be resolved.
             var res = new List<FieldMetadata>()

@@ -59,9 +59,6 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
         /// </summary>
         public override Task<List<FieldMetadata>> GetFields(MetadataRequest request)
         {
-            string company = request.Company;
-            var service = request.Service;
-            var credentials = request.Credentials;
             List<FieldMetadata> result = new List<FieldMetadata>
                 {
                     new FieldMetadata("CommentLine", "No_", "Number", String, true),
