@@ -267,7 +267,7 @@ public class AttachmentHelper
             offset += 2;
 
             // Check for known field types
-            string value = "";
+            string value;
 
             // Each pair of constants in these branches is the same number written in hex and
             // decimal, so each branch tests one value.
