@@ -44,10 +44,9 @@ namespace lanleRa.DynamicsNavSql.Shared
                 // ",port" suffix.
                 service.TryGetValue("Port", out var port);
 
-                var cs = new SqlConnection((service.ContainsKey("UserType") ? service["UserType"] : "Sql") == "Windows"
+                return new SqlConnection((service.ContainsKey("UserType") ? service["UserType"] : "Sql") == "Windows"
                     ? DatabaseHelper.GetWindowsConnectionString(service["Server"], port, service["Database"], 30)
                     : DatabaseHelper.GetConnectionString(service["Server"], port, service["Database"], credentials["Username"], credentials["Password"], 30));
-                return cs;
             }
         }
 
