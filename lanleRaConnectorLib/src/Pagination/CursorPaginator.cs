@@ -60,7 +60,6 @@ public class CursorPaginator : IPaginator
             if (cursor is not null)
                 PagingApplicator.Apply(_cursorParam, request, cursor);
 
-            RestResponse? emitted = null;
             var response = await client.Query(request, cancellationToken: cancellationToken);
             // An empty reply, or one identical to the previous page, ends paging so a service that
             // ignores the cursor cannot loop forever.
@@ -68,10 +67,9 @@ public class CursorPaginator : IPaginator
                 break;
 
             lastContent = response.Content;
-            emitted = response;
             // The page is yielded before the stop checks, so the consumer always sees the last
             // page that triggered a stop.
-            yield return emitted;
+            yield return response;
 
             using var doc = PagingExtractor.TryParse(response.Content);
             var next = PagingExtractor.ExtractString(_cursor, response, doc);
