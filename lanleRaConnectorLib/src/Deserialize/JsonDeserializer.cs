@@ -18,7 +18,6 @@ public class JsonDeserializer
 {
     private readonly JsonFlattenerCompiledTable _compiledTable;
     private readonly Dictionary<string, ITypeConverter> _converters;
-    private readonly JsonFlattener.JsonFlattener _flattener = new();
 
     public JsonDeserializer(
         string sourceArray,
