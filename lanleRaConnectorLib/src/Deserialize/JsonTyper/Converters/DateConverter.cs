@@ -70,9 +70,9 @@ public class DateConverter : ITypeConverter
         DateFormat.Iso8601 => DateTimeOffset.Parse(str!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
         DateFormat.CompactDate => DateTimeOffset.TryParse(str, CultureInfo.InvariantCulture, Utc, out var any) ? any : DateTimeOffset.ParseExact(str!, "yyyyMMdd", CultureInfo.InvariantCulture, Utc),
         DateFormat.UnixSeconds => long.TryParse(str, out var epoch)
-            ? DateTimeOffset.FromUnixTimeSeconds(epoch) : (DateTimeOffset?)null,
+            ? DateTimeOffset.FromUnixTimeSeconds(epoch) : null,
         DateFormat.UnixMilliseconds => long.TryParse(str, out var epochMs)
-            ? DateTimeOffset.FromUnixTimeMilliseconds(epochMs) : (DateTimeOffset?)null,
+            ? DateTimeOffset.FromUnixTimeMilliseconds(epochMs) : null,
         DateFormat.Custom => DateTimeOffset.ParseExact(str!, _pattern ?? "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
         _ => null
     };

@@ -8,11 +8,11 @@ public class GuidConverter : ITypeConverter
     {
         // Only JSON strings are accepted; numbers and other kinds give null.
         if (value.ValueKind != JsonValueKind.String) return null;
-        return Guid.TryParse(value.GetString(), out var g) ? (object)g : null;
+        return Guid.TryParse(value.GetString(), out var g) ? g : null;
     }
 
     public object? Convert(string? text)
     {
-        return Guid.TryParse(text, out var g) ? (object)g : null;
+        return Guid.TryParse(text, out var g) ? g : null;
     }
 }
