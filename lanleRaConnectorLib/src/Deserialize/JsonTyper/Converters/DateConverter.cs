@@ -67,13 +67,13 @@ public class DateConverter : ITypeConverter
 
     private DateTimeOffset? ParseText(string? str) => _format switch
     {
-        DateFormat.Iso8601 => DateTimeOffset.Parse(str!, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+        DateFormat.Iso8601 => DateTimeOffset.Parse(str!, CultureInfo.InvariantCulture, Utc),
         DateFormat.CompactDate => DateTimeOffset.TryParse(str, CultureInfo.InvariantCulture, Utc, out var any) ? any : DateTimeOffset.ParseExact(str!, "yyyyMMdd", CultureInfo.InvariantCulture, Utc),
         DateFormat.UnixSeconds => long.TryParse(str, out var epoch)
             ? DateTimeOffset.FromUnixTimeSeconds(epoch) : null,
         DateFormat.UnixMilliseconds => long.TryParse(str, out var epochMs)
             ? DateTimeOffset.FromUnixTimeMilliseconds(epochMs) : null,
-        DateFormat.Custom => DateTimeOffset.ParseExact(str!, _pattern ?? "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal),
+        DateFormat.Custom => DateTimeOffset.ParseExact(str!, _pattern ?? "yyyy-MM-dd", CultureInfo.InvariantCulture, Utc),
         _ => null
     };
 
