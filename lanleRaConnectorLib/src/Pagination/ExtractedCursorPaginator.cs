@@ -123,13 +123,8 @@ public class ExtractedCursorPaginator : IPaginator
 
                 // Only a property on the last array item is read; a missing field or a non-object
                 // last item ends paging at the check below, even if the service reports more data.
-                var previousCursor = cursor;
                 cursor = last.ValueKind == JsonValueKind.Object && last.TryGetProperty(_cursorField, out var f) ? f.ToString() : null;
                 totalFetched += arr.Value.GetArrayLength();
-                if (cursor == previousCursor)
-                {
-                    break;
-                }
             }
 
             if (string.IsNullOrEmpty(cursor))
