@@ -31,10 +31,10 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
                     // all of those.
                     Alias = "Lines"
                 },
-                new TableMetadata("{Company}$Sales Header", "Lines", JoinMethod.Inner, new string[] { "No_", "Document No_" })
+                new TableMetadata("{Company}$Sales Header", "Lines", JoinMethod.Inner, new string[] { "No_", "Document No_", "Document Type", "Document Type" })
                 {
-                    // The header is inner joined, pairing "No_" with the line's "Document No_". A
-                    // line whose header row is missing drops out of the result.
+                    // The header is inner joined, pairing "No_" with the line's "Document No_" and
+                    // the document types. A line whose header row is missing drops out of the result.
                     Alias = "Header"
                 },
             };

@@ -20,10 +20,10 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
             // table and every dimension table name it as their join parent.
             metadata.Add(new TableMetadata("{Company}$Sales Header") { Alias = "Header" });
             // The lines table is a grouped subquery, so each document contributes at most one row
-            // of totals and the inner join on DocumentNumber = No_ does not multiply header rows.
+            // of totals and the inner join on document type and number does not multiply header rows.
             // Because the join is inner, a header with no sales lines at all drops out of the
             // result instead of appearing with empty totals.
-            metadata.Add(new TableMetadata(GetLineScript(), "Lines", "Header", JoinMethod.Inner, new[] { "DocumentNumber", "No_" }));
+            metadata.Add(new TableMetadata(GetLineScript(), "Lines", "Header", JoinMethod.Inner, new[] { "DocumentType", "Document Type", "DocumentNumber", "No_" }));
             // The dimensions are looked up again in GetFields, and both methods build their
             // aliases from the same keys. Every table added here needs matching Code and Name
             // fields there, and the reverse holds too. A different dimension list between the two
@@ -48,12 +48,11 @@ namespace lanleRa.DynamicsNAV.Shared.Entities
         }
         private static string GetLineScript()
         {
-            // Groups by document number only, not by document type. A quote and an order that
-            // share a number therefore have their line totals summed into one row, and that row
-            // joins to both headers. Every column outside the group key is aggregated; adding a
+            // Groups by document type and number, so a quote and an order that share a number
+            // keep their own line totals. Every column outside the group key is aggregated; adding a
             // non-aggregated column here also requires adding it to the group by clause, or the
             // query fails.
-            return @"select [Document No_] as DocumentNumber, sum([Quantity]) as Quantity, sum([Amount]) as Amount, sum([Amount Including VAT]) as AmountIncludingVat, sum([Line Discount Amount]) as LineDiscountAmount from [{Company}$Sales Line] group by [Document No_]";
+            return @"select [Document Type] as DocumentType, [Document No_] as DocumentNumber, sum([Quantity]) as Quantity, sum([Amount]) as Amount, sum([Amount Including VAT]) as AmountIncludingVat, sum([Line Discount Amount]) as LineDiscountAmount from [{Company}$Sales Line] group by [Document Type], [Document No_]";
         }
 
         /// <summary>

@@ -65,22 +65,26 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             });
 
             // Item, Resource and G/L Account all join on the same line "No_" column, because that
-            // number points into a different table depending on the line's Type. With left outer
-            // joins, each line keeps its row and only the table that matches its number supplies
-            // values; the others come back null.
-            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            // number points into a different table depending on the line's Type. Each table also
+            // carries the Type value it stands for as [Join Type], so with left outer joins each
+            // line keeps its row and only the table its Type names supplies values; the others
+            // come back null.
+            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
                 Alias = "Item",
+                Script = "select *, 1 as [Join Type] from [{Company}$Item]",
             });
 
-            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
                 Alias = "Resource",
+                Script = "select *, 0 as [Join Type] from [{Company}$Resource]",
             });
 
-            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
                 Alias = "GLAccount",
+                Script = "select *, 2 as [Join Type] from [{Company}$G_L Account]",
             });
 
             return tables;

@@ -40,25 +40,29 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 {
                     Alias = "Header"
                 },
-                new TableMetadata("{Company}$Item", "Lines", JoinMethod.Left, new[] { "No_", "No_" })
+                new TableMetadata("{Company}$Item", "Lines", JoinMethod.Left, new[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "Item"
+                    Alias = "Item",
+                    Script = "select *, 2 as [Join Type] from [{Company}$Item]"
                 },
                 new TableMetadata("{Company}$Vendor", "Item", JoinMethod.Left, new[] { "No_", "Vendor No_" })
                 {
                     Alias = "ItemVendor"
                 },
-                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.Left, new[] { "No_", "No_" })
+                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.Left, new[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "GLAccount"
+                    Alias = "GLAccount",
+                    Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]"
                 },
-                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.Left, new[] { "No_", "No_" })
+                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.Left, new[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "FixedAsset"
+                    Alias = "FixedAsset",
+                    Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]"
                 },
-                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.Left, new[] { "No_", "No_" })
+                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.Left, new[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "Resource"
+                    Alias = "Resource",
+                    Script = "select *, 3 as [Join Type] from [{Company}$Resource]"
                 },
                 new TableMetadata("{Company}$Currency", "Header", JoinMethod.Left, new[] { "Code", "Currency Code" })
                 {

@@ -49,30 +49,34 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                         { "No_", "Document No_" }
                     }
                 },
-                // Item: linked from Lines via No_
-                new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_")
+                // Item: linked from Lines via No_ and Type
+                new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_", "Join Type", "Type")
                 {
-                    Alias = "Item"
+                    Alias = "Item",
+                    Script = "select *, 2 as [Join Type] from [{Company}$Item]"
                 },
                 // Item vendor: linked from Item via Vendor No_
                 new TableMetadata("{Company}$Vendor", "Item", JoinMethod.LeftOuterJoin, "No_", "Vendor No_")
                 {
                     Alias = "ItemVendor"
                 },
-                // G/L Account: linked from Lines via No_
-                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_")
+                // G/L Account: linked from Lines via No_ and Type
+                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_", "Join Type", "Type")
                 {
-                    Alias = "GLAccount"
+                    Alias = "GLAccount",
+                    Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]"
                 },
-                // Fixed Asset: linked from Lines via No_
-                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_")
+                // Fixed Asset: linked from Lines via No_ and Type
+                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_", "Join Type", "Type")
                 {
-                    Alias = "FixedAsset"
+                    Alias = "FixedAsset",
+                    Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]"
                 },
-                // Resource: linked from Lines via No_
-                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_")
+                // Resource: linked from Lines via No_ and Type
+                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuterJoin, "No_", "No_", "Join Type", "Type")
                 {
-                    Alias = "Resource"
+                    Alias = "Resource",
+                    Script = "select *, 3 as [Join Type] from [{Company}$Resource]"
                 },
                 // Currency: linked from Header via Currency Code
                 new TableMetadata("{Company}$Currency", "Header", JoinMethod.LeftOuterJoin, "Code", "Currency Code")

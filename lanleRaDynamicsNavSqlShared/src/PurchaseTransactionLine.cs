@@ -51,25 +51,29 @@ public class PurchaseTransactionLine : BaseEntity
                     ["Document Type"] = "Document Type"
                 }
             },
-            new($"{{Company}}$Item", "Lines", JoinMethod.LeftJoin, ["No_", "No_"])
+            new($"{{Company}}$Item", "Lines", JoinMethod.LeftJoin, ["No_", "No_", "Join Type", "Type"])
             {
-                Alias = "Item"
+                Alias = "Item",
+                Script = "select *, 2 as [Join Type] from [{Company}$Item]"
             },
             new($"{{Company}}$Vendor", "Item", JoinMethod.LeftJoin, ["No_", "Vendor No_"])
             {
                 Alias = "ItemVendor"
             },
-            new($"{{Company}}$G_L Account", "Lines", JoinMethod.LeftJoin, ["No_", "No_"])
+            new($"{{Company}}$G_L Account", "Lines", JoinMethod.LeftJoin, ["No_", "No_", "Join Type", "Type"])
             {
-                Alias = "GLAccount"
+                Alias = "GLAccount",
+                Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]"
             },
-            new($"{{Company}}$Fixed Asset", "Lines", JoinMethod.LeftJoin, ["No_", "No_"])
+            new($"{{Company}}$Fixed Asset", "Lines", JoinMethod.LeftJoin, ["No_", "No_", "Join Type", "Type"])
             {
-                Alias = "FixedAsset"
+                Alias = "FixedAsset",
+                Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]"
             },
-            new($"{{Company}}$Resource", "Lines", JoinMethod.LeftJoin, ["No_", "No_"])
+            new($"{{Company}}$Resource", "Lines", JoinMethod.LeftJoin, ["No_", "No_", "Join Type", "Type"])
             {
-                Alias = "Resource"
+                Alias = "Resource",
+                Script = "select *, 3 as [Join Type] from [{Company}$Resource]"
             },
             new($"{{Company}}$Vendor", "Resource", JoinMethod.LeftJoin, ["No_", "Vendor No_"])
             {

@@ -23,9 +23,9 @@ public class SalesCreditMemoLine : BaseEntity
     /// </summary>
     public override List<TableMetadata> GetTables(string company, Dictionary<string, string> service, Dictionary<string, string> credentials)
     {
-        // Item, G/L account, fixed asset and resource all join on the same line "No_". So for any
-        // one line, normally only the master that matches its Type has a row, and the others come
-        // back empty. The two vendor tables share a table name and differ only by alias. The
+        // Item, G/L account, fixed asset and resource all join on the same line "No_" and on the
+        // Type value each carries as [Join Type]. So for any one line, only the master that
+        // matches its Type has a row, and the others come back empty. The two vendor tables share a table name and differ only by alias. The
         // aliases must stay unique, and they are the names GetFields uses.
         var tables = new List<TableMetadata>
         {
@@ -38,7 +38,7 @@ public class SalesCreditMemoLine : BaseEntity
 
             // Item master
             new TableMetadata("{Company}$Item", "Lines", join: JoinMethod.WithCompany,
-                joinFields: ["No_", "No_"]) { Alias = "Item" },
+                joinFields: ["No_", "No_", "Join Type", "Type"]) { Alias = "Item", Script = "select *, 2 as [Join Type] from [{Company}$Item]" },
 
             // Item → preferred vendor
             new TableMetadata("{Company}$Vendor", "Item", join: JoinMethod.WithCompany,
@@ -46,15 +46,15 @@ public class SalesCreditMemoLine : BaseEntity
 
             // G/L account
             new TableMetadata("{Company}$G_L Account", "Lines", join: JoinMethod.WithCompany,
-                joinFields: ["No_", "No_"]) { Alias = "GLAccount" },
+                joinFields: ["No_", "No_", "Join Type", "Type"]) { Alias = "GLAccount", Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]" },
 
             // Fixed asset master
             new TableMetadata("{Company}$Fixed Asset", "Lines", join: JoinMethod.WithCompany,
-                joinFields: ["No_", "No_"]) { Alias = "FixedAsset" },
+                joinFields: ["No_", "No_", "Join Type", "Type"]) { Alias = "FixedAsset", Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]" },
 
             // Resource master
             new TableMetadata("{Company}$Resource", "Lines", join: JoinMethod.WithCompany,
-                joinFields: ["No_", "No_"]) { Alias = "Resource" },
+                joinFields: ["No_", "No_", "Join Type", "Type"]) { Alias = "Resource", Script = "select *, 3 as [Join Type] from [{Company}$Resource]" },
 
             // Resource → preferred vendor
             new TableMetadata("{Company}$Vendor", "Resource", join: JoinMethod.WithCompany,

@@ -50,12 +50,12 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
             });
 
             // Item, G/L account, fixed asset and resource are all left-joined on the same
-            // Lines.No_ column. The joins do not test the line's Type, so a number that exists in
-            // several of these tables matches a row in each. The Type lookup is what tells a
-            // reader which joined alias applies to a given line.
-            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.Left, "No_", "No_")
+            // Lines.No_ column and on the line's Type, which each table carries as [Join Type], so
+            // a number that exists in several of these tables matches only the one its Type names.
+            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.Left, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "Item"
+                Alias = "Item",
+                Script = "select *, 2 as [Join Type] from [{Company}$Item]"
             });
 
             // The Vendor table is joined twice, here from Item and below from Resource, so each
@@ -66,19 +66,22 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 Alias = "ItemVendor"
             });
 
-            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.Left, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.Left, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "GLAccount"
+                Alias = "GLAccount",
+                Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]"
             });
 
-            tables.Add(new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.Left, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.Left, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "FixedAsset"
+                Alias = "FixedAsset",
+                Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]"
             });
 
-            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.Left, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.Left, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "Resource"
+                Alias = "Resource",
+                Script = "select *, 3 as [Join Type] from [{Company}$Resource]"
             });
 
             // The second Vendor join hangs off the Resource alias rather than Lines. Renaming or

@@ -32,25 +32,29 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     Alias = "Header",
                     JoinFields = new Dictionary<string, string>() { { "No_", "Document No_" }, { "Document Type", "Document Type" } }
                 },
-                new TableMetadata("{Company}$Item", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_" })
+                new TableMetadata("{Company}$Item", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "Item"
+                    Alias = "Item",
+                    Script = "select *, 2 as [Join Type] from [{Company}$Item]"
                 },
                 new TableMetadata("{Company}$Vendor", "Item", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "Vendor No_" })
                 {
                     Alias = "ItemVendor"
                 },
-                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_" })
+                new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "GLAccount"
+                    Alias = "GLAccount",
+                    Script = "select *, 1 as [Join Type] from [{Company}$G_L Account]"
                 },
-                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_" })
+                new TableMetadata("{Company}$Fixed Asset", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "FixedAsset"
+                    Alias = "FixedAsset",
+                    Script = "select *, 4 as [Join Type] from [{Company}$Fixed Asset]"
                 },
-                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_" })
+                new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "No_", "Join Type", "Type" })
                 {
-                    Alias = "Resource"
+                    Alias = "Resource",
+                    Script = "select *, 3 as [Join Type] from [{Company}$Resource]"
                 },
                 new TableMetadata("{Company}$Vendor", "Resource", JoinMethod.LEFTOUTERJOIN, new string[] { "No_", "Vendor No_" })
                 {

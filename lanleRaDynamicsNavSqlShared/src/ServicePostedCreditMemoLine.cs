@@ -66,9 +66,10 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     "{Company}$Item",
                     "Lines",
                     JoinMethod.Left,
-                    ["No_", "No_"])
+                    ["No_", "No_", "Join Type", "Type"])
                 {
-                    Alias = "Item"
+                    Alias = "Item",
+                    Script = "select *, 1 as [Join Type] from [{Company}$Item]"
                 },
                 new TableMetadata(
                     "{Company}$Vendor",
@@ -82,17 +83,19 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                     "{Company}$G_L Account",
                     "Lines",
                     JoinMethod.Left,
-                    ["No_", "No_"])
+                    ["No_", "No_", "Join Type", "Type"])
                 {
-                    Alias = "GLAccount"
+                    Alias = "GLAccount",
+                    Script = "select *, 4 as [Join Type] from [{Company}$G_L Account]"
                 },
                 new TableMetadata(
                     "{Company}$Resource",
                     "Lines",
                     JoinMethod.Left,
-                    ["No_", "No_"])
+                    ["No_", "No_", "Join Type", "Type"])
                 {
-                    Alias = "Resource"
+                    Alias = "Resource",
+                    Script = "select *, 2 as [Join Type] from [{Company}$Resource]"
                 },
                 new TableMetadata(
                     "{Company}$Vendor",

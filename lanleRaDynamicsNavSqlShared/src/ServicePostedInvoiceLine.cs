@@ -36,10 +36,10 @@ public class ServicePostedInvoiceLine : BaseEntity
         [
             new TableMetadata("{Company}$Service Invoice Line") { Alias = "Lines" },
             new TableMetadata("{Company}$Service Invoice Header", "Lines", JoinMethod.InnerJoin, new[] { "No_", "Document No_" }) { Alias = "Header" },
-            new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_" }) { Alias = "Item" },
+            new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_", "Join Type", "Type" }) { Alias = "Item", Script = "select *, 1 as [Join Type] from [{Company}$Item]" },
             new TableMetadata("{Company}$Vendor", "Item", JoinMethod.LeftOuterJoin, new[] { "No_", "Vendor No_" }) { Alias = "ItemVendor" },
-            new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_" }) { Alias = "GLAccount" },
-            new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_" }) { Alias = "Resource" },
+            new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_", "Join Type", "Type" }) { Alias = "GLAccount", Script = "select *, 4 as [Join Type] from [{Company}$G_L Account]" },
+            new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuterJoin, new[] { "No_", "No_", "Join Type", "Type" }) { Alias = "Resource", Script = "select *, 2 as [Join Type] from [{Company}$Resource]" },
             new TableMetadata("{Company}$Vendor", "Resource", JoinMethod.LeftOuterJoin, new[] { "No_", "Vendor No_" }) { Alias = "ResourceVendor" },
             new TableMetadata("{Company}$Currency", "Header", JoinMethod.LeftOuterJoin, new[] { "Code", "Currency Code" }) { Alias = "Currency" },
             new TableMetadata("{Company}$Salesperson_Purchaser", "Header", JoinMethod.LeftOuterJoin, new[] { "Code", "Salesperson Code" }) { Alias = "Salesperson" },

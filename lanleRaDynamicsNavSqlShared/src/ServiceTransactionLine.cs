@@ -48,12 +48,13 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 Alias = "Header"
             });
 
-            // Item, G/L Account and Resource all join on the line's No_ whatever its Type. If a
-            // number exists in more than one of these tables, more than one alias is filled for
-            // the same line. Otherwise the aliases that do not match stay null.
-            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            // Item, G/L Account and Resource all join on the line's No_ and on the Type value each
+            // table carries as [Join Type], so only the alias that the line's Type names is filled.
+            // The aliases that do not match stay null.
+            tables.Add(new TableMetadata("{Company}$Item", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "Item"
+                Alias = "Item",
+                Script = "select *, 1 as [Join Type] from [{Company}$Item]"
             });
 
             // Vendor is joined twice under two aliases, once through Item and once through
@@ -63,14 +64,16 @@ namespace lanleRa.DynamicsNavSql.Shared.Entities
                 Alias = "ItemVendor"
             });
 
-            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$G_L Account", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "GLAccount"
+                Alias = "GLAccount",
+                Script = "select *, 4 as [Join Type] from [{Company}$G_L Account]"
             });
 
-            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuter, "No_", "No_")
+            tables.Add(new TableMetadata("{Company}$Resource", "Lines", JoinMethod.LeftOuter, "No_", "No_", "Join Type", "Type")
             {
-                Alias = "Resource"
+                Alias = "Resource",
+                Script = "select *, 2 as [Join Type] from [{Company}$Resource]"
             });
 
             // This joins through the Resource alias, so it only yields values when the Resource

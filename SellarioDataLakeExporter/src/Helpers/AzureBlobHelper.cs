@@ -245,9 +245,9 @@ public class AzureBlobHelper(DataLakeSettings settings) : IBlobHelper
 
         var (service, credentials) = GetServiceAndCredentials(false);
         var container = GetBlobContainerClient(service, credentials);
-        // Attachments always go to the list container under "<company>/Attachments/<FileId>".
-        // Path.Combine uses the platform separator between the two parts.
-        var blob = container.GetBlockBlobClient(Path.Combine(attachment.Company, $"Attachments/{attachment.FileId}"));
+        // Attachments always go to the list container under "<company>/Attachments/<FileId>",
+        // with "/" between the parts on every platform, as the Amazon S3 helper writes them.
+        var blob = container.GetBlockBlobClient($"{attachment.Company}/Attachments/{attachment.FileId}");
         try
         {
             var result = await blob.UploadAsync(new MemoryStream(attachment.Blob), new BlobUploadOptions(), cancellationToken);

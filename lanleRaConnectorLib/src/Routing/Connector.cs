@@ -291,11 +291,10 @@ public abstract class Connector(IServiceProvider serviceProvider) : ConnectorBas
             ?? throw new ConnectorException($"Entity '{request.Entity}' not found.");
 
         var results = entity.Search(request);
-        // With sorting present, both restrictions and MaxRecords are skipped on this path, unlike
-        // Query, which always filters.
+        // Restrictions always apply; as in Query, MaxRecords is skipped when sorting is present.
+        results = results.Where(row => RowFilterHelper.FilterRow(row, request.Restrictions));
         if (request.Sorting == null || request.Sorting.Count == 0)
         {
-            results = results.Where(row => RowFilterHelper.FilterRow(row, request.Restrictions));
             if (request.MaxRecords > 0) results = results.Take(request.MaxRecords.Value);
         }
 

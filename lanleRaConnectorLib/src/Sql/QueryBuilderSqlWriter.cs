@@ -156,7 +156,6 @@ namespace lanleRa.ConnectorLib.Sql
                 Tabs();
                 NewLine();
                 Tabs();
-                GroupBy(child);
                 PopIndent();
             }
         }
@@ -220,13 +219,22 @@ namespace lanleRa.ConnectorLib.Sql
         {
         }
 
+        /// <summary>
+        /// Written after the where clause. Once the table or a joined child is a summary table,
+        /// every field that is not summarised, in the table and in its children, is grouped.
+        /// </summary>
         public void GroupBy(QueryBuilderTable table)
         {
-            if (!(table.Summary)) return;
+            if (!(IsSummary(table))) return;
 
-            var groupByFields = table.Fields.Where(field => field.SummaryMethod == null);
-            Write("GROUP BY " + string.Join(_syntax.FieldSeparator + " ", groupByFields.Select(field => GetField(table, field))));
+            Write("GROUP BY " + string.Join(_syntax.FieldSeparator + " ", GetGroupByFields(table)));
         }
+
+        private static bool IsSummary(QueryBuilderTable table) => table.Summary || table.Children.Any(IsSummary);
+
+        private IEnumerable<string> GetGroupByFields(QueryBuilderTable table) =>
+            table.Fields.Where(field => !table.Summary || field.SummaryMethod == null).Select(field => GetField(table, field))
+                .Concat(table.Children.SelectMany(GetGroupByFields));
 
         public void ChildWhereClause(QueryBuilderTable table)
         {

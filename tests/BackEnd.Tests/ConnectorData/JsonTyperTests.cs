@@ -19,9 +19,10 @@ public class JsonTyperTests
             new() { Name = "paid", Type = FieldType.Boolean }, new() { Name = "created", Type = FieldType.Date },
             new() { Name = "key", Type = FieldType.Guid }, new() { Name = "note", Type = FieldType.String },
             new() { Name = "shipped.date", Type = FieldType.String }, new() { Name = "shipped.time", Type = FieldType.String },
+            new() { Name = "rate", Type = FieldType.Percentage },
         ];
         var key = Guid.NewGuid();
-        var json = $$"""{"items":[{"id":"7","price":12.5,"paid":"yes","created":"2024-03-05T10:00:00Z","key":"{{key}}","note":["a","b"],"shipped":"2024-03-06T08:15:00Z"}]}""";
+        var json = $$"""{"items":[{"id":"7","price":12.5,"paid":"yes","created":"2024-03-05T10:00:00Z","key":"{{key}}","note":["a","b"],"shipped":"2024-03-06T08:15:00Z","rate":"5%"}]}""";
 
         var row = new JsonDeserializer("items[]", fields, new JsonDeserializerOptions { UseAlias = true, DateTimeSplit = DateTimeSplitDetectors.Suffix() })
             .Deserialize(json).Single();
@@ -33,6 +34,9 @@ public class JsonTyperTests
         Assert.Equal(key, row["key"]);
         Assert.Equal("a, b", row["note"]);
         Assert.Equal(("2024-03-06", "08:15:00"), (row["shipped.date"], row["shipped.time"]));
+        Assert.Equal(0.05m, row["rate"]);
+        var timeWithoutFormat = new lanleRa.ConnectorLib.Deserialize.JsonTyper.Converters.DateTimePartExtractor(new lanleRa.ConnectorLib.Deserialize.JsonTyper.Converters.StringConverter(), DateTimePart.Time, DateFormat.Iso8601, null, null);
+        Assert.Equal("08:15:00", timeWithoutFormat.Convert(System.Text.Json.JsonSerializer.SerializeToElement("2024-03-06T08:15:00Z")));
     }
 
     public static TheoryData<FieldType, string, object, string> Wide => new()

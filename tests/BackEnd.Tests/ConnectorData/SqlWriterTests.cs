@@ -48,5 +48,15 @@ public class SqlWriterTests
             + "from [Customer] c\n\t left join [Ledger] l on c.[No] = l.[CustomerNo] and l.[Amount] is not null\n\t\n\twhere "
             + "c.[No] in ('10', '2''0') and c.[Name] like 'O''B' + '%' and c.[Blocked] = 1 and c.[Balance] > 5.5 and c.[Created] between DATEADD(day, -1, CAST(GETDATE() AS DATE)) and '2030-01-01'",
             writer.GetQuery().Replace("\r\n", "\n"));
+
+        // A summary child is grouped with the root's fields after the where clause, not inside its join.
+        root.Children[0].Summary = true;
+        root.Children[0].Fields[0].SummaryMethod = SummaryMethod.Sum;
+        root.Fields = [F("No", FieldType.String)];
+        var grouped = new QueryBuilderSqlWriter(JsonConvert.DeserializeObject<DatabaseSyntax>(TSql)!);
+        grouped.Select(); grouped.NewLine(); grouped.SelectFields(root); grouped.From(); grouped.Write(" "); grouped.TableWithAlias(root);
+        grouped.Joins(root); grouped.GroupBy(root);
+        Assert.Equal("select\nc.[No] as [No],\nsum(l.[Amount]) as Amount\nfrom [Customer] c\n\t left join [Ledger] l on c.[No] = l.[CustomerNo] and l.[Amount] is not null\n\t\n\tGROUP BY c.[No]",
+            grouped.GetQuery().Replace("\r\n", "\n"));
     }
 }

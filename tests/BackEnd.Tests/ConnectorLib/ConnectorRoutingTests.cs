@@ -27,6 +27,8 @@ public class TestItemEntity : ConnectorEntity
             yield return new() { ["No"] = no, ["Name"] = "Item " + no };
         }
     }
+
+    public override IAsyncEnumerable<Dictionary<string, object>> Search(SearchRequest request) => GetData(new QueryRequest());
 }
 
 public class TestConnector(IServiceProvider services) : Connector(services)
@@ -73,5 +75,13 @@ public class ConnectorRoutingTests
         Assert.Equal("Item 4", (string?)rows[1]["Name"]);
 
         await Assert.ThrowsAsync<ConnectorException>(() => _connector.Query(new QueryRequest { Entity = "missing" }));
+
+        var sorted = await _connector.Search(new SearchRequest
+        {
+            Entity = "test-item",
+            Restrictions = [new() { Field = new() { Name = "No" }, Type = RestrictionType.OneOf, Values = [new("2"), new("5")] }],
+            Sorting = [new() { Field = new() { Name = "No" }, Direction = SortDirection.Descending }],
+        });
+        Assert.Equal([2, 5], JArray.Parse(CompressionHelper.Decompress(sorted.CompressedData!)).Select(r => (int)r["No"]!));
     }
 }

@@ -99,6 +99,22 @@ public class NavDatabaseTests(SqlServerFixture sql) : IClassFixture<SqlServerFix
         Assert.Equal("""
             [{"Lines_Document No_":"SO1001","Lines_Amount":480.0,"Header_Posting Date":"2024-02-01T00:00:00","DEPARTMENT_Code":"SALES","PROJECT_Name":"Touring bikes"},{"Lines_Document No_":"SQ1001","Lines_Amount":130.0,"DEPARTMENT_Code":"ADM"}]
             """, JArray.Parse(CompressionHelper.Decompress(response.CompressedData!)).ToString(Newtonsoft.Json.Formatting.None));
+
+        // A G/L account that shares the resource line's number is not joined to it.
+        using (var db = DatabaseHelper.GetDbConnection(Service, sql.Credentials()))
+        {
+            db.Open();
+            using var insert = db.CreateCommand();
+            insert.CommandText = "INSERT INTO [My Company$G_L Account]([No_],[Name]) VALUES ('R0010','Rentals')";
+            insert.ExecuteNonQuery();
+        }
+        var planning = await _connector.Query(new QueryRequest
+        {
+            Service = Service, Credentials = sql.Credentials(), Entity = "job-planning-line", Company = "My Company", CompanyName = "My Company",
+            Query = new() { Fields = [Field("Lines", "No_"), Field("Resource", "Name"), Field("GLAccount", "Name")] },
+        });
+        Assert.Equal("""[{"Lines_No_":"R0010","Resource_Name":"Mark Hanson"}]""",
+            JArray.Parse(CompressionHelper.Decompress(planning.CompressedData!)).ToString(Newtonsoft.Json.Formatting.None));
     }
 
     [Fact]

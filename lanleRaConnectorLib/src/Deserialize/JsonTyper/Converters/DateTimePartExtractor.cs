@@ -8,6 +8,7 @@ namespace lanleRa.ConnectorLib.Deserialize.JsonTyper.Converters;
 public class DateTimePartExtractor : ITypeConverter
 {
     private readonly ITypeConverter innerConverter;
+    private readonly DateTimePart  part;
     private readonly string?       outputFormat;
     private readonly DateConverter _parser;
 
@@ -19,6 +20,7 @@ public class DateTimePartExtractor : ITypeConverter
         string? outputFormat)
     {
         this.innerConverter = inner;
+        this.part = part;
         this.outputFormat = outputFormat;
         // The parser is built with no exclusion predicate, so a split never nulls a date that the
         // plain converter would drop.
@@ -32,8 +34,8 @@ public class DateTimePartExtractor : ITypeConverter
             return innerConverter.Convert(value);
 
         // The extracted part is passed to the inner converter as a JSON string, so that converter
-        // must accept string input.
-        var extractedText = dto.ToString(outputFormat);
+        // must accept string input. Without an output format, the part's own ISO form is used.
+        var extractedText = dto.ToString(outputFormat ?? (part == DateTimePart.Date ? "yyyy-MM-dd" : "HH:mm:ss"));
         var innerElement = JsonSerializer.SerializeToElement(extractedText);
         return innerConverter.Convert(innerElement);
     }

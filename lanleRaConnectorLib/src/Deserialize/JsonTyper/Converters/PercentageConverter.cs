@@ -70,8 +70,8 @@ public class PercentageConverter : ITypeConverter
     }
 
     /// <summary>
-    /// With WholeNumber, "5%" and 5 both become 0.05; with Fraction, "5%" stays 5, since the
-    /// percent sign is only stripped and never rescales.
+    /// With WholeNumber, "5%" and 5 both become 0.05; with Fraction, 0.05 stays 0.05, and "5%"
+    /// also becomes 0.05, since a percent sign marks a whole-number percentage.
     /// </summary>
     private decimal? Scale(decimal? rawValue) => _format switch
     {
@@ -93,6 +93,7 @@ public class PercentageConverter : ITypeConverter
         if (!decimal.TryParse(cleaned, NumberStyles.Any, _culture, out var decimalValue))
             return null;
 
-        return decimalValue;
+        // A percent sign marks a whole-number percentage, which Fraction does not rescale.
+        return str.Contains('%') && _format == PercentageInputFormat.Fraction ? decimalValue / 100m : decimalValue;
     }
 }
